@@ -1,0 +1,1156 @@
+      using System;using java.lang;using bririlin.unity.geom;using bririlin.unity.surface;using bririlin.unity.ui;using bririlin.unity.util;using data;using battle;using bririlin.unity.graph;using main;namespace form {
+public partial class ActionForm : MyFormBase
+{
+
+	internal int GetGridZ(int z)
+	{
+        // Keeps row lookups inside warGrid_, whatever z is passed.
+        return AppData.Clamp(z, 0, this.warGrid_.Length - 1);
+	}
+
+	public void Damage(Fighter fighter, int value)
+	{
+		if (CheckWarMode() == false)
+		{
+			return;
+		}
+		
+		int at;
+		if (fighter.type_ == 0) {
+			at = 0;
+		} else {
+			at = 1;
+		}
+		int lord = at;
+		int soldierType = fighter.soldierType_;
+		LordData lordData = this.warLords_ [lord];
+		this.soldierHp_ [lord] [soldierType] = AppData.ClampMin (this.soldierHp_ [lord] [soldierType] - value, 0);
+		// Integer division, so a small remaining hp can round the power down to 0. Example: max
+		// 100, begin 3000, hp 20 gives 100*20/3000 = 0, and the next step raises it to 1.
+		int soldierPower = this.soldierPowerMax_ [lord] [soldierType] * this.soldierHp_ [lord] [soldierType] / this.soldierHpBegin_ [lord] [soldierType];
+		if (this.soldierHp_ [lord] [soldierType] > 0) {
+			soldierPower = AppData.ClampMin (soldierPower, 1);
+		}
+		// Only the drop in power is added to soldierDamage_. A hit too small to lower the rounded
+		// power adds 0 here but still counts in warDamage_.
+		int damage = this.soldierPower_ [lord] [soldierType] - soldierPower;
+		this.soldierDamage_ [lord] [soldierType] += damage;
+		this.soldierPower_ [lord] [soldierType] = soldierPower;
+		if (damage > 0) {
+			this.soldierDamageFrame_ [lord] [soldierType] = 2;
+		}
+		this.warDamage_ [lord] += value;
+		if (value > 0) {
+			this.warDamageFrame_ [lord] = 1;
+		}
+		
+		this.warAttackCount_ ++;
+		
+		// Starts the explanation only once: when event 184 has not run, side 1 has just lost all
+		// power in every soldier type, and no explanation is already showing.
+		if (!this.apdat_.CheckAlreadyEvent (184) && lord == 1 && this.damageExplainFrame_ == 0 && AppData.Sum (this.soldierPower_ [1]) <= 0) {
+			this.damageExplainFrame_ = 15;
+		}
+	}
+
+	public void Heal(Fighter fighter, int value)
+	{
+		if (CheckWarMode() == false)
+		{
+			return;
+		}
+		int at;
+		if (fighter.type_ == 0) {
+			at = 0;
+		} else {
+			at = 1;
+		}
+		int lord = at;
+		int soldierType = fighter.soldierType_;
+		// Healing never pushes hp above the starting hp. It changes only power, not the damage
+		// tallies or the flash frames.
+		this.soldierHp_ [lord] [soldierType] = AppData.ClampMax (this.soldierHp_ [lord] [soldierType] + value, this.soldierHpBegin_ [lord] [soldierType]);
+		int soldierPower = this.soldierPowerMax_ [lord] [soldierType] * this.soldierHp_ [lord] [soldierType] / this.soldierHpBegin_ [lord] [soldierType];
+		if (this.soldierHp_ [lord] [soldierType] > 0) {
+			soldierPower = AppData.ClampMin (soldierPower, 1);
+		}
+		this.soldierPower_ [lord] [soldierType] = soldierPower;
+	}
+
+	public Fighter Death(Fighter fighter)
+	{
+		apdat_.PlaySe(EFFID_POWERUP);
+
+		if (fighter.partner_ != null)
+		{
+			Fighter partner = fighter.partner_;
+			// A mounted partner is moved onto the fallen fighter's position and facing before any
+			// move command is queued.
+			if (partner.CheckRideOn())
+			{
+				partner.dir_ = fighter.dir_;
+				partner.x_ = fighter.x_;
+				partner.z_ = fighter.z_;
+			}
+
+			int[] scrProp = fighter.GetFirstScript();
+
+			if (CheckWarMode())
+			{
+                if (scrProp != null)
+                {
+                    // In war mode, the partner replays the fallen fighter's first move script. The
+                    // third and fifth values are divided by 100 before being passed.
+                    if (scrProp[0] == 0 || scrProp[0] == 20)
+                    {
+                        partner.dir_ = fighter.dir_;
+                        partner.AddCommandMove(scrProp[1], scrProp[2], scrProp[3] / 100, scrProp[4], scrProp[5] / 100);
+                        partner.AddCommandRemove();
+                    }
+                }
+			}
+			else
+			{
+				// Outside war mode, the partner walks 30 beyond the visible edge on its own side
+				// and is then removed.
+				if (fighter.type_ == 0) {
+					partner.dir_ = 3;
+					partner.AddCommandMove(camX_ - 30, (int)partner.z_, 5);
+				} else {
+					partner.dir_ = 1;
+					partner.AddCommandMove(camX_ + VIEW_W + 30, (int)partner.z_, 5);
+				}
+				partner.AddCommandRemove();
+			}
+		}
+		
+		// The script is cleared before the state change so no queued command runs on the dying
+		// fighter. The knockback is mirrored when it faces direction 1.
+		fighter.ClearScript();
+		fighter.ChangeState(3);
+		fighter.vx_ = 5;
+		fighter.vh_ = 15;
+		if (fighter.dir_ == 1)
+		{
+			fighter.vx_ *= -1;
+		}
+		RemoveFighter(fighter);
+		this.pop_.AddElement(fighter);
+		return fighter;
+	}
+
+	public Fighter GetFighter(int side, int xi, int yi)
+	{
+		FastVector data = this.players_;
+		if (side == 1)
+		{
+			data = this.enemies_;
+		}
+		for (int i = 0; i < data.elementCount; i ++)
+		{
+			Fighter fighter = (Fighter)data.elementData[i];
+			// Type 2 fighters are never returned, even when they sit on the requested slot.
+			if (fighter.type_ != 2 && fighter.xi_ == xi && fighter.yi_ == yi)
+			{
+				return fighter;
+			}
+		}
+		return null;
+	}
+
+	internal void SetWarTime(int turn)
+	{
+		if (turn == 0) {
+			this.date_ = 440;
+			this.startDate_ = this.date_;
+		
+		} else if (turn == 1) {
+			this.showDate_ = this.date_;
+			this.date_ = 930;
+		} else if (turn == 2) {
+			this.showDate_ = this.date_;
+            this.date_ = 1110;
+		} else if (turn == 3) {
+            this.date_ = 1290;
+            // Turn 3 shows a fixed date, not the previous one. Turn 0 leaves showDate_ untouched,
+            // and any other turn changes nothing.
+            this.showDate_ = 1110;
+		}
+	}
+
+	internal void UpdateTactics()
+	{
+		for (int lord = 0; lord < 2; lord ++)
+		{
+			for (int soldierType = 0; soldierType < 4; soldierType ++)
+			{
+				int[] iconIds = UpdateTactics(lord, soldierType);
+				if (iconIds == null)
+				{
+					continue;
+				}
+				// The tactics table is rebuilt even when the icon positions are not set. Only the
+				// icons are skipped.
+				if (this.tacticsIconPosition_ == null)
+				{
+					continue;
+				}
+				int xp = 3;
+				int yp = -12;
+				if (lord == 1)
+				{
+					xp = -xp;
+				}
+				for (int i = 0; i < iconIds.Length; i ++)
+				{
+					// Side 1 mirrors the horizontal offset. Each further icon gets a fourth
+					// argument 10 lower than the one before.
+					AddEffectTactics(this.tacticsIconPosition_[lord][soldierType][0], this.tacticsIconPosition_[lord][soldierType][1],
+					                 this.apdat_.skillData_[iconIds[i]].icon_,
+					                 -i * 10, xp, yp);
+				}
+			}
+		}
+	}
+
+	
+	internal int[] UpdateTactics(int lord, int soldierType)
+	{
+		int[] table = this.tacticsTable_ [lord] [soldierType];
+		AppData.ArrayInit (table, - 1);
+		int side;
+		if (lord == 0) {
+			side = 0;
+		} else {
+			side = 1;
+		}
+		for (int index = 0; index < this.fighters_[side].elementCount; index ++) {
+			Fighter v = (Fighter)this.fighters_ [side].elementData [index];
+			if (v.soldierType_ != soldierType) {
+				continue;
+			}
+			SkillData value = v.GetSkill ();
+			if (value == null || !value.Check (2)) {
+				continue;
+			}
+			// For each skill type, keeps the highest skill id among this side's fighters of the
+			// given soldier type.
+			if (table [value.type_] < value.id_) {
+				table [value.type_] = value.id_;
+			}
+		}
+		// updateTactics_list and updateTactics_result are reused on every call, so their contents
+		// are only valid until the next call.
+		int[] list = updateTactics_list;
+		int listCount = 0;
+		for (int i = 0; i < table.Length; i ++) {
+			if (table [i] == - 1) {
+				continue;
+			}
+			list [listCount] = table [i];
+			listCount ++;
+		}
+		// The result holds the ids that were in the previous tacticsList_ but are missing from the
+		// rebuilt list, so only dropped tactics are returned.
+		FastVector result = updateTactics_result;
+		if (result.elementCount > 0) {
+			result.RemoveAllElements ();
+		}
+		for (int i = 0; i < this.tacticsList_[lord][soldierType].Length; i ++) {
+			int value = this.tacticsList_ [lord] [soldierType] [i];
+			bool ok = false;
+			for (int j = 0; j < listCount; j ++) {
+				if (list [j] == value) {
+					ok = true;
+					break;
+				}
+			}
+			if (!ok) {
+				result.AddElement (new JInteger (value));
+			}
+		}
+
+		// 現在実行中のスキルを取得
+		int idIfPast = - 1;
+		if (0 <= this.tacticsCurrent_ [lord] [soldierType] && this.tacticsCurrent_ [lord] [soldierType] < this.tacticsList_ [lord] [soldierType].Length) {
+			idIfPast = this.tacticsList_ [lord] [soldierType] [this.tacticsCurrent_ [lord] [soldierType]];
+		}
+
+		// If the skill that was running is still in the rebuilt list, the cursor follows it to its
+		// new index. Otherwise the cursor and its frame restart at 0.
+		if (this.tacticsList_[lord][soldierType].Length != listCount)
+		{
+            this.tacticsList_[lord][soldierType] = new int[listCount];
+		}
+        for (int i = 0; i < listCount; i++) {
+            this.tacticsList_[lord][soldierType][i] = list[i];
+        }
+
+		int idPast = - 1;
+		for (int i = 0; i < listCount; i ++) {
+			if(list[i] == idIfPast){
+				idPast = i;
+				break;
+			}
+		}
+
+		if (idPast == -1) {
+			this.tacticsCurrent_ [lord] [soldierType] = 0;
+			this.tacticsFrame_ [lord] [soldierType] = 0;
+		} else {
+			this.tacticsCurrent_ [lord] [soldierType] = idPast;
+		}
+
+		if (result.elementCount == 0) {
+			return null;
+		}
+		int[] ints = this.apdat_.IntegerVectorToIntAry (result);
+		return ints;
+	}
+
+	private void ErasePet()
+	{
+		// The loop walks from the end, so removals from this list during the loop do not shift
+		// entries that are still unvisited.
+		for (int index = this.fighters_[2].elementCount - 1; index >= 0; index--)
+		{
+            Fighter fighter = (Fighter)this.fighters_[2].elementData[index];
+			Character character = fighter.GetCharacter();
+			if (character.Check(8))
+			{
+				// A pet with character flag 8 is removed once its partner is gone or has no hp
+				// left.
+				if (fighter.partner_ == null || fighter.partner_.hp_ <= 0)
+				{
+					RemoveFighter(fighter);
+				}
+			}
+		}
+	}
+
+	private void ResetFormation()
+	{
+		for (int lord = 0; lord < 2; lord ++)
+		{
+			FastVector fs = lord == 0 ? players_ : enemies_;
+
+			FastVector[] typeData = new FastVector[4];
+			for (int type = 0; type < typeData.Length; type ++)
+			{
+				typeData[type] = new FastVector();
+			}
+			for (int i = 0; i < fs.elementCount; i ++)
+			{
+				Fighter f = (Fighter)fs . elementData [i];
+				typeData [f . soldierType_].AddElement(f);
+			}
+			FastVector[] typeDatas = new FastVector[typeData.Length];
+			for (int type = 0; type < typeData.Length; type ++)
+			{
+				typeDatas[type] = this.GetFormationRanks(typeData[type]);
+			}
+			FastVector fighters = new FastVector();
+			// Ranks are chained by soldier type in the order 0, 2, 1, 3. The resulting rank index
+			// becomes xi_ and is shared across types.
+			for (int i = 0; i < typeDatas[0].elementCount; i ++)
+			{
+				fighters.AddElement(typeDatas[0].elementData[i]);
+			}
+			for (int i = 0; i < typeDatas[2].elementCount; i ++)
+			{
+				fighters.AddElement(typeDatas[2].elementData[i]);
+			}
+			
+			for (int i = 0; i < typeDatas[1].elementCount; i ++)
+			{
+				fighters.AddElement(typeDatas[1].elementData[i]);
+			}
+			for (int i = 0; i < typeDatas[3].elementCount; i ++)
+			{
+				fighters.AddElement(typeDatas[3].elementData[i]);
+			}
+
+			// Each type-3 rank after the first sits 2 further from the centre than the one before.
+			// The offset is 0 for the first type-3 rank.
+			int shift = 0;
+			int startX = stage_.distance_ / 2;
+			int[] ftmp = new int[stage_.lines_];
+			for (int y = 0; y < fighters.elementCount; y ++)
+			{
+				FastVector rank = (FastVector)fighters.elementData[y];
+
+				for (int x = 0; x < rank.elementCount; x ++)
+				{
+					Fighter f = (Fighter)rank.elementData[x];
+					Character chara = f.GetCharacter();
+					// Sorted in descending order, so fighters without character flag 128 always
+					// come first. The +10000 outweighs any difference in status.
+					int tmp = f.GetStatus(4) * 5 - f.GetDurability();
+					if (!chara.Check(128))
+					{
+						tmp += 10000;
+					}
+					ftmp[x] = tmp;
+				}
+				for (int i = 0; i < rank.elementCount - 1; i ++)
+				{
+					for (int j = rank.elementCount - 1; j > i; j --)
+					{
+						if (ftmp[j - 1] < ftmp[j])
+						{
+							AppData.ArrayChange(ftmp, j - 1, j);
+							AppData.ArrayChange(rank, j - 1, j);
+						}
+					}
+				}
+
+				int[] positions = null;
+				// A rank never holds more than stage_.lines_ fighters and is never empty, so the
+				// index rank.elementCount - 1 stays inside the table.
+				if (stage_.lines_ == 5)
+				{
+					positions = this.POSITIONS[rank.elementCount - 1];
+				}
+				else
+				{
+					positions = this.POSITIONS2[rank.elementCount - 1];
+				}
+				for (int x = 0; x < rank.elementCount; x ++)
+				{
+					Fighter f = (Fighter)rank.elementData[x];
+					int pos = positions[x];
+					if (f . type_ == 0) {
+						f.dir_ = 1;
+					} else {
+						f.dir_ = 3;
+					}
+
+					int[] xz = GetFormationPosition(y, pos, f.dir_, stage_.lines_);
+					int xOffset = xz[0];
+					int zOffset = xz[1];
+					if (lord == 0)
+					{
+					    f.x_ = startX - 250 + xOffset;
+					}
+					else
+					{
+					    f.x_ = startX + 250 + xOffset;
+					}
+					f . z_ = zOffset;
+					f.flag_ |= 2;
+					f.xi_ = y;
+					f.yi_ = pos;
+					if (f.soldierType_ == 3)
+					{// 梁山泊の水軍はオフセットを入れて配置してます
+						if (lord == 0)
+						{
+							f.x_ -= shift;
+						}
+						else
+						{
+							f.x_ += shift;
+						}
+					}
+					// The home position is recorded after the type-3 shift, so it includes that
+					// offset.
+					f.battleX_ = f.x_;
+					f.battleZ_ = f.z_;
+					f.actType_ = -1;;
+					f.ClearScript();
+					f.ChangeState(0);
+				}
+
+				if (rank.elementCount > 0 && ((Fighter)rank.elementData[0]).soldierType_ == 3)// 水軍
+				{
+					shift += 2;
+				}
+			}
+			
+		}
+	}
+
+	private FastVector GetFormationRanks(FastVector fighters)
+	{
+		int lines = stage_.lines_;
+
+		int[] rwok = new int[fighters.elementCount];
+		for (int index = 0; 
+		     index < fighters.elementCount; 
+		     index ++)
+		{
+			Fighter f = (Fighter)fighters.elementData[index];
+			int strength = f.GetStatus(4);
+			int durability = f.GetDurability();
+			int point = strength * 10 - durability;
+			rwok[index] = point;
+		}
+		// Ascending order by strength*10 - durability. Adjacent swaps keep equal scores in their
+		// original order.
+		for (int i = 0; i < rwok.Length - 1; i ++)
+		{
+			for (int j = rwok.Length - 1; j > i; j --)
+			{
+				if (rwok[j - 1] > rwok[j])
+				{
+					AppData.ArrayChange(rwok, j - 1, j);
+					AppData.ArrayChange(fighters, j - 1, j);
+				}
+			}
+		}
+		FastVector[] typeData = new FastVector[3];
+		for (int type = 0; type < typeData.Length; type ++)
+		{
+			typeData[type] = new FastVector();
+		}
+		for (int i = 0; i < fighters.elementCount; i ++)
+		{
+			Fighter f = (Fighter)fighters.elementData[i];
+			Character chara = f.GetCharacter();
+			
+			if (chara.formation_ == - 1) {
+				continue;
+			}
+			
+			typeData[chara.formation_].AddElement(f);
+			// Stepping back after the removal re-examines the fighter that shifted into this
+			// index.
+			fighters.RemoveElementAt(i);
+			i--;
+		}
+		
+		
+		int heroEnd = typeData[2].elementCount;
+		int otherCount = fighters.elementCount;
+		for (int i = 0; i < typeData[2].elementCount; i ++)
+		{
+			Fighter f = (Fighter)typeData[2].elementData[i];
+			fighters.InsertElementAt(f, i);
+		}
+
+		int scoutEnd = heroEnd + otherCount / 2;
+		if (scoutEnd < lines) {
+			scoutEnd = AppData.ClampMax(lines, fighters.elementCount);
+		}
+		for (int i = 0; i < typeData[1].elementCount; i ++)
+		{
+			Fighter f = (Fighter)typeData[1].elementData[i];
+			fighters.InsertElementAt(f, scoutEnd + i);
+		}
+		for (int i = 0; i < typeData[0].elementCount; i ++)
+		{
+			Fighter f = (Fighter)typeData[0].elementData[i];
+			fighters.AddElement(f);
+		}
+		
+		FastVector result = new FastVector();
+		FastVector ftmp = new FastVector();
+		for (int index = 0; 
+		     index < fighters.elementCount; 
+		     index ++)
+		{
+			Fighter f = (Fighter)fighters.elementData[index];
+			ftmp.AddElement(f);
+			if (ftmp.elementCount >= lines)
+			{
+				result.AddElement(ftmp);
+				ftmp = new FastVector();
+			}
+		}
+		if (ftmp.elementCount > 0)
+		{
+			result.AddElement(ftmp);
+		}
+		return result;
+	}
+
+	private Fighter GetFrontFighter(Fighter fighter, int range, int beginGridY, int lastGridY)
+	{
+		return GetFrontFighter(fighter, range, beginGridY, lastGridY, -1);
+	}
+
+	private Fighter GetFrontFighter(Fighter fighter, int range, int beginGridY, int lastGridY, int type)
+	{
+		Fighter skipFighter = null;
+		int beginGridXi = fighter.gridXi_;
+		int lastGridXi = fighter.gridXi_;
+		if (fighter.dir_ == 1)
+		{
+			lastGridXi = GetGridX((int)fighter.x_ + range);
+		}
+		else
+		{
+			beginGridXi = GetGridX((int)fighter.x_ - range);
+		}
+		// Starting at range + 1 limits hits to a distance of at most range. The strict comparison
+		// keeps the first fighter found when two are equally near.
+		int ans = range + 1;
+		for (int x = beginGridXi; x <= lastGridXi; x ++) {
+			for (int y = beginGridY; y <= lastGridY; y ++) {
+				FastVector cell = warGrid_ [y] [x];
+				if (cell == null) {
+					continue;
+				} 
+				for (int index = 0; index < cell.elementCount; index ++) {
+					Fighter i = (Fighter)cell.elementData [index];
+					if (fighter == i) {
+						continue;
+					}
+					if (type != - 1 && i.type_ != type) {
+						continue;
+					}
+					int xDist = JMath.Abs ((int)(i.x_ - fighter.x_));
+					// Only fighters strictly ahead in the facing direction count. Fighters level
+					// with or behind this one are ignored.
+					if ((fighter.dir_ == 1 && fighter.x_ < i.x_) || (fighter.dir_ == 3 && i.x_ < fighter.x_)) {
+						if (xDist < ans) {
+							ans = xDist;
+							skipFighter = i;
+						}
+					}
+				}
+			}
+		}
+		return skipFighter;
+	}
+
+	public void Retire()
+	{
+		// The winner is set before the state change, so state 3 already sees it.
+		this.warWinner_ = 1;
+		apdat_.PlayJingle(WARCAVALRY_SPEED);
+		ErasePet ();
+		ChangeState (3);
+	}
+
+	
+	public void AddCommandAttack(Fighter fighter, bool counterAttack)
+	{
+		AddCommandAttack(fighter, counterAttack, false);
+	}
+	
+	public void AddCommandAttack(Fighter fighter, bool counterAttack, bool longReachStrike)
+	{
+		Character chara = fighter.GetCharacter();
+		int armsType = fighter.GetArmsType();
+		int skillType = fighter.GetSkillType();
+		
+		ItemData equip = fighter.GetEquip(0);
+		
+		int attackCount = 1;
+		if (equip != null)
+		{
+			attackCount = AppData.ClampMin(equip.attackCount_, 1);
+		}
+		
+		// The active skill doubles the number of swings, but never for a long-reach strike.
+		if (fighter.GetSkillType() == 3 && fighter.UseActiveSkill() == true && !longReachStrike)
+		{
+			attackCount *= 2;
+		}
+		
+		
+		// Fighters of type 2, and characters of type 3, always get a single motion-21 attack. The
+		// attack count does not apply to them.
+		if (fighter.type_ == 2 || chara.type_ == 3)
+		{
+			fighter.AddCommandAttack(21);
+		}
+		else
+		{
+			int type = 21;
+			bool motionDecided = false;
+			if (skillType == 2)
+			{
+				if (fighter.soldierType_ == 0 || longReachStrike)
+				{
+					if (fighter.UseActiveSkill())
+					{
+						fighter.skillCount_ ++;
+						type = fighter.GetSkill().motion_;
+						motionDecided = true;
+					}
+				}
+			}
+			if (!motionDecided)
+			{
+				if (armsType == 3 && !longReachStrike)
+				{
+					if (counterAttack)
+					{
+						type = 24;
+					}
+					else
+					{
+						type = 34;
+					}
+				}
+				else if (armsType == 4 && !longReachStrike)
+				{
+					if (counterAttack)
+					{
+						type = 24;
+					}
+					else
+					{
+						type = 30;
+					}
+	            }
+	            else if (equip == null)
+	            {
+	                int r = AppData.Random(3);
+	                if (r == 0)
+	                {
+	                    type = 21;
+	                }
+	                else if (r == 1)
+	                {
+	                    type = 23;
+	                }
+	                else
+	                {
+	                    type = 22;
+	                }
+	            }
+	            else
+	            {
+	                // The equipment's ratio table picks the motion: index 0 gives 21, 1 gives 22,
+	                // and any other index gives 23.
+	                int r = AppData.RandomChoice(equip.strikeMotionRatio_);
+	                if (r == 0)
+	                {
+	                    type = 21;
+	                }
+	                else if (r == 1)
+	                {
+	                    type = 22;
+	                }
+	                else
+	                {
+	                    type = 23;
+	                }
+				}
+			}
+			
+			int startFrame = fighter.ConvertPosture(type, fighter.posture_);
+
+			MotionData m = this.apdat_.GetMotion(chara, type, true);
+				
+			for (int j = 0; j < attackCount; j ++)
+			{
+				if (j == 0)
+				{
+					fighter.AddCommandAttack(type);
+				}
+				else
+				{
+					// Each follow-up swing gets the motion's attack frame at the current posture,
+					// minus 2, as a negative argument. Example: attack frame 8 gives -6.
+					fighter.AddCommandAttack(type, -(m.attackFrame_[startFrame] - 2));
+				}
+			}
+		}
+	}
+
+	internal void DrawCorpsInfo(Graphics g)
+	{
+		int boxW = AppData.ClampMax (240, VIEW_W);
+		int boxH = 150;
+		
+		
+		int boxBeginX = (VIEW_W - boxW) / 2;
+		int boxBeginY = (VIEW_H - boxH) / 2;
+		// Keeps the box on screen when the view is shorter than the box.
+		if (boxBeginY < 0) {
+			boxBeginY = 0;
+		}
+
+		int boxEndX = boxBeginX + boxW;
+		int boxEndY = boxBeginY + boxH;
+		
+		int boxX = boxBeginX + boxW / 2;
+		int boxY = boxBeginY + boxH / 2;
+		
+		if (corpsInfoState_ == 1)
+		{
+			int w = Graph.Easing(0, boxW, 3, corpsInfoOpenFrame_, 80);
+			int h = Graph.Easing(0, boxH, 3, corpsInfoOpenFrame_, 80);
+			
+			g.SetRenderMode(1, 220, 35);
+			apdat_.DrawBox(g, boxX - w / 2, boxY - h / 2, boxX + w / 2, boxY + h / 2);
+			g.SetRenderMode();
+		}
+		else if (corpsInfoState_ == 2)
+		{
+			int w = Graph.Easing(boxW, 0, 3, corpsInfoOpenFrame_, 80);
+			int h = Graph.Easing(boxH, 0, 3, corpsInfoOpenFrame_, 80);
+			
+			g.SetRenderMode(1, 220, 35);
+			apdat_.DrawBox(g, boxX - w / 2, boxY - h / 2, boxX + w / 2, boxY + h / 2);
+			g.SetRenderMode();
+		}
+		else if (corpsInfoState_ == 3)
+		{
+			g.SetRenderMode(1, 230, 25);
+			apdat_.DrawBox(g, boxX - boxW / 2, boxY - boxH / 2, boxX + boxW / 2, boxY + boxH / 2);
+			g.SetRenderMode();
+			
+			int bx1 = boxX - boxW / 2;
+			int bx2 = boxX + boxW / 2;
+			int by1 = boxY - boxH / 2;
+			int by2 = boxY + boxH / 2;
+			
+			int stepY = by1 + 10;
+			
+			
+			// int.MaxValue marks that no slot is under the cursor. The skill details and the
+			// cursor image are drawn only when it has changed.
+			int cursorX = int.MaxValue;
+			int cursorY = int.MaxValue;
+
+			for (int type = 0; type < corpsInfoSkills_.Length; type ++)
+			{
+				apdat_.resBattle_.DrawSeb (g, bx1 + 10 + 5, stepY + EFFID_SKILLICON, 15, type * 2);
+				g.SetColor(60, 100, 200);
+				g.DrawString(LF("10,,+1"), LordData.SOLDIERTYPENAMES[type], bx1 + 30, stepY);
+				
+				for (int index = 0; index < corpsInfoSkills_[type].Length; index ++)
+				{
+					int x = bx2 - 10 - (corpsInfoSkills_[type].Length - 1 - index) * 26 - 14;
+					if (corpsInfoX_ == index && corpsInfoY_ == type)
+					{
+						g.SetColor(apdat_.COLOR_SELECT_BG);
+						g.FillRect(x - 14 - 1, stepY - 1 - 1, 16, 16);
+						cursorX = x + 8;
+						cursorY = stepY + 5;
+					}
+
+					int tx = x - 14 - 6;
+					int ty = stepY - 1 - 3;
+					int tw = 26;
+					int th = 20;
+					// Slots on the outer edges of the grid get touch areas widened outward: 50
+					// sideways and 20 vertically.
+					if(index == 0)
+					{
+						tx -= 50;
+						tw += 50;
+					}
+					if(index == corpsInfoSkills_[type].Length - 1)
+					{
+						tw += 50;
+					}
+					if(type == 0)
+					{
+						ty -= 20;
+						th += 20;
+					}
+					if(type == corpsInfoSkills_.Length - 1)
+					{
+						th += 20;
+					}
+
+					// The touch value shares the 14<<16 tag that GetTouchValue/SetTouchValue
+					// decode as 0xe0000. Its low 16 bits pack the column and the row.
+					surface.GameView.AddTouch(g, 23, tx, ty, tw, th, (14 << 16) | BitUtil.Join((sbyte)index, (sbyte)type));
+
+                    apdat_.resCom_.DrawSebAnchor(g, x, stepY - 1, 71, 0, Graphics.LEFT | Graphics.BOTTOM);
+					if (corpsInfoSkills_[type][index] != - 1)
+					{// 魔法
+                        apdat_.resCom_.DrawSebAnchor(g, x, stepY - 1, 20, apdat_.skillData_[(int)corpsInfoSkills_[type][index]].icon_, Graphics.LEFT | Graphics.BOTTOM);
+					}
+				}
+				
+				stepY += 18;
+			}
+			if (cursorX != int.MaxValue)
+			{
+                apdat_.resCom_.seb[10].Draw(g, cursorX, cursorY, apdat_.resCom_.img);
+			}
+			
+			stepY += 4;
+			
+			SkillData skill = null;
+			Character skillUser = null;
+			if (cursorX != int.MaxValue && corpsInfoSkills_[corpsInfoY_][corpsInfoX_] != - 1)
+			{
+				skillUser = (Character)this.apdat_.characters_[corpsInfoFighters_[corpsInfoY_][corpsInfoX_]];
+				skill = apdat_.skillData_[corpsInfoSkills_[corpsInfoY_][corpsInfoX_]];
+			}
+
+			
+			int stepX = bx1 + 10;
+			g.SetColor(60, 100, 200);
+			g.DrawString(LF("10,,+1"), "技能", stepX, stepY);
+			if (skill != null)
+			{
+				g.SetColor(30, 30, 30);
+				g.DrawString(LF("10,,+1"), skill.name_, stepX + 30, stepY);
+			}
+			
+			stepX = bx1 + 100;
+			g.SetColor(60, 100, 200);
+			g.DrawString(LF("10,+10,+1"), "使用者", stepX, stepY);
+
+			if (cursorX != int.MaxValue && corpsInfoSkills_[corpsInfoY_][corpsInfoX_] != - 1)
+			{
+				int bg = this.apdat_.GetEquipSeb(skillUser, 26);
+				int bi = this.apdat_.GetBodyFrame(skillUser, 18, 0, true, 0);
+				apdat_.DrawHuman(g, stepX + 45, stepY + EFFID_SKILLICON, bg, bi, skillUser.id_);
+				g.SetColor(30, 30, 30);
+				g.DrawString(LF("10,,+1", g, skillUser.name_, 72), skillUser.name_, stepX + 64, stepY);
+			}
+			stepY += 18;
+			g.SetColor(60, 100, 200);
+			g.DrawString(LF("10,,+1"), "効果", bx1 + 10, stepY);
+			if (skill != null)
+			{
+				stepX = bx1 + 10 + 24;
+				g.SetColor(30, 30, 30);
+				g.DrawString2(LF("10,,+1"), skill.explain_, stepX + (bx2 - stepX) / 2, stepY, Graphics.CENTER);
+			}
+			
+			
+			stepY += 18;
+			
+			g.SetColor(apdat_.COLOR_RULED_LINE);
+			g.DrawLine(bx1 + 2, stepY, bx2 - 3, stepY, 1);
+			
+			// Alternates between 2 and 3 every 5 frames to make the arrow bob.
+			int wf = 2 + loopCounter_ / 5 % 2;
+			// A cursor row equal to the skill-row count means the target selector below the grid
+			// has focus.
+			if (corpsInfoY_ == corpsInfoSkills_.Length)
+			{
+				apdat_.resCom_.DrawSebAnchor(g, boxX, stepY + 1 - wf, 27, 2, Graphics.CENTER | Graphics.TOP);
+			}
+			else
+			{
+				apdat_.resCom_.DrawSebAnchor(g, boxX, stepY - 1 + wf, 27, 3, Graphics.CENTER | Graphics.TOP);
+			}
+			
+			stepY += 9;
+			
+			g.SetColor(60, 100, 200);
+			g.DrawString(LF("10,,+1"), "弓矢の攻撃対象", bx1 + 10, stepY);
+			
+			
+			int ex = boxEndX - 60;
+			int ew = 50;
+			if (!Jp())
+			{
+				ew += 10;
+			}
+			
+			bool foc = corpsInfoY_ == corpsInfoSkills_.Length;
+			if (foc)
+			{
+				g.SetColor(apdat_.COLOR_COMMAND_BG);
+				g.FillRect(ex - ew / 2 - 1, stepY - 1, ew + 2, 14);
+			}
+			
+			stepX = ex - ew / 2 - 1;
+			g.SetColor(!foc ? Graphics.GetColorOfRGB(30, 30, 30) : apdat_.COLOR_COMMAND_TEXT);
+			if (this.apdat_.save_.ints[48] == 0)
+			{
+				g.DrawString("おまかせ", stepX + ew / 2, stepY, Graphics.CENTER);
+			}
+			else
+			{
+				int side = this.apdat_.save_.ints[48] - 1;
+				g.DrawString(LF("10,+3,+1"), LordData.SOLDIERTYPENAMES[side], stepX, stepY);
+				apdat_.resBattle_.DrawSeb (g, stepX + ew - 14 + (!Jp() ? 3 : 0), stepY + 14, 15, 10 + side * 2);
+			}
+			
+			wf = 2 + loopCounter_ / 5 % 4;
+			const int select_array = 5;
+			// The arrows cycle the setting through 0..4, where 0 means "おまかせ". Example from 0: the
+			// left arrow gives (0-1+5)%5 = 4 and the right gives 1. Both also move the cursor to
+			// the target row.
+			surface.GameView.AddTouch(g, 28, ex - ew / 2 - 6 - wf, stepY + 6, this.apdat_.resCom_.seb[1], Graphics.VCENTER | Graphics.RIGHT, (15 << 16) | ((apdat_.save_.ints[48] - 1 + select_array) % select_array), TouchOption.Create().Margin(50, 5, 20, 20)
+			                .ExtendValues((14 << 16) | BitUtil.Join((sbyte)0, (sbyte)corpsInfoSkills_.Length)));
+			surface.GameView.AddTouch(g, 29, ex + ew / 2 + 2 + wf, stepY + 6, this.apdat_.resCom_.seb[1], Graphics.VCENTER | Graphics.LEFT, (15 << 16) | ((apdat_.save_.ints[48] + 1 + select_array) % select_array), TouchOption.Create().Margin(5, 50, 20, 20)
+			                .ExtendValues((14 << 16) | BitUtil.Join((sbyte)0, (sbyte)corpsInfoSkills_.Length)));
+		}
+	}
+
+	public void ClearScript()
+	{
+		script_.RemoveAllElements();
+	}
+	
+	public void AddCommandWait(int wait)
+	{
+		script_.AddElement(new object[]{new int[]{1, wait}});
+	}
+	
+	public void AddCommandEvent(int evtId)
+	{
+		script_.AddElement(new object[]{new int[]{0, evtId}});
+	}
+	
+	public void AddCommandState(int state)
+	{
+		script_.AddElement(new object[]{new int[]{2, state}});
+	}
+
+	public void AddCommandFadeOut()
+	{
+		script_.AddElement(new object[]{new int[]{3}});
+	}
+	
+	public void AddCommandSpecial(int[] arg)
+	{
+		// A null argument list gives a command holding only the type 4. Script() removes type 4
+		// without acting on it.
+		if (arg == null) {
+			arg = new int[0];
+		}
+		int[] p = new int[arg.Length + 1];
+		p[0] = 4;
+		if (arg.Length > 0) {
+			JSystem.Arraycopy(arg, 0, p, 1, arg.Length);
+		}
+		script_.AddElement(new object[]{p});
+	}
+	
+	public void Script()
+	{
+		// Every non-wait command up to the next unfinished wait runs within a single call. A
+		// command of any other type stays at the head and stops processing.
+		while (this.script_.elementCount > 0)
+		{
+			object[] a = (object[])this.script_.elementData[0];
+			int[] prop = (int[])a[0];
+			int type = prop[0];
+			if (type == 1)// wait
+			{
+				// The ref points at the array element itself, so the countdown persists across
+				// calls. A wait of 1 ends on its first call.
+				ref int frame = ref(prop[1]);
+				frame --;
+				if (frame <= 0)
+				{
+					this.script_.RemoveElementAt(0);
+					continue;
+				}
+			}
+			else if (type == 0)// event
+			{
+				this.apdat_.ExecEvent(prop[1], this.apdat_.save_.strs[0], null);
+				this.script_.RemoveElementAt(0);
+				continue;
+			}
+			else if (type == 2)// change
+			{
+				this.ChangeState(prop[1]);
+				this.script_.RemoveElementAt(0);
+				continue;
+			}
+			else if (type == 3)// fade
+			{
+				fadeType_ = 1;
+				this.script_.RemoveElementAt(0);
+				continue;
+			}
+			else if (type == 4)
+			{
+				this.script_.RemoveElementAt(0);
+				continue;
+			}
+			break;
+		}
+	}
+
+
+
+	public int GetRoadIndex(int pos)
+	{
+		// Positions outside 0..distance_ clamp to the first or last road. A position in a gap
+		// between roads returns -1, which GetRoad turns into null.
+		if (pos <= 0)
+		{
+			return 0;
+		}
+		if (pos >= this.stage_.distance_)
+		{
+			return this.stage_.roadList_.Length - 1;
+		}
+		for (int i = 0; i < this.stage_.roadList_.Length; i ++)
+		{
+			int[] r = this.stage_.roadList_[i];
+			if (r[1] <= pos && pos < r[1] + r[2])
+			{
+				return i;
+			}
+		}
+		return - 1;
+	}
+	
+	public int[] GetRoad(int pos)
+	{
+		int index = GetRoadIndex(pos);
+		if (index == - 1)
+		{
+			return null;
+		}
+		return this.stage_.roadList_[index];
+	}
+
+	public int[] GetFormationPosition(int xi, int yi, int dir)
+	{
+		return GetFormationPosition(xi, yi, dir, stage_.lines_);
+	}
+	
+	public int[] GetFormationPosition(int xi, int yi, int dir, int lines)
+	{
+		return GetFormationPosition(xi, yi, dir, lines, 100);
+	}
+
+    public override int GetTouchValue(int type, int index)
+    {
+        // Only the upper 16 bits select the touch kind. The low bits are ignored in this match.
+        type &= unchecked((int)0xffff0000);
+        switch (type) {
+            case 0xe0000: {
+                return BitUtil.Join((sbyte)this.corpsInfoX_, (sbyte)this.corpsInfoY_);
+            }
+        }
+        return base.GetTouchValue(type, index);
+    }
+
+    public override void SetTouchValue(int type, int value)
+    {
+        type &= unchecked((int)0xffff0000);
+        switch (type) {
+            case 0xe0000: {
+                this.corpsInfoX_ = BitUtil.Split((short)value)[0];
+                this.corpsInfoY_ = BitUtil.Split((short)value)[1];
+            } break;
+            default: {
+                base.SetTouchValue(type, value);
+            } break;
+        }
+    }
+
+    public override bool OnTouchEvent(TouchEvent e)
+    {
+        // Touches on component 18 go to the camera and return false. Every other touch returns
+        // true.
+        if (e.component.id == 18) {
+            OnTouchCamera(e.type, e.component.value, e);
+            return false;
+        }
+        return true;
+    }
+
+	public int[] GetFormationPosition(int xi, int yi, int dir, int lines, int percent)
+	{
+		int[] xzTmp = this.stage_.GetFormationPosition(xi, yi, dir, lines, true, percent);
+		getFormationPosition_tmp[0] = xzTmp[0];
+		getFormationPosition_tmp[1] = xzTmp[1];
+		// getFormationPosition_tmp is shared, so the returned array is overwritten by the next
+		// call. Callers must read both values first.
+		return getFormationPosition_tmp;
+	}
+}
+}
