@@ -8,6 +8,189 @@ namespace form
 {
 	public partial class SubForm : MyFormBase
 	{
+		public const int TYPE_DIALOG = 0;
+		public const int TYPE_CHOICE = 16;
+		public const int TYPE_TRAVELER = 20;
+		public const int TYPE_FACILITY_LIST = 24;
+		public const int TYPE_TAKECHARA = 30;
+		public const int TYPE_SORT_MENU = 33;
+		public const int TYPE_NEWGAME = 35;
+		public const int TYPE_NUM = 36;
+		public const int TYPE_UPKEEP = 70;
+		/// <summary>Touch tag of a dialog button or a menu row.</summary>
+		public const int TOUCH_CURSOR = 5 << 16;
+		public static readonly string[] CHOICE_ITEMS = { "続きから", "最初から", "削除する" };
+
+		/// <summary>Per type: x, y, and the y offset over the game form.</summary>
+		public static readonly int[][] configData_ = MakeConfigData();
+		public static int bkSize;
+
+		public int type_;
+		public int x_;
+		public int y_;
+		public SubForm submenuParent_;
+		/// <summary>-1 none; otherwise the chosen button or row (the new-game dialog sets 1).</summary>
+		public int result_ = -1;
+		public int value1_;
+		public int arg1_;
+		public int[] list1_;
+		public string[] textAry_;
+		public long touchInvalidTime_;
+		private int cursor_;
+		private string message_;
+		private string[] buttons_;
+
+		public SubForm(int type) : this(type, configData_[type][0], configData_[type][1])
+		{
+		}
+
+		public SubForm(int type, int x, int y) : base(5)
+		{
+			type_ = type;
+			x_ = x;
+			y_ = y;
+		}
+
+		private static int[][] MakeConfigData()
+		{
+			int[][] data = JTool.MakeArray<int[][]>(TYPE_NUM, 3);
+			data[TYPE_DIALOG] = new int[] { 20, 100, 0 };
+			data[TYPE_NEWGAME] = new int[] { 10, 50, 0 };
+			return data;
+		}
+
+		/// <summary>A message with an OK button.</summary>
+		public static SubForm MakeDialog(string message)
+		{
+			return MakeDialog(message, "OK", 0);
+		}
+
+		/// <summary>A message with tab-separated buttons, the button `select` chosen first.</summary>
+		public static SubForm MakeDialog(string message, string buttons, int select)
+		{
+			SubForm form = new SubForm(TYPE_DIALOG);
+			form.message_ = message;
+			form.buttons_ = buttons.Split('\t');
+			form.cursor_ = select;
+			return form;
+		}
+
+		public bool IsMenu()
+		{
+			return type_ == TYPE_CHOICE;
+		}
+
+		private int GetItemNum()
+		{
+			return type_ == TYPE_DIALOG ? buttons_.Length : CHOICE_ITEMS.Length;
+		}
+
+		/// <summary>Submenus follow their parent menu.</summary>
+		private void UpdateMenuLayout()
+		{
+			if (submenuParent_ != null)
+			{
+				x_ = submenuParent_.x_ + 20;
+				y_ = submenuParent_.y_ + 20;
+			}
+		}
+
+		public override bool Init()
+		{
+			result_ = -1;
+			return true;
+		}
+
+		private bool Close(int result)
+		{
+			result_ = result;
+			return formMan_.Remove(this);
+		}
+
+		public override bool Update()
+		{
+			if (apdat_.IsPushSoftLabel(2))
+			{
+				return Close(-1);
+			}
+			if (type_ == TYPE_NEWGAME)
+			{
+				// Left and right pick the character taken along.
+				int n = list1_.Length;
+				if (n > 0 && canvas_.CheckKeyRepeat(Canvas.KEY_LEFT))
+				{
+					value1_ = (value1_ - 1 + n) % n;
+				}
+				if (n > 0 && canvas_.CheckKeyRepeat(Canvas.KEY_RIGHT))
+				{
+					value1_ = (value1_ + 1) % n;
+				}
+				return !canvas_.CheckKeyPulse(Canvas.KEY_SELECT) || Close(1);
+			}
+			int num = GetItemNum();
+			if (canvas_.CheckKeyRepeat(Canvas.KEY_UP | Canvas.KEY_LEFT))
+			{
+				cursor_ = (cursor_ - 1 + num) % num;
+			}
+			if (canvas_.CheckKeyRepeat(Canvas.KEY_DOWN | Canvas.KEY_RIGHT))
+			{
+				cursor_ = (cursor_ + 1) % num;
+			}
+			return !canvas_.CheckKeyPulse(Canvas.KEY_SELECT) || Close(cursor_);
+		}
+
+		private void _draw(Graphics g)
+		{
+			g.SetColor(30, 30, 30);
+			if (type_ == TYPE_NEWGAME)
+			{
+				apdat_.DrawBox(g, 0, 0, 220, 150);
+				g.DrawString("里の名前 " + textAry_[0].TrimEnd('\b'), 10, 10);
+				g.DrawString("家名 " + textAry_[1].TrimEnd('\b'), 10, 30);
+				g.DrawString("頭領 " + textAry_[2], 10, 50);
+				if (list1_.Length > 0)
+				{
+					g.DrawString("同行 < " + apdat_.characters_[list1_[value1_]].name_ + " >", 10, 70);
+					GameView.AddTouch(g, GameView.TOUCH_KEY, 0, 64, 60, 20, 16);
+					GameView.AddTouch(g, GameView.TOUCH_KEY, 160, 64, 60, 20, 18);
+				}
+				g.DrawString("決定", 110, 110, Graphics.CENTER);
+				GameView.AddTouch(g, GameView.TOUCH_KEY, 70, 104, 80, 24, 20);
+				return;
+			}
+			string[] items = type_ == TYPE_DIALOG ? buttons_ : CHOICE_ITEMS;
+			int y = 10;
+			if (type_ == TYPE_DIALOG)
+			{
+				apdat_.DrawBox(g, 0, 0, 200, 70);
+				g.DrawString(message_, 100, y, Graphics.CENTER);
+				y += 30;
+			}
+			for (int i = 0; i < items.Length; i++)
+			{
+				int x = type_ == TYPE_DIALOG ? (i + 1) * 200 / (items.Length + 1) : 40;
+				g.DrawString((i == cursor_ ? "> " : string.Empty) + items[i], x, y, Graphics.CENTER);
+				GameView.AddTouch(g, 0, x - 40, y - 6, 80, 20, TOUCH_CURSOR | i);
+				if (type_ != TYPE_DIALOG)
+				{
+					y += 20;
+				}
+			}
+		}
+
+		public override int GetTouchValue(int type, int index)
+		{
+			return (type & unchecked((int)0xffff0000)) == TOUCH_CURSOR ? cursor_ : base.GetTouchValue(type, index);
+		}
+
+		public override void SetTouchValue(int type, int value)
+		{
+			if ((type & unchecked((int)0xffff0000)) == TOUCH_CURSOR)
+			{
+				cursor_ = value;
+			}
+		}
+
 		//------------------------------------
 		public override void Draw(Graphics g)
 		{

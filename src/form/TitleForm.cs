@@ -1,6 +1,5 @@
 namespace form
 {
-	using Assets.Scripts.ixrinia;
 	using Assets.MonkeyScript;
 	using battle;
 	using data;
@@ -924,7 +923,7 @@ namespace form
 							g.SetColor(0, 0, 0);
 							g.DrawString(MyFormBase.LF(",-1"), this.title[index], (float)menuX, (float)(menuY + 1), 34);
 						}
-						GameView.AddTouch(g, 0, menuX - 40, menuY - 13, 80, 26, index);
+						GameView.AddTouch(g, 0, menuX - 40, menuY - 13, 80, 26, 196608 + index);
 					}
 				}
 				if (Config.DEBUG && Config.SHOW_DEBUG && !Config.PTW && !this.formMan_.IsPause())

@@ -1,0 +1,28 @@
+// Replacement for the Java shim java.util.Vector of the company framework.
+namespace java.util
+{
+	public class Vector
+	{
+		private readonly System.Collections.Generic.List<object> list_ = new System.Collections.Generic.List<object>();
+
+		public void AddElement(object o)
+		{
+			list_.Add(o);
+		}
+
+		public int Size()
+		{
+			return list_.Count;
+		}
+
+		public object ElementAt(int index)
+		{
+			return list_[index];
+		}
+
+		public void SetElementAt(object o, int index)
+		{
+			list_[index] = o;
+		}
+	}
+}

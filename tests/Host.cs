@@ -1,0 +1,57 @@
+using System.IO;
+using System.Linq;
+using bririlin.unity.ui;
+using main;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Runs the game as play/ does: a Main, keys for one frame, touches, frames.</summary>
+static class Host
+{
+	public static Main Start(bool keepSave = false)
+	{
+		if (!keepSave)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "game-test-" + System.Guid.NewGuid());
+			System.Environment.SetEnvironmentVariable("GAME_SAVE_DIR", dir);
+		}
+		Main main = new Main();
+		main.Update();
+		if (Text(main).Contains("Language"))
+		{
+			Press(main, Canvas.KEY_SELECT);
+			main.Update();
+		}
+		return main;
+	}
+
+	/// <summary>One frame with the key down, one with it released.</summary>
+	public static void Press(Main main, int key)
+	{
+		main.keys_ = key;
+		main.Update();
+		main.keys_ = 0;
+		main.Update();
+	}
+
+	public static void Wait(Main main, int frames)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			main.Update();
+		}
+	}
+
+	public static void Tap(Main main, int x, int y)
+	{
+		surface.GameView.GetInstance().AddEvent(0, x, y, 0, 0, 0);
+		surface.GameView.GetInstance().AddEvent(5, x, y, 0, 0, 0);
+		main.Update();
+	}
+
+	public static string Text(Main main)
+	{
+		return string.Join("\n", main.lastFrame_.texts_.Select(t => t.text));
+	}
+}
