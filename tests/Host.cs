@@ -55,3 +55,23 @@ static class Host
 		return string.Join("\n", main.lastFrame_.texts_.Select(t => t.text));
 	}
 }
+
+static class Village
+{
+	/// <summary>A new game in slot 1 through the title, ending on the village.</summary>
+	public static Main Start()
+	{
+		Main main = Host.Start();
+		Host.Press(main, bririlin.unity.ui.Canvas.KEY_SELECT);
+		Host.Press(main, bririlin.unity.ui.Canvas.KEY_SELECT);
+		// Take 花子 along.
+		Host.Press(main, bririlin.unity.ui.Canvas.KEY_RIGHT);
+		Host.Press(main, bririlin.unity.ui.Canvas.KEY_SELECT);
+		return main;
+	}
+
+	public static game.Building At(int x, int y)
+	{
+		return AppData.GetInstance().map_.mapchips_[y][x].GetBuilding();
+	}
+}

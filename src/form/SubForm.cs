@@ -9,6 +9,7 @@ namespace form
 	public partial class SubForm : MyFormBase
 	{
 		public const int TYPE_DIALOG = 0;
+		public const int TYPE_MENU = 2;
 		public const int TYPE_CHOICE = 16;
 		public const int TYPE_TRAVELER = 20;
 		public const int TYPE_FACILITY_LIST = 24;
@@ -36,9 +37,10 @@ namespace form
 		public int[] list1_;
 		public string[] textAry_;
 		public long touchInvalidTime_;
+		/// <summary>Buttons of a dialog, rows of a menu.</summary>
+		public string[] items_;
 		private int cursor_;
 		private string message_;
-		private string[] buttons_;
 
 		public SubForm(int type) : this(type, configData_[type][0], configData_[type][1])
 		{
@@ -49,6 +51,10 @@ namespace form
 			type_ = type;
 			x_ = x;
 			y_ = y;
+			if (type == TYPE_CHOICE)
+			{
+				items_ = CHOICE_ITEMS;
+			}
 		}
 
 		private static int[][] MakeConfigData()
@@ -56,6 +62,7 @@ namespace form
 			int[][] data = JTool.MakeArray<int[][]>(TYPE_NUM, 3);
 			data[TYPE_DIALOG] = new int[] { 20, 100, 0 };
 			data[TYPE_NEWGAME] = new int[] { 10, 50, 0 };
+			data[TYPE_FACILITY_LIST] = new int[] { 30, 20, 0 };
 			return data;
 		}
 
@@ -70,19 +77,14 @@ namespace form
 		{
 			SubForm form = new SubForm(TYPE_DIALOG);
 			form.message_ = message;
-			form.buttons_ = buttons.Split('\t');
+			form.items_ = buttons.Split('\t');
 			form.cursor_ = select;
 			return form;
 		}
 
 		public bool IsMenu()
 		{
-			return type_ == TYPE_CHOICE;
-		}
-
-		private int GetItemNum()
-		{
-			return type_ == TYPE_DIALOG ? buttons_.Length : CHOICE_ITEMS.Length;
+			return type_ != TYPE_DIALOG && type_ != TYPE_NEWGAME;
 		}
 
 		/// <summary>Submenus follow their parent menu.</summary>
@@ -127,7 +129,7 @@ namespace form
 				}
 				return !canvas_.CheckKeyPulse(Canvas.KEY_SELECT) || Close(1);
 			}
-			int num = GetItemNum();
+			int num = items_.Length;
 			if (canvas_.CheckKeyRepeat(Canvas.KEY_UP | Canvas.KEY_LEFT))
 			{
 				cursor_ = (cursor_ - 1 + num) % num;
@@ -158,7 +160,6 @@ namespace form
 				GameView.AddTouch(g, GameView.TOUCH_KEY, 70, 104, 80, 24, 20);
 				return;
 			}
-			string[] items = type_ == TYPE_DIALOG ? buttons_ : CHOICE_ITEMS;
 			int y = 10;
 			if (type_ == TYPE_DIALOG)
 			{
@@ -166,10 +167,10 @@ namespace form
 				g.DrawString(message_, 100, y, Graphics.CENTER);
 				y += 30;
 			}
-			for (int i = 0; i < items.Length; i++)
+			for (int i = 0; i < items_.Length; i++)
 			{
-				int x = type_ == TYPE_DIALOG ? (i + 1) * 200 / (items.Length + 1) : 40;
-				g.DrawString((i == cursor_ ? "> " : string.Empty) + items[i], x, y, Graphics.CENTER);
+				int x = type_ == TYPE_DIALOG ? (i + 1) * 200 / (items_.Length + 1) : 40;
+				g.DrawString((i == cursor_ ? "> " : string.Empty) + items_[i], x, y, Graphics.CENTER);
 				GameView.AddTouch(g, 0, x - 40, y - 6, 80, 20, TOUCH_CURSOR | i);
 				if (type_ != TYPE_DIALOG)
 				{

@@ -11,6 +11,7 @@ using bririlin.unity.util;
 using battle;
 using data;
 using form;
+using game;
 
 namespace main
 {
@@ -25,12 +26,27 @@ namespace main
 		public const int SYSSAVE_STRS = 11;
 		public const int RECORD_SYSTEM = 0;
 		public const int ZSORT_LIST_NUM = 1;
+		// Game save: ints and strs
+		public const int SAVEI_SLOT = 0;
+		public const int SAVEI_TAKE = 1;
+		public const int SAVEI_YEAR = 3;
+		public const int SAVEI_MONTH = 4;
+		public const int SAVEI_WEEK = 5;
+		public const int SAVEI_FRAME = 6;
+		public const int SAVEI_MONEY = 7;
+		public const int SAVE_INTS = 64;
+		public const int SAVES_PLACE = 0;
+		public const int SAVES_FAMILY = 1;
+		public const int SAVES_LEADER = 2;
+		public const int EVENT_NUM = 256;
+		public const int START_MONEY = 5000;
+		public const int SMOKE_FRAMES = 20;
 		// Z-sort object fields
 		public const int ZOBJ_KIND = 0;
 		public const int ZOBJ_DEPTH = 2;
 
 		/// <summary>Soft-key label texts.</summary>
-		public static string[] softLabels_ = { string.Empty, "終了", "戻る", string.Empty, string.Empty, "サイト" };
+		public static string[] softLabels_ = { string.Empty, "終了", "戻る", "メニュー", string.Empty, "サイト" };
 		public static bool b_isClickToPurchase;
 		public static string BuyGameorderID;
 		public static XInt m_IsPaySuccess_removeAD;
@@ -43,6 +59,21 @@ namespace main
 		public JsonObject[] characterSource_;
 		public bool[] takeCharas_;
 		public MotionSetData[] motionSetData_;
+		public ChipModel[] chipModels_;
+		public ItemData[] itemData_;
+		public TerritoryData[] territoryData_;
+		private JsonObject mapData_;
+		private JsonArray startBuildings_;
+		public GameMap map_;
+		/// <summary>Villagers by kind (1: those who visit buildings), and all of them.</summary>
+		public ArrayList2[] humans_;
+		public ArrayList2 allHumans_;
+		public FastVector delayEvents_;
+		/// <summary>Firework shells, int[10] each (see GameForm.MoveFireworks).</summary>
+		public FastVector fireworks_;
+		/// <summary>Construction smoke puffs {x, y, h, frame}.</summary>
+		public FastVector effects_ = new FastVector();
+		public ResourceManager[] resChip_ = { new ResourceManager(null, null, null, null, null, null, null) };
 		public SaveData sysSave_;
 		public SaveData save_;
 		public FormBase frmBoot_;
@@ -54,17 +85,21 @@ namespace main
 		public ResourceManager resBody_ = new ResourceManager(null, null, null, null, null, null, null);
 		private readonly System.Collections.Generic.List<int[]>[] zsortObjects_ = new System.Collections.Generic.List<int[]>[ZSORT_LIST_NUM];
 
-		public AppData()
+		private AppData()
 		{
-			instance_ = this;
 			for (int i = 0; i < ZSORT_LIST_NUM; i++)
 			{
 				zsortObjects_[i] = new System.Collections.Generic.List<int[]>();
 			}
 		}
 
+		/// <summary>The one AppData of the process (Building keeps it in a static).</summary>
 		public static AppData GetInstance()
 		{
+			if (instance_ == null)
+			{
+				instance_ = new AppData();
+			}
 			return instance_;
 		}
 
@@ -102,6 +137,26 @@ namespace main
 				characters_[i] = new Character(i);
 				takeCharas_[i] = GetInt(characterSource_[i], "take") == 1;
 			}
+			JsonArray models = (JsonArray)root["chipModels"];
+			chipModels_ = new ChipModel[GetInt((JsonObject)models[models.Count - 1], "id") + 1];
+			foreach (JsonNode model in models)
+			{
+				chipModels_[GetInt((JsonObject)model, "id")] = new ChipModel((JsonObject)model);
+			}
+			JsonArray items = (JsonArray)root["items"];
+			itemData_ = new ItemData[items.Count];
+			for (int i = 0; i < items.Count; i++)
+			{
+				itemData_[i] = new ItemData((JsonObject)items[i]);
+			}
+			JsonArray territories = (JsonArray)root["territories"];
+			territoryData_ = new TerritoryData[territories.Count];
+			for (int i = 0; i < territories.Count; i++)
+			{
+				territoryData_[i] = new TerritoryData((JsonObject)territories[i]);
+			}
+			mapData_ = (JsonObject)root["map"];
+			startBuildings_ = (JsonArray)mapData_["buildings"];
 			JsonArray motionSets = (JsonArray)root["motionSets"];
 			motionSetData_ = new MotionSetData[motionSets.Count];
 			for (int i = 0; i < motionSets.Count; i++)
@@ -142,22 +197,146 @@ namespace main
 		}
 
 		/// <summary>Starts a new game in a slot with the new-game dialog's texts (a trailing \b
-		/// marks a default text) and the take character (-1 none).</summary>
+		/// marks a default text) and the take character (-1 none): the map with its starting
+		/// buildings, the leader living in the first of them and the take character.</summary>
 		public void NewGame(int slot, string place, string family, int takeCharaId, string leader)
 		{
-			save_ = new SaveData(64, 8, new int[0]);
-			save_.strs[0] = place.TrimEnd('\b');
-			save_.strs[1] = family.TrimEnd('\b');
-			save_.strs[2] = leader.TrimEnd('\b');
-			save_.ints[0] = slot;
-			save_.ints[1] = takeCharaId;
+			save_ = new SaveData(SAVE_INTS, 8, new int[] { EVENT_NUM });
+			save_.strs[SAVES_PLACE] = place.TrimEnd('\b');
+			save_.strs[SAVES_FAMILY] = family.TrimEnd('\b');
+			save_.strs[SAVES_LEADER] = leader.TrimEnd('\b');
+			save_.ints[SAVEI_SLOT] = slot;
+			save_.ints[SAVEI_TAKE] = takeCharaId;
+			save_.ints[SAVEI_MONEY] = START_MONEY;
+			StartMap();
+			foreach (JsonNode b in startBuildings_)
+			{
+				map_.Build(GetInt((JsonObject)b, "model"), GetInt((JsonObject)b, "x"), GetInt((JsonObject)b, "y"), true);
+			}
+			// The leader lives in the first building; the take character works in the second.
+			int leaderId = System.Array.FindIndex(characters_, c => c.Check(64));
+			Building house = (Building)map_.buildings_.ElementAt(0);
+			house.human_ = AddHuman(0, leaderId);
+			house.human_.house_ = house;
+			house.human_.ChangeState(5);
+			if (takeCharaId != -1 && takeCharaId != leaderId)
+			{
+				Building shop = (Building)map_.buildings_.ElementAt(1);
+				shop.human_ = AddHuman(0, takeCharaId);
+				shop.human_.workshop_ = shop;
+				shop.human_.ChangeState(2);
+			}
 		}
 
+		private void StartMap()
+		{
+			map_ = new GameMap(mapData_);
+			humans_ = new ArrayList2[] { new ArrayList2(), new ArrayList2() };
+			allHumans_ = new ArrayList2();
+			delayEvents_ = new FastVector();
+			fireworks_ = new FastVector();
+			effects_.RemoveAllElements();
+		}
+
+		private Human AddHuman(int kind, int charaIndex)
+		{
+			Human human = new Human(kind, charaIndex);
+			allHumans_.AddElement(human);
+			humans_[1].AddElement(human);
+			return human;
+		}
+
+		private static int GetRecord(int slot, bool suspend)
+		{
+			return (suspend ? 3 : 1) + slot;
+		}
+
+		/// <summary>Writes the game (save, buildings, villagers, delayed events) to its slot, as
+		/// suspend data or as a save, and its date, name and money to the system save.</summary>
+		public void SaveGame(bool suspend)
+		{
+			ByteArrayOutputStream os = new ByteArrayOutputStream();
+			save_.Serialize(os);
+			StreamUtil.WriteInt(os, map_.buildings_.Size());
+			for (int i = 0; i < map_.buildings_.Size(); i++)
+			{
+				((Building)map_.buildings_.ElementAt(i)).Serialize(os);
+			}
+			StreamUtil.WriteInt(os, allHumans_.elementCount);
+			for (int i = 0; i < allHumans_.elementCount; i++)
+			{
+				Human human = (Human)allHumans_.elementData[i];
+				StreamUtil.WriteInt(os, human.characterIndex_);
+				StreamUtil.WriteInt(os, human.state_);
+				StreamUtil.WriteInt(os, map_.buildings_.IndexOf(human.house_));
+				StreamUtil.WriteInt(os, map_.buildings_.IndexOf(human.workshop_));
+			}
+			StreamUtil.WriteInt(os, delayEvents_.elementCount);
+			for (int i = 0; i < delayEvents_.elementCount; i++)
+			{
+				((DelayEvent)delayEvents_.elementData[i]).Serialize(os);
+			}
+			int slot = save_.ints[SAVEI_SLOT];
+			RecordStore.WriteRecord(0, GetRecord(slot, suspend), os.ToByteArray());
+			sysSave_.ints[(suspend ? 8 : 6) + slot] = save_.ints[SAVEI_YEAR] * 1000000 + save_.ints[SAVEI_MONTH] * 10000 + save_.ints[SAVEI_WEEK];
+			sysSave_.strs[(suspend ? 7 : 3) + slot] = save_.strs[SAVES_PLACE];
+			sysSave_.strs[(suspend ? 9 : 5) + slot] = save_.ints[SAVEI_MONEY].ToString();
+			sysSave_.ints[10] = slot;
+			SaveSystem();
+		}
+
+		/// <summary>Reads a slot back: buildings first, then villagers, then the buildings'
+		/// workers (DeserializeFinal) and the delayed events. Throws when there is no game.</summary>
 		public void LoadGame(int slot, bool suspend)
 		{
-			byte[] data = RecordStore.ReadRecord(0, (suspend ? 3 : 1) + slot);
-			save_ = new SaveData(64, 8, new int[0]);
-			save_.Deserialize(new ByteArrayInputStream(data));
+			ByteArrayInputStream input = new ByteArrayInputStream(RecordStore.ReadRecord(0, GetRecord(slot, suspend)));
+			save_ = new SaveData(SAVE_INTS, 8, new int[] { EVENT_NUM });
+			save_.Deserialize(input);
+			save_.ints[SAVEI_SLOT] = slot;
+			StartMap();
+			map_.loading_ = true;
+			Vector workers = new Vector();
+			int n = StreamUtil.ReadInt(input);
+			for (int i = 0; i < n; i++)
+			{
+				Building building = new Building();
+				building.Deserialize(input, workers);
+				map_.AddBuilding(building);
+			}
+			n = StreamUtil.ReadInt(input);
+			for (int i = 0; i < n; i++)
+			{
+				Human human = AddHuman(0, StreamUtil.ReadInt(input));
+				human.state_ = StreamUtil.ReadInt(input);
+				int house = StreamUtil.ReadInt(input);
+				int workshop = StreamUtil.ReadInt(input);
+				human.house_ = house == -1 ? null : (Building)map_.buildings_.ElementAt(house);
+				human.workshop_ = workshop == -1 ? null : (Building)map_.buildings_.ElementAt(workshop);
+			}
+			for (int i = 0; i < map_.buildings_.Size(); i++)
+			{
+				((Building)map_.buildings_.ElementAt(i)).DeserializeFinal(workers);
+			}
+			n = StreamUtil.ReadInt(input);
+			for (int i = 0; i < n; i++)
+			{
+				DelayEvent e = new DelayEvent();
+				e.Deserialize(input);
+				delayEvents_.AddElement(e);
+			}
+			map_.loading_ = false;
+		}
+
+		/// <summary>Runs a story event. The event scripts are not part of this build, so an event
+		/// only records that it has run.</summary>
+		public void ExecEvent(int id, string s, object arg)
+		{
+			save_.bins[0][id] = 1;
+		}
+
+		public bool CheckAlreadyEvent(int id)
+		{
+			return save_.bins[0][id] == 1;
 		}
 
 		//------------------------------------
@@ -311,6 +490,63 @@ namespace main
 		public void DrawResident(Graphics g, int x, int y, int seb, int frame, int talk)
 		{
 			resBody_.DrawSeb(g, x, y, seb, frame);
+		}
+
+		public void AddEffectConstructSmoke(int x, int y, int h)
+		{
+			effects_.AddElement(new int[] { x, y, h, 0 });
+		}
+
+		/// <summary>A lower bubble id is more important; -1 is no bubble.</summary>
+		public bool CheckFukidashiPriority(int id, int current)
+		{
+			return current == -1 || id <= current;
+		}
+
+		public ChipModel ConvertRotateModel(ChipModel model)
+		{
+			return chipModels_[model.rotate_];
+		}
+
+		/// <summary>Of the footprint of the building at (x, y), the chip with the cheapest route
+		/// node beside it, or null when none is reached.</summary>
+		public MapChip GetLowestMapChip(RouteNode[][] map, int x, int y)
+		{
+			MapChip[][] chips = map_.mapchips_[y][x].building_.mapchips_;
+			MapChip best = null;
+			int bestCost = int.MaxValue;
+			foreach (MapChip[] row in chips)
+			{
+				foreach (MapChip chip in row)
+				{
+					RouteNode node = GetNearNeighborNode(map, chip.xi_, chip.yi_, 0);
+					if (node != null && node.cost_ < bestCost)
+					{
+						best = chip;
+						bestCost = node.cost_;
+					}
+				}
+			}
+			return best;
+		}
+
+		/// <summary>The cheapest route node at (x, y) or beside it (n further rings), or null.</summary>
+		public RouteNode GetNearNeighborNode(RouteNode[][] map, int x, int y, int n)
+		{
+			RouteNode best = null;
+			for (int dy = -1 - n; dy <= 1 + n; dy++)
+			{
+				for (int dx = -1 - n; dx <= 1 + n; dx++)
+				{
+					int px = x + dx;
+					int py = y + dy;
+					if ((dx == 0 || dy == 0) && map_.CheckLot(px, py) && map[py][px] != null && (best == null || map[py][px].cost_ < best.cost_))
+					{
+						best = map[py][px];
+					}
+				}
+			}
+			return best;
 		}
 
 		public void ClearZSortObjects(int list)

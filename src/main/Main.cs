@@ -26,7 +26,7 @@ namespace main
 			canvas_ = new Canvas();
 			formMan_ = new FormManager();
 			view_ = new GameView();
-			apdat_ = new AppData();
+			apdat_ = AppData.GetInstance();
 			apdat_.frmBoot_ = new BootForm();
 			formMan_.ChangeCurrentForm(apdat_.frmBoot_, false);
 		}

@@ -112,6 +112,15 @@ namespace bririlin.unity.ui
 		{
 		}
 
+		/// <summary>Draws what an off-screen Graphics recorded.</summary>
+		public void DrawImage(Graphics image, int x, int y)
+		{
+			foreach (var t in image.texts_)
+			{
+				texts_.Add((t.x + x + originX_, t.y + y + originY_, t.text));
+			}
+		}
+
 		public void SetRenderMode()
 		{
 		}

@@ -34,9 +34,14 @@ namespace bririlin.unity.util
 			elementData[elementCount] = null;
 		}
 
+		public int IndexOf(object o)
+		{
+			return System.Array.IndexOf(elementData, o, 0, elementCount);
+		}
+
 		public bool RemoveElement(object o)
 		{
-			int index = System.Array.IndexOf(elementData, o, 0, elementCount);
+			int index = IndexOf(o);
 			if (index < 0)
 			{
 				return false;
@@ -50,6 +55,10 @@ namespace bririlin.unity.util
 			System.Array.Clear(elementData, 0, elementCount);
 			elementCount = 0;
 		}
+	}
+
+	public class ArrayList2 : FastVector
+	{
 	}
 
 	public static class BitUtil

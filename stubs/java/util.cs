@@ -24,5 +24,25 @@ namespace java.util
 		{
 			list_[index] = o;
 		}
+
+		public object FirstElement()
+		{
+			return list_[0];
+		}
+
+		public int IndexOf(object o)
+		{
+			return list_.IndexOf(o);
+		}
+
+		public bool RemoveElement(object o)
+		{
+			return list_.Remove(o);
+		}
+
+		public void RemoveElementAt(int index)
+		{
+			list_.RemoveAt(index);
+		}
 	}
 }
