@@ -18,7 +18,7 @@ static class Host
 		}
 		Main main = new Main();
 		main.Update();
-		if (Text(main).Contains("Language"))
+		if (bririlin.unity.form.FormManager.GetInstance().GetTopForm() is system.form.LanguageForm)
 		{
 			Press(main, Canvas.KEY_SELECT);
 			main.Update();

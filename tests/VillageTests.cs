@@ -109,3 +109,172 @@ public class VillageTests
 		Assert.Contains("壊せる建物がありません", Host.Text(main));
 	}
 }
+
+public class VillageRuleTests
+{
+	static AppData Apdat => AppData.GetInstance();
+
+	[Fact]
+	public void NeighboursInfluenceAndRoutes()
+	{
+		Main main = Village.Start();
+		GameMap map = Apdat.map_;
+		map.Build(15, 4, 9, true);
+		map.Build(10, 3, 9, true);
+		map.Build(12, 9, 10, true);
+		main.Update();
+		Building house = Village.At(3, 9);
+		Assert.Equal(40, house.additinalValue_);
+		Assert.Equal(9, house.drawFukidashiNo_);
+		int[] effect = (int[])house.GetEffectValueList().ElementAt(0);
+		Assert.Equal(new[] { 4, 9, 40 }, effect);
+		Assert.Equal(1, house.GetAroundChips()[15]);
+		// Only the starting buildings stand on the village's own land (territory state 2).
+		object[][] around = house.GetAroundBuildings();
+		Assert.Equal(5, around.Length);
+		Assert.All(around, a => Assert.Equal(2, ((Building)a[0]).GetTerritoryData().state_));
+		object[][] workshops = house.GetAroundWorkshop();
+		Assert.Single(workshops);
+		Assert.Equal(5, ((java.lang.JInteger)workshops[0][1]).IntValue());
+		Assert.Same(workshops, house.GetAroundWorkshop());
+		map.Build(10, 10, 11, true);
+		Assert.NotSame(workshops, house.GetAroundWorkshop());
+	}
+
+	[Fact]
+	public void InfluenceWeightsByRing()
+	{
+		int[][] expected =
+		{
+			new[] { 4, 3, 2, 2, 3, 4 },
+			new[] { 3, 1, 0, 0, 1, 3 },
+			new[] { 2, 0, 0, 0, 0, 2 },
+		};
+		for (int y = 0; y < 3; y++)
+		{
+			for (int x = 0; x < 6; x++)
+			{
+				Assert.Equal(expected[y][x], Building.GetAttractionEffectPower(x, y, 6, 6));
+			}
+		}
+	}
+
+	[Fact]
+	public void ShopAndProductionRules()
+	{
+		Village.Start();
+		Building shop = Village.At(8, 4);
+		Assert.Equal(30, shop.GetCharge());
+		Assert.Equal("茶屋", shop.GetName());
+		Assert.Equal("その1", shop.name_);
+		shop.AddStock(1, 150);
+		Assert.Equal(99, shop.GetStockTotal());
+		Assert.Equal(0, shop.GetStockSpace());
+		shop.SubStock(1, 90);
+		Assert.Equal(11, shop.GetStockSpace());
+		shop.visitors_[3] = 4;
+		Assert.Equal(4, shop.GetVisitorNum());
+		Assert.Equal(220, shop.GetPurchaseNum(null));
+		Assert.Equal(20, shop.GetUpkeep());
+		Assert.Equal(150, shop.GetDestructCost());
+		Apdat.map_.Build(12, 9, 10, true);
+		Building field = Village.At(9, 10);
+		field.SetProductItem(3);
+		Assert.Equal(3, field.GetProductItem());
+		Assert.Equal(80, field.GetProductTimeMax());
+		Assert.Equal(300, field.GetProductSpeedRatio(50));
+		Assert.Equal(100, shop.GetProductSpeedRatio(50));
+		Assert.Equal(3000, field.GetPurchaseNum(null));
+		Assert.Equal(7, Village.At(4, 4).GetHeal());
+		Assert.Equal(5, field.GetHeal());
+	}
+}
+
+public class SaveTests
+{
+	static readonly int OK = Canvas.KEY_SELECT, UP = Canvas.KEY_UP;
+	static AppData Apdat => AppData.GetInstance();
+
+	static void Save(Main main, int row)
+	{
+		Host.Press(main, Canvas.KEY_SOFT1);
+		for (int i = 0; i < row; i++)
+		{
+			Host.Press(main, Canvas.KEY_DOWN);
+		}
+		Host.Press(main, OK);
+	}
+
+	[Fact]
+	public void SaveQuitAndContinue()
+	{
+		Main main = Village.Start();
+		Apdat.map_.Build(15, 4, 9, false);
+		Host.Wait(main, 160);
+		Apdat.save_.ints[AppData.SAVEI_MONEY] = 4321;
+		Apdat.delayEvents_.AddElement(new DelayEvent(7, 0, 3, -1, -1, "祭", new[] { 1, 2 }));
+		Save(main, 2);
+		Assert.Contains("セーブしました", Host.Text(main));
+		string[] before = Describe();
+		main = Host.Start(true);
+		Host.Press(main, OK);
+		string text = Host.Text(main);
+		Assert.Contains("雪隠れの里", text);
+		Assert.Contains(" 1年 1月2週", text);
+		Assert.Contains("4,321円", text);
+		Host.Press(main, OK);
+		Host.Press(main, OK);
+		Assert.IsType<GameForm>(FormManager.GetInstance().GetTopForm());
+		Assert.Equal(before, Describe());
+		Assert.Same(Village.At(4, 4), ((Human)Apdat.allHumans_.elementData[0]).house_);
+		Assert.Same(Apdat.allHumans_.elementData[1], Village.At(8, 4).human_);
+		DelayEvent e = (DelayEvent)Apdat.delayEvents_.elementData[0];
+		Assert.Equal(("祭", 3), (e.args_, e.wait_));
+		Assert.Equal(new[] { 1, 2 }, e.argi_);
+		Host.Wait(main, 3 * GameForm.FRAMES_PER_WEEK);
+		Assert.Equal(0, Apdat.delayEvents_.elementCount);
+		Assert.True(Apdat.CheckAlreadyEvent(7));
+	}
+
+	static string[] Describe()
+	{
+		GameMap map = Apdat.map_;
+		return Enumerable.Range(0, map.buildings_.Size()).Select(i => (Building)map.buildings_.ElementAt(i))
+			.Select(b => b.model_.id_ + "@" + b.mapchip_.xi_ + "," + b.mapchip_.yi_ + ":" + b.frame_ + "/" + b.buildWait_)
+			.Append(string.Join(",", Apdat.save_.ints.Where((v, i) => i != AppData.SAVEI_FRAME))).Append(string.Join(",", Apdat.save_.strs)).ToArray();
+	}
+
+	[Fact]
+	public void SuspendContinuesAtOnceAndFailuresShowDialogs()
+	{
+		Main main = Village.Start();
+		Save(main, 3);
+		Assert.IsType<TitleForm>(FormManager.GetInstance().GetTopForm());
+		Host.Press(main, OK);
+		Host.Press(main, UP);
+		Host.Press(main, OK);
+		Assert.IsType<GameForm>(FormManager.GetInstance().GetTopForm());
+		main = Host.Start(true);
+		Apdat.sysSave_.ints[6] = 0;
+		Apdat.sysSave_.strs[5] = "0";
+		Host.Press(main, OK);
+		Host.Press(main, OK);
+		Host.Press(main, OK);
+		Assert.Contains("ロードに失敗しました", Host.Text(main));
+	}
+
+	[Fact]
+	public void DeleteEmptiesTheSlot()
+	{
+		Main main = Village.Start();
+		Save(main, 2);
+		main = Host.Start(true);
+		Host.Press(main, OK);
+		Host.Press(main, OK);
+		Host.Press(main, UP);
+		Host.Press(main, OK);
+		Assert.Equal(-1, Apdat.sysSave_.ints[6]);
+		Assert.Empty(RecordStore.ReadRecord(0, 1));
+		Assert.Contains("空きスロット", Host.Text(main));
+	}
+}

@@ -228,8 +228,16 @@ namespace main
 			}
 		}
 
+		/// <summary>A fresh map; the models count their buildings anew.</summary>
 		private void StartMap()
 		{
+			foreach (ChipModel model in chipModels_)
+			{
+				if (model != null)
+				{
+					model.buildCount_ = 0;
+				}
+			}
 			map_ = new GameMap(mapData_);
 			humans_ = new ArrayList2[] { new ArrayList2(), new ArrayList2() };
 			allHumans_ = new ArrayList2();
