@@ -1,4 +1,4 @@
-      using System;using java.lang;using bririlin.unity.geom;using bririlin.unity.surface;using bririlin.unity.ui;using bririlin.unity.util;using data;using battle;using bririlin.unity.graph;using main;namespace form {
+      using System;using java.lang;using bririlin.unity.surface;using bririlin.unity.ui;using bririlin.unity.util;using data;using battle;using bririlin.unity.graph;using main;namespace form {
 public partial class ActionForm : MyFormBase
 {
 
@@ -1151,6 +1151,473 @@ public partial class ActionForm : MyFormBase
 		// getFormationPosition_tmp is shared, so the returned array is overwritten by the next
 		// call. Callers must read both values first.
 		return getFormationPosition_tmp;
+	}
+
+	//---------------------------------------
+	// The battle: constants, state, Init, Update and Draw
+	//---------------------------------------
+	public const int VIEW_W = 480;
+	public const int VIEW_H = 240;
+	public const int VIEW_X = 0;
+	public const int VIEW_Y = 40;
+	public const int BOTTOM_INFO_BAR = 40;
+	public const int BASELINE = 40;
+	public const int CAMERA_SPACE = 60;
+	public const int WARATTACK_TIME_MAX = 720;
+	public const int WARCAVALRY_SPEED = 6;
+	public const int EFFID_POWERUP = 11;
+	public const int EFFID_SKILLICON = 12;
+	public const int EFFID_SKILLNAME = 13;
+	public const int TIMEZONE_MORNING = 360;
+	public const int TIMEZONE_NIGHT = 1080;
+	public const int TURN_NUM = 4;
+	public const int GROUP_FRAMES = 240;
+	public const int TURN_END_FRAMES = 30;
+	public const int SKILL_TYPE_NUM = 6;
+	public const int CORPS_SLOTS = 5;
+	public const int REACH = 30;
+	public const int BOW_REACH = 300;
+	public const int SIGHT = 600;
+	/// <summary>Frames each effect kind lasts (kind 1 by its frames); -1 the whole battle.</summary>
+	private static readonly int[] EFFECT_FRAMES = { 20, 0, 10, 10, 10, -1, 20, 20, 20, 30, 20, 20, 20, 10 };
+	/// <summary>Soft keys per state: corps info and retire; the result has none.</summary>
+	private static readonly int[][] softLabels_ = { new int[] { 6, 4 }, new int[] { 6, 4 }, new int[] { 6, 4 }, new int[] { 0, 0 } };
+	private readonly int[][] POSITIONS = { new int[] { 2 }, new int[] { 1, 3 }, new int[] { 2, 1, 3 }, new int[] { 1, 3, 0, 4 }, new int[] { 2, 1, 3, 0, 4 } };
+	private readonly int[][] POSITIONS2 = { new int[] { 1 }, new int[] { 0, 2 }, new int[] { 1, 0, 2 } };
+
+	/// <summary>0 opening, 1 a turn, 2 between turns, 3 the result.</summary>
+	public int state_;
+	public int frame_;
+	public int mode_;
+	public int loopCounter_;
+	public int fadeType_ = -1;
+	public int fighterId_;
+	public FastVector allFighters_ = new FastVector();
+	public FastVector[] fighters_ = { new FastVector(), new FastVector(), new FastVector() };
+	public FastVector players_ = new FastVector();
+	public FastVector enemies_ = new FastVector();
+	public FastVector pop_ = new FastVector();
+	public FastVector flights_ = new FastVector();
+	public FastVector effects_ = new FastVector();
+	public FastVector script_ = new FastVector();
+	public Fighter[] system_managed_fighters_;
+	public object[] villagers_;
+	public object stageChips_;
+	public object shotAsigarus_;
+	public object shotAsigaruCamera_;
+	public object tacticePowerUpEffect_;
+	public StageData stage_;
+	public LordData[] warLords_;
+	public FastVector[][] warGrid_;
+	public int[][][] bspList_;
+	public int drawCheckCount_;
+	public int camX_;
+	public int camY_;
+	public int scale_ = 100;
+	public int pinchScaleValue_ = 100;
+	public int buildDownX_;
+	public int buildDownY_;
+	public bool buildLock_;
+	public java.util.Vector touchCameraPoint_ = new java.util.Vector();
+	public bool frameSkip_;
+	public int date_;
+	public int startDate_;
+	public int showDate_;
+	public int time_;
+	public int timeMax_ = 1;
+	public bool isMorning_;
+	public int morningRatio_;
+	public int nightRatio_;
+	public int sunsetRatio_;
+	public int warTurn_;
+	public int warWinner_ = -1;
+	public int warMode_;
+	public int warFrontLine_;
+	public int warAttackTime_;
+	public int warAttackCount_;
+	public int currentFighter_;
+	public int currentFighterFrame_;
+	public int[] warDamage_ = new int[2];
+	public int[] warDamageFrame_ = new int[2];
+	/// <summary>Per side and soldier type.</summary>
+	public int[][] soldierHp_ = JTool.MakeArray<int[][]>(2, 4);
+	public int[][] soldierHpBegin_ = JTool.MakeArray<int[][]>(2, 4);
+	public int[][] soldierPower_ = JTool.MakeArray<int[][]>(2, 4);
+	public int[][] soldierPowerMax_ = JTool.MakeArray<int[][]>(2, 4);
+	public int[][] soldierPowerShow_ = JTool.MakeArray<int[][]>(2, 4);
+	public int[][] soldierDamage_ = JTool.MakeArray<int[][]>(2, 4);
+	public int[][] soldierDamageFrame_ = JTool.MakeArray<int[][]>(2, 4);
+	public int damageExplainFrame_;
+	public int[][][] tacticsTable_ = new int[2][][];
+	public int[][][] tacticsList_ = new int[2][][];
+	public int[][][] tacticsIconPosition_ = new int[2][][];
+	public int[][] tacticsCurrent_ = JTool.MakeArray<int[][]>(2, 4);
+	public int[][] tacticsFrame_ = JTool.MakeArray<int[][]>(2, 4);
+	public int[] updateTactics_list = new int[SKILL_TYPE_NUM];
+	public FastVector updateTactics_result = new FastVector();
+	/// <summary>Per soldier type and slot: a player's skill id (-1 none) and its user.</summary>
+	public int[][] corpsInfoSkills_ = JTool.MakeArray<int[][]>(4, CORPS_SLOTS);
+	public int[][] corpsInfoFighters_ = JTool.MakeArray<int[][]>(4, CORPS_SLOTS);
+	/// <summary>Corps info window: 0 closed, 1 opening, 3 open, 2 closing.</summary>
+	public int corpsInfoState_;
+	public int corpsInfoOpenFrame_;
+	public int corpsInfoX_;
+	public int corpsInfoY_;
+	public int[] getFormationPosition_tmp = new int[2];
+	public int[] getGrid_result = new int[2];
+	public int[] getScaleRange_tmp = new int[2];
+
+	public ActionForm() : base(3)
+	{
+	}
+
+	/// <summary>The villagers against the stage's enemies, in formation at 7:20, the camera on
+	/// the middle; an opening script starts the first turn.</summary>
+	public override bool Init()
+	{
+		app_.SetOrientation(1);
+		stage_ = apdat_.stageData_;
+		warLords_ = new LordData[] { new LordData(apdat_.save_.strs[AppData.SAVES_FAMILY] + "軍"), new LordData("敵軍") };
+		for (int i = 0; i < apdat_.allHumans_.elementCount; i++)
+		{
+			AddSide(0, ((game.Human)apdat_.allHumans_.elementData[i]).characterIndex_);
+		}
+		foreach (int chara in stage_.enemies_)
+		{
+			AddSide(1, chara);
+		}
+		system_managed_fighters_ = new Fighter[allFighters_.elementCount];
+		System.Array.Copy(allFighters_.elementData, system_managed_fighters_, system_managed_fighters_.Length);
+		AppData.ArrayInit(corpsInfoSkills_, -1);
+		for (int lord = 0; lord < 2; lord++)
+		{
+			tacticsTable_[lord] = JTool.MakeArray<int[][]>(4, SKILL_TYPE_NUM);
+			tacticsList_[lord] = JTool.MakeArray<int[][]>(4, 0);
+			tacticsIconPosition_[lord] = new int[4][];
+			for (int type = 0; type < 4; type++)
+			{
+				tacticsIconPosition_[lord][type] = new int[] { 80 + type * 70, 4 + lord * 16 };
+			}
+		}
+		for (int i = 0; i < allFighters_.elementCount; i++)
+		{
+			Fighter f = (Fighter)allFighters_.elementData[i];
+			int lord = f.type_ == 0 ? 0 : 1;
+			soldierHpBegin_[lord][f.soldierType_] += f.hp_;
+			int slot = System.Array.IndexOf(corpsInfoSkills_[f.soldierType_], -1);
+			if (lord == 0 && f.GetSkill() != null && slot != -1)
+			{
+				corpsInfoSkills_[f.soldierType_][slot] = f.GetSkill().id_;
+				corpsInfoFighters_[f.soldierType_][slot] = f.GetCharacter().id_;
+			}
+		}
+		for (int lord = 0; lord < 2; lord++)
+		{
+			for (int type = 0; type < 4; type++)
+			{
+				soldierHp_[lord][type] = soldierHpBegin_[lord][type];
+				soldierPowerMax_[lord][type] = (soldierHpBegin_[lord][type] + 9) / 10;
+				soldierPower_[lord][type] = soldierPowerShow_[lord][type] = soldierPowerMax_[lord][type];
+			}
+		}
+		// Each scenery entry {object, x, y, h, stamp} is listed in every 60-pixel column it spans.
+		System.Collections.Generic.List<int[]>[] columns = new System.Collections.Generic.List<int[]>[stage_.distance_ / 60 + 1];
+		for (int i = 0; i < columns.Length; i++)
+		{
+			columns[i] = new System.Collections.Generic.List<int[]>();
+		}
+		foreach (int[] o in stage_.objects_)
+		{
+			int[] entry = { o[0], o[1], o[2], o[3], -1 };
+			int[] rect = apdat_.stageObjectData_[o[0]].brect_;
+			for (int c = AppData.Clamp((o[1] + rect[0]) / 60, 0, columns.Length - 1); c <= AppData.Clamp((o[1] + rect[0] + rect[2]) / 60, 0, columns.Length - 1); c++)
+			{
+				columns[c].Add(entry);
+			}
+		}
+		bspList_ = System.Array.ConvertAll(columns, c => c.ToArray());
+		warGrid_ = new FastVector[stage_.lines_][];
+		ResetFormation();
+		SetWarTime(0);
+		showDate_ = date_;
+		UpdateDayTime();
+		ChangeState(0);
+		camX_ = stage_.distance_ / 2 - VIEW_W / 2;
+		AddCommandWait(30);
+		AddCommandState(1);
+		return true;
+	}
+
+	private void AddSide(int lord, int chara)
+	{
+		Fighter f = new Fighter(lord, chara);
+		f.form_ = this;
+		f.speed_ = f.maxSpeed_ = f.soldierType_ == 1 ? 6 : 4;
+		AddFighter(f);
+		if (lord == 1)
+		{
+			enemies_.AddElement(f);
+		}
+	}
+
+	private void UpdateDayTime()
+	{
+		isMorning_ = CheckMorning();
+		morningRatio_ = isMorning_ && date_ < 12 * 60 ? 255 : 0;
+		sunsetRatio_ = Graph.Easing(0, 255, 180, date_ - 15 * 60, 0);
+		nightRatio_ = isMorning_ ? 0 : 255;
+	}
+
+	/// <summary>One frame: the camera, the script, the corps info window, then the war: turns of
+	/// two action groups, the winner when a side's power is gone or the last turn ends, and the
+	/// result until the player closes it.</summary>
+	public override bool Update()
+	{
+		loopCounter_++;
+		if (touchCameraPoint_.Size() > 0)
+		{
+			// The newest drag delta moves the camera once.
+			int[] delta = (int[])touchCameraPoint_.ElementAt(0);
+			camX_ -= delta[0];
+			delta[0] = delta[1] = 0;
+		}
+		camX_ = AppData.Clamp(camX_, 0, AppData.ClampMin(stage_.distance_ - GetGameWidth(), 0));
+		Script();
+		if (fadeType_ == 1)
+		{
+			return script_.elementCount > 0 || formMan_.Remove(this);
+		}
+		if (UpdateCorpsInfo())
+		{
+			return true;
+		}
+		if (state_ == 3)
+		{
+			if (canvas_.CheckKeyPulse(Canvas.KEY_SELECT))
+			{
+				AddCommandFadeOut();
+				AddCommandWait(10);
+			}
+			return true;
+		}
+		if (apdat_.IsPushSoftLabel(4))
+		{
+			Retire();
+			return true;
+		}
+		frame_++;
+		if (state_ == 1)
+		{
+			War();
+		}
+		else if (state_ == 2 && frame_ == 1 && ++warTurn_ < TURN_NUM)
+		{
+			SetWarTime(warTurn_);
+			UpdateDayTime();
+		}
+		else if (state_ == 2 && warTurn_ >= TURN_NUM)
+		{
+			warWinner_ = AppData.Sum(soldierPower_[0]) >= AppData.Sum(soldierPower_[1]) ? 0 : 1;
+			ChangeState(3);
+		}
+		else if (state_ == 2 && frame_ >= TURN_END_FRAMES)
+		{
+			ChangeState(1);
+		}
+		UpdateWorld();
+		return true;
+	}
+
+	/// <summary>A turn: the player's group acts, then the enemy's; each acting fighter marches
+	/// on the nearest enemy ahead and attacks it within reach.</summary>
+	private void War()
+	{
+		if (warMode_ == 0)
+		{
+			UpdateTactics();
+			SetWarActionGroup(0);
+		}
+		currentFighterFrame_++;
+		FastVector side = currentFighter_ == 0 ? players_ : enemies_;
+		for (int i = side.elementCount - 1; i >= 0; i--)
+		{
+			Fighter f = (Fighter)side.elementData[i];
+			if (f.script_.elementCount == 0 && f.hp_ > 0)
+			{
+				Act(f);
+			}
+		}
+		if (AppData.Sum(soldierPower_[0]) <= 0 || AppData.Sum(soldierPower_[1]) <= 0)
+		{
+			warWinner_ = AppData.Sum(soldierPower_[1]) <= 0 ? 0 : 1;
+			ChangeState(3);
+		}
+		else if (currentFighterFrame_ >= GROUP_FRAMES && !CheckFlight())
+		{
+			if (currentFighter_ == 0)
+			{
+				SetWarActionGroup(1);
+			}
+			else
+			{
+				ChangeState(2);
+			}
+		}
+	}
+
+	private void Act(Fighter f)
+	{
+		int ahead = f.dir_ == 1 ? 1 : -1;
+		Fighter target = GetFrontFighter(f, SIGHT, 0, stage_.lines_ - 1, f.type_ == 0 ? 1 : 0);
+		// Player archers aim at the soldier type the bow-target setting names (0 leaves it to them).
+		int aim = apdat_.save_.ints[48] - 1;
+		for (int i = 0; f.type_ == 0 && f.soldierType_ == 2 && aim >= 0 && i < enemies_.elementCount; i++)
+		{
+			Fighter e = (Fighter)enemies_.elementData[i];
+			if (e.soldierType_ == aim && (e.x_ - f.x_) * ahead > 0 && JMath.Abs((int)(e.x_ - f.x_)) <= BOW_REACH)
+			{
+				target = e;
+			}
+		}
+		if (target == null)
+		{
+			f.AddCommandMove(AppData.Clamp((int)f.x_ + ahead * 40, 0, stage_.distance_), (int)f.z_);
+			return;
+		}
+		if (JMath.Abs((int)(target.x_ - f.x_)) <= (f.soldierType_ == 2 ? BOW_REACH : REACH))
+		{
+			f.actTarget_ = target.id_;
+			f.actType_ = 0;
+			AddCommandAttack(f, false);
+			return;
+		}
+		f.AddCommandMove((int)target.x_ - ahead * REACH / 2, (int)f.z_);
+	}
+
+	/// <summary>Fighters, the fallen, projectiles and effects advance a frame; the grid is
+	/// rebuilt; the shown power follows the power; the damage explanation counts down.</summary>
+	private void UpdateWorld()
+	{
+		for (int y = 0; y < warGrid_.Length; y++)
+		{
+			warGrid_[y] = new FastVector[stage_.distance_ + 1];
+		}
+		for (int i = 0; i < allFighters_.elementCount; i++)
+		{
+			Fighter f = (Fighter)allFighters_.elementData[i];
+			f.gridXi_ = GetGridX((int)f.x_);
+			FastVector[] row = warGrid_[GetGridZ(f.yi_)];
+			if (row[f.gridXi_] == null)
+			{
+				row[f.gridXi_] = new FastVector();
+			}
+			row[f.gridXi_].AddElement(f);
+		}
+		FastVector[] lists = { allFighters_, pop_ };
+		foreach (FastVector list in lists)
+		{
+			for (int i = list.elementCount - 1; i >= 0; i--)
+			{
+				Fighter f = (Fighter)list.elementData[i];
+				f.Update();
+				f.Move();
+			}
+		}
+		for (int i = flights_.elementCount - 1; i >= 0; i--)
+		{
+			if (!((Flight)flights_.elementData[i]).Update())
+			{
+				flights_.RemoveElementAt(i);
+			}
+		}
+		for (int i = effects_.elementCount - 1; i >= 0; i--)
+		{
+			object[] effect = (object[])effects_.elementData[i];
+			int[] info = (int[])effect[0];
+			int frames = info[0] == 1 ? ((int[])effect[1]).Length * info[6] : EFFECT_FRAMES[info[0]];
+			if (++info[4] >= frames && frames >= 0)
+			{
+				effects_.RemoveElementAt(i);
+			}
+		}
+		for (int lord = 0; lord < 2; lord++)
+		{
+			for (int type = 0; type < 4; type++)
+			{
+				soldierPowerShow_[lord][type] += System.Math.Sign(soldierPower_[lord][type] - soldierPowerShow_[lord][type]);
+			}
+		}
+		if (damageExplainFrame_ > 0 && --damageExplainFrame_ == 0)
+		{
+			AddCommandEvent(184);
+		}
+	}
+
+	/// <summary>Opens, closes and works the corps info window; true while it holds the war.</summary>
+	private bool UpdateCorpsInfo()
+	{
+		if (corpsInfoState_ == 0 && (state_ == 3 || !apdat_.IsPushSoftLabel(6)))
+		{
+			return false;
+		}
+		if (corpsInfoState_ != 3)
+		{
+			corpsInfoOpenFrame_ = corpsInfoState_ == 0 ? 0 : corpsInfoOpenFrame_ + 1;
+			corpsInfoState_ = corpsInfoState_ == 0 ? 1 : corpsInfoOpenFrame_ < 3 ? corpsInfoState_ : corpsInfoState_ == 1 ? 3 : 0;
+			return true;
+		}
+		if (apdat_.IsPushSoftLabel(6))
+		{
+			corpsInfoState_ = 2;
+			corpsInfoOpenFrame_ = 0;
+		}
+		int rows = corpsInfoSkills_.Length;
+		if (canvas_.CheckKeyRepeat(Canvas.KEY_UP | Canvas.KEY_DOWN))
+		{
+			corpsInfoY_ = AppData.Clamp(corpsInfoY_ + (canvas_.CheckKeyState(Canvas.KEY_UP) ? -1 : 1), 0, rows);
+		}
+		if (canvas_.CheckKeyRepeat(Canvas.KEY_LEFT | Canvas.KEY_RIGHT))
+		{
+			int step = canvas_.CheckKeyState(Canvas.KEY_LEFT) ? -1 : 1;
+			if (corpsInfoY_ == rows)
+			{
+				apdat_.save_.ints[48] = (apdat_.save_.ints[48] + step + 5) % 5;
+			}
+			else
+			{
+				corpsInfoX_ = AppData.Clamp(corpsInfoX_ + step, 0, CORPS_SLOTS - 1);
+			}
+		}
+		return true;
+	}
+
+	/// <summary>The scene through the z-sorted list, the camera's touch area, each side's power
+	/// by soldier type, the clock, the result and the corps info window.</summary>
+	public override void Draw(Graphics g)
+	{
+		apdat_.ClearZSortObjects(0);
+		MakeZObjects(camX_, camY_, VIEW_X, VIEW_Y, GetGameWidth(), GetGameHeight(), g);
+		apdat_.Zsort(0);
+		apdat_.DrawZSortObjects(g, 0);
+		surface.GameView.AddTouch(g, 18, VIEW_X, VIEW_Y, view_.GetGameWidth() - VIEW_X, view_.GetGameHeight() - VIEW_Y - BOTTOM_INFO_BAR, 0);
+		g.SetColor(0, 0, 0);
+		for (int lord = 0; lord < 2; lord++)
+		{
+			g.DrawString(warLords_[lord].name_, 4, 4 + lord * 16);
+			for (int type = 0; type < 4; type++)
+			{
+				g.DrawString(LordData.SOLDIERTYPENAMES[type] + soldierPowerShow_[lord][type], tacticsIconPosition_[lord][type][0], tacticsIconPosition_[lord][type][1]);
+			}
+		}
+		g.DrawString(date_ / 60 + ":" + (date_ % 60).ToString("00"), VIEW_W - 4, 4, Graphics.RIGHT);
+		if (state_ == 3)
+		{
+			g.DrawString(warWinner_ == 0 ? "勝利" : "敗北", VIEW_W / 2, VIEW_Y + VIEW_H / 2, Graphics.CENTER);
+		}
+		if (corpsInfoState_ != 0)
+		{
+			DrawCorpsInfo(g);
+		}
 	}
 }
 }

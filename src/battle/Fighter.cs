@@ -1,11 +1,13 @@
 using java.lang;
 using bririlin.unity.util;
 using data;
+using form;
 using main;
 
 namespace battle
 {
-	/// <summary>A figure on a stage: a character that runs a script of commands.</summary>
+	/// <summary>A figure on a stage: a character that runs a script of commands. In a battle it
+	/// belongs to a form and its attacks hit through the form's Damage, Heal and Death.</summary>
 	public class Fighter
 	{
 		/// <summary>Script commands, int[] {command, ...}.</summary>
@@ -13,18 +15,33 @@ namespace battle
 		public const int CMD_WAIT = 1;
 		public const int CMD_STATE = 2;
 		public const int CMD_APPEAR = 3;
+		public const int CMD_ATTACK = 4;
+		public const int CMD_REMOVE = 5;
 		/// <summary>States.</summary>
 		public const int STATE_NORMAL = 0;
 		public const int STATE_STANDBY = 2;
+		public const int STATE_DOWN = 3;
 		/// <summary>Draw kind of the body in paintInfo_.</summary>
 		public const int PAINT_BODY = 1;
 		public const int PAINT_MAX = 4;
 		public const int WALK_FRAMES = 4;
+		public const int ATTACK_FRAMES = 8;
+		public const int ATTACK_RECOVER = 4;
+		public const float GRAVITY = 1.5f;
+		/// <summary>Character status: 1 hp, 3 defence, 4 strength.</summary>
+		public const int STATUS_HP = 1;
+		public const int STATUS_DEFENCE = 3;
+		public const int STATUS_STRENGTH = 4;
 
 		public int type_;
+		public int id_;
+		public int soldierType_;
+		public ActionForm form_;
 		public float x_;
 		public float z_;
 		public float h_;
+		public float vx_;
+		public float vh_;
 		public int dir_ = 1;
 		public int flag_;
 		public float speed_ = 2f;
@@ -32,6 +49,22 @@ namespace battle
 		public int state_;
 		public bool hidden_;
 		public int frame_;
+		public int hp_;
+		public int xi_;
+		public int yi_;
+		public int gridXi_;
+		public float battleX_;
+		public float battleZ_;
+		public int actTarget_ = -1;
+		public int actType_ = -1;
+		public bool counterAttack_;
+		public int posture_;
+		public int skillCount_;
+		public Fighter partner_;
+		public bool draw_;
+		public int fukidashiNo_ = -1;
+		public int fukidashiDelay_;
+		public int fukidashiTime_;
 		public FastVector script_ = new FastVector();
 		public int paintNum_;
 		public int[][] paintInfo_ = JTool.MakeArray<int[][]>(PAINT_MAX, 9);
@@ -44,6 +77,8 @@ namespace battle
 		{
 			type_ = type;
 			chara_ = AppData.GetInstance().characters_[charaIndex];
+			soldierType_ = chara_.soldier_;
+			hp_ = chara_.status_[STATUS_HP];
 		}
 
 		public Character GetCharacter()
@@ -51,7 +86,68 @@ namespace battle
 			return chara_;
 		}
 
-		/// <summary>State 2 stands by unseen until an appear command.</summary>
+		public int GetStatus(int i)
+		{
+			return chara_.status_[i];
+		}
+
+		public int GetDurability()
+		{
+			return chara_.status_[STATUS_DEFENCE];
+		}
+
+		public SkillData GetSkill()
+		{
+			return chara_.skill_ == -1 ? null : AppData.GetInstance().skillData_[chara_.skill_];
+		}
+
+		public int GetSkillType()
+		{
+			return chara_.skill_ == -1 ? -1 : GetSkill().type_;
+		}
+
+		/// <summary>The active skill fires one time in four.</summary>
+		public bool UseActiveSkill()
+		{
+			return GetSkill() != null && AppData.Random(4) == 0;
+		}
+
+		public int GetArmsType()
+		{
+			return chara_.arms_;
+		}
+
+		/// <summary>Slot 0 is the weapon.</summary>
+		public ItemData GetEquip(int slot)
+		{
+			return chara_.equip_ == -1 ? null : AppData.GetInstance().itemData_[chara_.equip_];
+		}
+
+		/// <summary>Cavalry rides.</summary>
+		public bool CheckRideOn()
+		{
+			return soldierType_ == 1;
+		}
+
+		public int GetRideAltitude()
+		{
+			return CheckRideOn() ? 10 : 0;
+		}
+
+		/// <summary>Height of the road under the fighter.</summary>
+		public int GetAltitudeHeight()
+		{
+			int[] road = form_ == null ? null : form_.GetRoad((int)x_);
+			return road == null ? 0 : road[0];
+		}
+
+		/// <summary>Index into the motion's attack frames for a posture.</summary>
+		public int ConvertPosture(int motion, int posture)
+		{
+			return AppData.Clamp(posture, 0, AppData.GetInstance().GetMotion(chara_, motion, true).attackFrame_.Length - 1);
+		}
+
+		/// <summary>State 2 stands by unseen until an appear command; 3 is knocked down.</summary>
 		public void ChangeState(int state)
 		{
 			state_ = state;
@@ -77,6 +173,11 @@ namespace battle
 			script_.AddElement(new int[] { CMD_APPEAR });
 		}
 
+		public void AddCommandRemove()
+		{
+			script_.AddElement(new int[] { CMD_REMOVE });
+		}
+
 		/// <summary>Walks to (x, z) at the fighter's own speed.</summary>
 		public void AddCommandMove(int x, int z)
 		{
@@ -94,6 +195,17 @@ namespace battle
 			script_.AddElement(new int[] { CMD_MOVE, x, z, speed * 100, d, e * 100 });
 		}
 
+		public void AddCommandAttack(int motion)
+		{
+			AddCommandAttack(motion, 0);
+		}
+
+		/// <summary>An attack with a motion; a negative start frame waits before the swing.</summary>
+		public void AddCommandAttack(int motion, int frame)
+		{
+			script_.AddElement(new int[] { CMD_ATTACK, motion, frame });
+		}
+
 		public int[] GetFirstScript()
 		{
 			return script_.elementCount > 0 ? (int[])script_.elementData[0] : null;
@@ -106,7 +218,7 @@ namespace battle
 		}
 
 		/// <summary>Runs the script: commands up to the first that takes frames. A move ends in
-		/// Move when the fighter arrives.</summary>
+		/// Move when the fighter arrives; an attack lands on its motion's attack frame.</summary>
 		public bool Update()
 		{
 			frame_++;
@@ -121,7 +233,20 @@ namespace battle
 				{
 					return true;
 				}
+				if (cmd[0] == CMD_ATTACK)
+				{
+					int attackFrame = AppData.GetInstance().GetMotion(chara_, cmd[1], true).attackFrame_[ConvertPosture(cmd[1], posture_)];
+					if (++cmd[2] == attackFrame)
+					{
+						Strike();
+					}
+					if (cmd[2] < attackFrame + ATTACK_RECOVER)
+					{
+						return true;
+					}
+				}
 				wait_ = 0;
+				script_.RemoveElementAt(0);
 				if (cmd[0] == CMD_STATE)
 				{
 					ChangeState(cmd[1]);
@@ -130,14 +255,66 @@ namespace battle
 				{
 					hidden_ = false;
 				}
-				script_.RemoveElementAt(0);
+				else if (cmd[0] == CMD_REMOVE)
+				{
+					form_.RemoveFighter(this);
+				}
 			}
 			return false;
 		}
 
-		/// <summary>Steps a move command towards its target.</summary>
+		/// <summary>The attack lands on the target: archers shoot, healers may heal their side,
+		/// the others hit.</summary>
+		private void Strike()
+		{
+			Fighter target = form_.GetFighter(actTarget_);
+			if (GetSkillType() == 1 && UseActiveSkill())
+			{
+				form_.Heal(this, GetStatus(STATUS_STRENGTH) * 2);
+				form_.AddEffectHeal(id_);
+				form_.AddEffectHealPoint((int)x_, (int)(-z_ - h_), (int)(-z_ + 1) * 100, GetStatus(STATUS_STRENGTH) * 2);
+			}
+			if (target == null || target.hp_ <= 0)
+			{
+				return;
+			}
+			bool critical = AppData.Random(10) == 0;
+			int offense = GetStatus(STATUS_STRENGTH) * (80 + AppData.Random(41)) / 100 * (critical ? 2 : 1);
+			if (soldierType_ == 2)
+			{
+				form_.ShotFlight(this, 0, x_, z_, h_ + 20, dir_, target, offense, critical);
+				return;
+			}
+			Hit(target, offense, critical);
+		}
+
+		/// <summary>Damage to a target: at most its hp; a target left without hp falls.</summary>
+		public void Hit(Fighter target, int offense, bool critical)
+		{
+			int damage = System.Math.Min(offense, target.hp_);
+			target.hp_ -= damage;
+			form_.Damage(target, damage);
+			form_.AddEffectDamagePoint((int)target.x_, (int)(-target.z_ - target.h_), (int)(-target.z_ + 1) * 100, damage, critical);
+			form_.AddEffectDamage((int)target.x_, (int)(-target.z_ - target.h_ - 20), (int)(-target.z_ + 1) * 100, 1);
+			if (target.hp_ <= 0)
+			{
+				form_.Death(target);
+			}
+		}
+
+		/// <summary>Steps a move command towards its target, or a knocked-down fighter's fall.</summary>
 		public void Move()
 		{
+			if (state_ == STATE_DOWN)
+			{
+				if (h_ > 0 || vh_ > 0)
+				{
+					x_ += vx_;
+					h_ = System.Math.Max(h_ + vh_, 0);
+					vh_ -= GRAVITY;
+				}
+				return;
+			}
 			int[] cmd = GetFirstScript();
 			if (cmd == null || cmd[0] != CMD_MOVE)
 			{
@@ -166,7 +343,7 @@ namespace battle
 		public void UpdatePaintInfo(int sx, int sy)
 		{
 			paintX_ = (int)x_ + sx;
-			paintY_ = (int)(z_ - h_) + sy;
+			paintY_ = sy - (int)(z_ + h_) - GetAltitudeHeight() - GetRideAltitude();
 			paintNum_ = 0;
 			if (hidden_)
 			{
@@ -175,7 +352,7 @@ namespace battle
 			int[] p = paintInfo_[paintNum_++];
 			p[0] = PAINT_BODY;
 			p[1] = -1;
-			p[2] = (int)z_;
+			p[2] = (int)(-z_ + 1) * 100;
 			p[3] = chara_.body_;
 			p[4] = GetCommandFrame();
 			p[5] = paintX_;
@@ -183,18 +360,22 @@ namespace battle
 			p[8] = -1;
 		}
 
-		/// <summary>Body frame: the walk cycle while moving, mirrored by direction.</summary>
+		/// <summary>Body frame: down, a swing, the walk cycle while moving, mirrored by direction.</summary>
 		private int GetCommandFrame()
 		{
 			int[] cmd = GetFirstScript();
-			int frame = cmd != null && cmd[0] == CMD_MOVE ? frame_ / 4 % WALK_FRAMES : 0;
-			return dir_ == 1 ? frame : WALK_FRAMES + frame;
+			int frame = state_ == STATE_DOWN ? WALK_FRAMES + 1
+				: cmd == null ? 0
+				: cmd[0] == CMD_ATTACK ? WALK_FRAMES
+				: cmd[0] == CMD_MOVE ? frame_ / 4 % WALK_FRAMES : 0;
+			return dir_ == 1 ? frame : ATTACK_FRAMES + frame;
 		}
 
 		public void Dispose()
 		{
 			script_.RemoveAllElements();
 			chara_ = null;
+			form_ = null;
 		}
 	}
 }

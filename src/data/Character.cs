@@ -14,6 +14,16 @@ namespace data
 		public int talk_;
 		public int body_;
 		public int state_;
+		/// <summary>Battle: soldier type, status (1 hp, 3 defence, 4 strength), skill, weapon
+		/// type and item (-1 none), formation group (-1 none, 0 rear, 1 scout, 2 front) and
+		/// motion set.</summary>
+		public int soldier_;
+		public int[] status_;
+		public int skill_;
+		public int arms_;
+		public int equip_;
+		public int formation_;
+		public int motionSet_;
 
 		public Character(int id)
 		{
@@ -29,6 +39,13 @@ namespace data
 			ratioValue_ = AppData.GetInt(source, "ratio");
 			talk_ = AppData.GetInt(source, "talk");
 			body_ = AppData.GetInt(source, "body");
+			soldier_ = AppData.GetInt(source, "soldier");
+			status_ = AppData.GetInts(source, "status");
+			skill_ = source["skill"] == null ? -1 : AppData.GetInt(source, "skill");
+			arms_ = AppData.GetInt(source, "arms");
+			equip_ = source["equip"] == null ? -1 : AppData.GetInt(source, "equip");
+			formation_ = source["formation"] == null ? -1 : AppData.GetInt(source, "formation");
+			motionSet_ = AppData.GetInt(source, "motionSet");
 		}
 
 		/// <summary>Resets the state a game changes.</summary>

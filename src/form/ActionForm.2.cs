@@ -1,13 +1,8 @@
 using UnityEngine;
 using java.lang;
-using bririlin.awt;
-using util;
 using main;
 using bririlin.unity.util;
 using bririlin.unity.surface;
-using UnityEngine.UI;
-using amf.client;
-using define;
 namespace form
 {
     public partial class ActionForm:MyFormBase

@@ -1,6 +1,5 @@
 namespace form {
     using bririlin.unity.graph;
-    using bririlin.unity.m3d4.util3d;
     using bririlin.unity.math;
     using bririlin.unity.util;
 

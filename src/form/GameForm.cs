@@ -13,7 +13,7 @@ namespace form
 		public const int MAP_Y = 40;
 		public const int FRAMES_PER_WEEK = 150;
 		public const int FIREWORK_BURST = 30;
-		public static readonly string[] MENU_ITEMS = { "建てる", "壊す", "セーブ", "中断" };
+		public static readonly string[] MENU_ITEMS = { "建てる", "壊す", "セーブ", "中断", "合戦" };
 
 		private int cursorX_;
 		private int cursorY_;
@@ -35,6 +35,7 @@ namespace form
 
 		public override bool Resume()
 		{
+			app_.ResetOrientation();
 			SetSoftLabel(3, 2);
 			return true;
 		}
@@ -117,9 +118,11 @@ namespace form
 			case 2:
 				apdat_.SaveGame(false);
 				return Push(SubForm.MakeDialog("セーブしました"));
-			default:
+			case 3:
 				apdat_.SaveGame(true);
 				return formMan_.ChangeCurrentForm(new TitleForm(), false);
+			default:
+				return Push(new ActionForm());
 			}
 		}
 

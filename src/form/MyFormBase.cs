@@ -33,6 +33,17 @@ namespace form
 			return new Font(size.Length > 0 ? int.Parse(size) : DEFAULT_FONT_SIZE);
 		}
 
+		/// <summary>The spec's font, made smaller until the text fits the width.</summary>
+		public static Font LF(string spec, Graphics g, string text, int width)
+		{
+			Font font = LF(spec);
+			while (font.GetSize() > 6 && text.Length * font.GetSize() > width)
+			{
+				font.SetSize(font.GetSize() - 1, true);
+			}
+			return font;
+		}
+
 		/// <summary>Localized text. Only the Japanese texts exist, so every language shows them.</summary>
 		public static string LT(string s)
 		{
@@ -53,6 +64,20 @@ namespace form
 		public static string YEN(long amount)
 		{
 			return amount.ToString("#,0") + "円";
+		}
+
+		/// <summary>Tag 15 is the battle's bow-target setting (save ints[48]).</summary>
+		public override int GetTouchValue(int type, int index)
+		{
+			return (type & unchecked((int)0xffff0000)) == 15 << 16 ? apdat_.save_.ints[48] : base.GetTouchValue(type, index);
+		}
+
+		public override void SetTouchValue(int type, int value)
+		{
+			if ((type & unchecked((int)0xffff0000)) == 15 << 16)
+			{
+				apdat_.save_.ints[48] = value;
+			}
 		}
 
 		public void SetSoftLabel(int menu, int back)

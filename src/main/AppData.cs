@@ -46,7 +46,7 @@ namespace main
 		public const int ZOBJ_DEPTH = 2;
 
 		/// <summary>Soft-key label texts.</summary>
-		public static string[] softLabels_ = { string.Empty, "終了", "戻る", "メニュー", string.Empty, "サイト" };
+		public static string[] softLabels_ = { string.Empty, "終了", "戻る", "メニュー", "撤退", "サイト", "部隊" };
 		public static bool b_isClickToPurchase;
 		public static string BuyGameorderID;
 		public static XInt m_IsPaySuccess_removeAD;
@@ -54,6 +54,10 @@ namespace main
 		private static readonly System.Random random_ = new System.Random();
 
 		public int COLOR_SELECT_TEXT = Graphics.GetColorOfRGB(255, 255, 255);
+		public int COLOR_SELECT_BG = Graphics.GetColorOfRGB(255, 220, 120);
+		public int COLOR_COMMAND_BG = Graphics.GetColorOfRGB(60, 100, 200);
+		public int COLOR_COMMAND_TEXT = Graphics.GetColorOfRGB(255, 255, 255);
+		public int COLOR_RULED_LINE = Graphics.GetColorOfRGB(160, 160, 160);
 
 		public Character[] characters_;
 		public JsonObject[] characterSource_;
@@ -62,6 +66,11 @@ namespace main
 		public ChipModel[] chipModels_;
 		public ItemData[] itemData_;
 		public TerritoryData[] territoryData_;
+		public SkillData[] skillData_;
+		public MotionData[] motionData_;
+		public FlightData[] flightData_;
+		public StageObjectData[] stageObjectData_;
+		public StageData stageData_;
 		private JsonObject mapData_;
 		private JsonArray startBuildings_;
 		public GameMap map_;
@@ -74,6 +83,8 @@ namespace main
 		/// <summary>Construction smoke puffs {x, y, h, frame}.</summary>
 		public FastVector effects_ = new FastVector();
 		public ResourceManager[] resChip_ = { new ResourceManager(null, null, null, null, null, null, null) };
+		public ResourceManager resBattle_ = new ResourceManager(null, null, null, null, null, null, null);
+		public ResourceManager resFlight_ = new ResourceManager(null, null, null, null, null, null, null);
 		public SaveData sysSave_;
 		public SaveData save_;
 		public FormBase frmBoot_;
@@ -114,7 +125,11 @@ namespace main
 
 		public static int[] GetInts(JsonObject o, string key)
 		{
-			JsonArray a = (JsonArray)o[key];
+			return GetInts((JsonArray)o[key]);
+		}
+
+		public static int[] GetInts(JsonArray a)
+		{
 			int[] result = new int[a == null ? 0 : a.Count];
 			for (int i = 0; i < result.Length; i++)
 			{
@@ -123,46 +138,40 @@ namespace main
 			return result;
 		}
 
-		/// <summary>Loads the tables of data/game.json.</summary>
+		private static T[] Table<T>(JsonObject root, string key, System.Func<JsonObject, int, T> make)
+		{
+			JsonArray rows = (JsonArray)root[key];
+			T[] table = new T[rows.Count];
+			for (int i = 0; i < table.Length; i++)
+			{
+				table[i] = make((JsonObject)rows[i], i);
+			}
+			return table;
+		}
+
+		/// <summary>Loads the tables of data/game.json. Chip models are indexed by their id.</summary>
 		public void LoadData()
 		{
 			JsonObject root = (JsonObject)JsonNode.Parse(System.IO.File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "data", "game.json")));
-			JsonArray charas = (JsonArray)root["characters"];
-			characters_ = new Character[charas.Count];
-			characterSource_ = new JsonObject[charas.Count];
-			takeCharas_ = new bool[charas.Count];
-			for (int i = 0; i < charas.Count; i++)
+			characterSource_ = Table(root, "characters", (o, i) => o);
+			characters_ = Table(root, "characters", (o, i) => new Character(i));
+			takeCharas_ = Table(root, "characters", (o, i) => GetInt(o, "take") == 1);
+			ChipModel[] models = Table(root, "chipModels", (o, i) => new ChipModel(o));
+			chipModels_ = new ChipModel[models[models.Length - 1].id_ + 1];
+			foreach (ChipModel model in models)
 			{
-				characterSource_[i] = (JsonObject)charas[i];
-				characters_[i] = new Character(i);
-				takeCharas_[i] = GetInt(characterSource_[i], "take") == 1;
+				chipModels_[model.id_] = model;
 			}
-			JsonArray models = (JsonArray)root["chipModels"];
-			chipModels_ = new ChipModel[GetInt((JsonObject)models[models.Count - 1], "id") + 1];
-			foreach (JsonNode model in models)
-			{
-				chipModels_[GetInt((JsonObject)model, "id")] = new ChipModel((JsonObject)model);
-			}
-			JsonArray items = (JsonArray)root["items"];
-			itemData_ = new ItemData[items.Count];
-			for (int i = 0; i < items.Count; i++)
-			{
-				itemData_[i] = new ItemData((JsonObject)items[i]);
-			}
-			JsonArray territories = (JsonArray)root["territories"];
-			territoryData_ = new TerritoryData[territories.Count];
-			for (int i = 0; i < territories.Count; i++)
-			{
-				territoryData_[i] = new TerritoryData((JsonObject)territories[i]);
-			}
+			itemData_ = Table(root, "items", (o, i) => new ItemData(o));
+			territoryData_ = Table(root, "territories", (o, i) => new TerritoryData(o));
+			skillData_ = Table(root, "skills", (o, i) => new SkillData(i, o));
+			motionData_ = Table(root, "motions", (o, i) => new MotionData(o));
+			flightData_ = Table(root, "flights", (o, i) => new FlightData(o));
+			stageObjectData_ = Table(root, "stageObjects", (o, i) => new StageObjectData(o));
+			motionSetData_ = Table(root, "motionSets", (o, i) => new MotionSetData(o));
+			stageData_ = new StageData((JsonObject)root["stage"]);
 			mapData_ = (JsonObject)root["map"];
 			startBuildings_ = (JsonArray)mapData_["buildings"];
-			JsonArray motionSets = (JsonArray)root["motionSets"];
-			motionSetData_ = new MotionSetData[motionSets.Count];
-			for (int i = 0; i < motionSets.Count; i++)
-			{
-				motionSetData_[i] = new MotionSetData((JsonObject)motionSets[i]);
-			}
 		}
 
 		public static byte[] Serialize(SaveData save)
@@ -340,6 +349,33 @@ namespace main
 		public void ExecEvent(int id, string s, object arg)
 		{
 			save_.bins[0][id] = 1;
+		}
+
+		/// <summary>The motion a character's motion set uses for a motion number; with fallback, a
+		/// number the set lacks takes the set's first motion.</summary>
+		public MotionData GetMotion(Character chara, int motion, bool fallback)
+		{
+			int[] motions = motionSetData_[chara.motionSet_].motions_;
+			for (int i = 0; i < motions.Length; i += 2)
+			{
+				if (motions[i] == motion)
+				{
+					return motionData_[motions[i + 1]];
+				}
+			}
+			return fallback ? motionData_[motions[1]] : null;
+		}
+
+		/// <summary>Sheet of a character's equipment part; every part is drawn on the body sheet.</summary>
+		public int GetEquipSeb(Character chara, int part)
+		{
+			return chara.body_;
+		}
+
+		/// <summary>Body frame of a motion's frame; the sheets keep one frame a motion.</summary>
+		public int GetBodyFrame(Character chara, int motion, int frame, bool b, int dir)
+		{
+			return frame;
 		}
 
 		public bool CheckAlreadyEvent(int id)
@@ -581,11 +617,18 @@ namespace main
 		{
 			foreach (int[] o in zsortObjects_[list])
 			{
-				switch (o[ZOBJ_KIND])
+				// Kind 14 draws a number; the others draw a sprite of a resource (18 and 19 are a
+				// rectangle and a light).
+				int kind = o[ZOBJ_KIND];
+				ResourceManager res = kind == 4 || kind == 0 ? resCom_ : kind == 12 || kind == Fighter.PAINT_BODY ? resBody_
+					: kind == 13 ? resBattle_ : kind == 15 ? resFlight_ : kind == 17 ? resStgObj_ : null;
+				if (kind == 14)
 				{
-				case Fighter.PAINT_BODY:
-					resBody_.DrawSeb(g, o[5], o[6], o[3], o[4]);
-					break;
+					g.DrawString(o[4].ToString(), o[5], o[6], Graphics.CENTER);
+				}
+				else if (res != null)
+				{
+					res.DrawSeb(g, o[5], o[6], o[3], o[4]);
 				}
 			}
 		}

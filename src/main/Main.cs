@@ -78,6 +78,11 @@ namespace main
 			return orientation_;
 		}
 
+		public override void SetOrientation(int orientation)
+		{
+			orientation_ = orientation;
+		}
+
 		public override void ResetOrientation()
 		{
 			orientation_ = 0;

@@ -10,6 +10,7 @@ namespace surface
 	/// while drawing. Touches the host queues are handed to the top form on the next frame.</summary>
 	public class GameView
 	{
+		/// <summary>Portrait 240 x 320; landscape is 480 wide.</summary>
 		public const int GAME_WIDTH = 240;
 		public const int GAME_HEIGHT = 320;
 		/// <summary>Touch kind that presses the key 1 << value.</summary>
@@ -32,7 +33,7 @@ namespace surface
 
 		public int GetGameWidth()
 		{
-			return GAME_WIDTH;
+			return IApplication.GetCurrentApp().GetOrientation() % 2 == 0 ? GAME_WIDTH : GAME_WIDTH * 2;
 		}
 
 		public int GetGameHeight()

@@ -108,6 +108,16 @@ namespace bririlin.unity.ui
 			DrawString(s, x, y, anchor);
 		}
 
+		/// <summary>Text that may run over several lines.</summary>
+		public void DrawString2(Font f, string s, int x, int y, int anchor)
+		{
+			DrawString(s, x, y, anchor);
+		}
+
+		public void DrawLine(int x1, int y1, int x2, int y2, int width)
+		{
+		}
+
 		public void FillRect(float x, float y, float w, float h)
 		{
 		}
@@ -126,6 +136,10 @@ namespace bririlin.unity.ui
 		}
 
 		public void SetRenderMode(int mode, int alpha)
+		{
+		}
+
+		public void SetRenderMode(int mode, int a, int b)
 		{
 		}
 
@@ -165,6 +179,8 @@ namespace bririlin.unity.ui
 		public abstract int GetWidth();
 		public abstract int GetHeight();
 		public abstract int GetOrientation();
+		/// <summary>0 portrait; 1 turns the screen to landscape.</summary>
+		public abstract void SetOrientation(int orientation);
 		public abstract void ResetOrientation();
 		public abstract string GetPackageName();
 	}

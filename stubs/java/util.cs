@@ -25,6 +25,21 @@ namespace java.util
 			list_[index] = o;
 		}
 
+		public object LastElement()
+		{
+			return list_[list_.Count - 1];
+		}
+
+		public void InsertElementAt(object o, int index)
+		{
+			list_.Insert(index, o);
+		}
+
+		public void RemoveAllElements()
+		{
+			list_.Clear();
+		}
+
 		public object FirstElement()
 		{
 			return list_[0];
