@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
-using System.Security.Cryptography;
 using UnityEngine;
-using UnityEngine.UI;
 using sg;
 using Cryptography;
 

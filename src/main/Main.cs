@@ -39,6 +39,8 @@ namespace main
 		/// <summary>One frame: touches, the keys held, the top form's Update, then Draw.</summary>
 		public void Update()
 		{
+			UnityEngine.Time.time += UnityEngine.Time.deltaTime;
+			Globals.Instance.MGSNetManager?.FixedUpdate();
 			view_.Dispatch(formMan_.GetTopForm());
 			canvas_.UpdateKey(keys_);
 			formMan_.Update();

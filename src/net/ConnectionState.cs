@@ -1,0 +1,6 @@
+public enum ConnectionState
+{
+	NotConnect,
+	Connected,
+	ConnectFailed
+}
