@@ -1,5 +1,6 @@
-// Does the engine's part: creates main.Main, feeds it typed commands one a line, runs its
-// frames and prints the text each command's last frame drew ("x,y text", top to bottom).
+// Does the engine's part: starts the server stand-in on this machine, creates main.Main, feeds
+// it typed commands one a line, runs its frames and prints the text each command's last frame
+// drew ("x,y text", top to bottom).
 using System;
 using System.Linq;
 using bririlin.unity.ui;
@@ -72,6 +73,7 @@ static class Program
 
 	static void Main()
 	{
+		new GameServer(GameDefines.GAME_SERVER_PORT).Start();
 		main_ = new main.Main();
 		Frames(0, 1);
 		Print();
