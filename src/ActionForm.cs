@@ -1360,7 +1360,7 @@ public partial class ActionForm : MyFormBase
 		}
 	}
 
-	private void UpdateDayTime()
+	internal void UpdateDayTime()
 	{
 		isMorning_ = CheckMorning();
 		morningRatio_ = isMorning_ && date_ < 12 * 60 ? 255 : 0;
@@ -1383,6 +1383,11 @@ public partial class ActionForm : MyFormBase
 		}
 		camX_ = AppData.Clamp(camX_, 0, AppData.ClampMin(stage_.distance_ - GetGameWidth(), 0));
 		Script();
+		// The damage explanation (event 184) follows the enemy's last loss, on the result too.
+		if (damageExplainFrame_ > 0 && --damageExplainFrame_ == 0)
+		{
+			AddCommandEvent(184);
+		}
 		if (fadeType_ == 1)
 		{
 			return script_.elementCount > 0 || formMan_.Remove(this);
@@ -1402,10 +1407,13 @@ public partial class ActionForm : MyFormBase
 		}
 		if (apdat_.IsPushSoftLabel(4))
 		{
+			// The opening script must not start a turn after the retreat.
+			ClearScript();
 			Retire();
 			return true;
 		}
 		frame_++;
+		UpdateGrid();
 		if (state_ == 1)
 		{
 			War();
@@ -1494,9 +1502,8 @@ public partial class ActionForm : MyFormBase
 		f.AddCommandMove((int)target.x_ - ahead * REACH / 2, (int)f.z_);
 	}
 
-	/// <summary>Fighters, the fallen, projectiles and effects advance a frame; the grid is
-	/// rebuilt; the shown power follows the power; the damage explanation counts down.</summary>
-	private void UpdateWorld()
+	/// <summary>Puts every fighter into the grid cell of its line and x.</summary>
+	private void UpdateGrid()
 	{
 		for (int y = 0; y < warGrid_.Length; y++)
 		{
@@ -1513,6 +1520,12 @@ public partial class ActionForm : MyFormBase
 			}
 			row[f.gridXi_].AddElement(f);
 		}
+	}
+
+	/// <summary>Fighters, the fallen, projectiles and effects advance a frame; the shown power
+	/// follows the power.</summary>
+	private void UpdateWorld()
+	{
 		FastVector[] lists = { allFighters_, pop_ };
 		foreach (FastVector list in lists)
 		{
@@ -1546,10 +1559,6 @@ public partial class ActionForm : MyFormBase
 			{
 				soldierPowerShow_[lord][type] += System.Math.Sign(soldierPower_[lord][type] - soldierPowerShow_[lord][type]);
 			}
-		}
-		if (damageExplainFrame_ > 0 && --damageExplainFrame_ == 0)
-		{
-			AddCommandEvent(184);
 		}
 	}
 

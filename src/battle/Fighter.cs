@@ -279,7 +279,8 @@ namespace battle
 				return;
 			}
 			bool critical = AppData.Random(10) == 0;
-			int offense = GetStatus(STATUS_STRENGTH) * (80 + AppData.Random(41)) / 100 * (critical ? 2 : 1);
+			// A third of the strength, 80 to 120 percent of it.
+			int offense = GetStatus(STATUS_STRENGTH) * (80 + AppData.Random(41)) / 300 * (critical ? 2 : 1);
 			if (soldierType_ == 2)
 			{
 				form_.ShotFlight(this, 0, x_, z_, h_ + 20, dir_, target, offense, critical);

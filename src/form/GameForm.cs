@@ -232,6 +232,11 @@ namespace form
 
 		public override void Draw(Graphics g)
 		{
+			// A battle covers the whole screen.
+			if (formMan_.GetTopForm() is ActionForm)
+			{
+				return;
+			}
 			GameMap map = apdat_.map_;
 			if (offscreen_ == null)
 			{

@@ -94,7 +94,7 @@ namespace main
 		public ResourceManager resCom_ = new ResourceManager(null, null, null, null, null, null, null);
 		public ResourceManager resStgObj_ = new ResourceManager(null, null, null, null, null, null, null);
 		public ResourceManager resBody_ = new ResourceManager(null, null, null, null, null, null, null);
-		private readonly System.Collections.Generic.List<int[]>[] zsortObjects_ = new System.Collections.Generic.List<int[]>[ZSORT_LIST_NUM];
+		public readonly System.Collections.Generic.List<int[]>[] zsortObjects_ = new System.Collections.Generic.List<int[]>[ZSORT_LIST_NUM];
 
 		private AppData()
 		{
