@@ -1609,6 +1609,8 @@ public partial class ActionForm : MyFormBase
 		apdat_.Zsort(0);
 		apdat_.DrawZSortObjects(g, 0);
 		surface.GameView.AddTouch(g, 18, VIEW_X, VIEW_Y, view_.GetGameWidth() - VIEW_X, view_.GetGameHeight() - VIEW_Y - BOTTOM_INFO_BAR, 0);
+		// A tap on the power bar presses soft key 1 (the corps info).
+		surface.GameView.AddTouch(g, surface.GameView.TOUCH_KEY, 0, 0, VIEW_W, VIEW_Y, 21);
 		g.SetColor(0, 0, 0);
 		for (int lord = 0; lord < 2; lord++)
 		{

@@ -167,8 +167,8 @@ public class BattleTests
 	public void CorpsInfoCursorAndBowTarget()
 	{
 		ActionForm battle = Open(out Main main);
-		Host.Press(main, Canvas.KEY_SOFT1);
-		Host.Wait(main, 3);
+		Host.Tap(main, 100, 10);
+		Host.Wait(main, 4);
 		Assert.Equal(3, battle.corpsInfoState_);
 		string text = Host.Text(main);
 		Assert.Contains("突撃", text);

@@ -165,6 +165,11 @@ public class TitleTests
 		main.Update();
 		Assert.Equal(2, dialog.result_);
 		Assert.IsType<TitleForm>(Top());
+		Graphics g = new Graphics();
+		SubForm.PushFontSize(g, 9, 0);
+		Assert.Equal(9, g.GetFont(null).GetSize());
+		SubForm.BackFontSize(g);
+		Assert.Equal(12, g.GetFont(null).GetSize());
 		SubForm choice = new SubForm(16, 136, 105);
 		FormManager.GetInstance().Push(choice);
 		Host.Press(main, UP);
