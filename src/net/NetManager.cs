@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
+using Assets.MonkeyScript;
 using Cryptography;
 using sg;
 
@@ -170,12 +171,23 @@ public class NetManager
 		case NetSender.ENTER_GAME_SERVER:
 			gs.StartCrypt();
 			GameDefines.loginFinish = true;
+			MonkeyGameLog.SetofflineDiscountPrice(((GS2C_Enter_Game_Res)pak.Decode<GS2C_Enter_Game_Res>().m_object).goodsPrices[GameDefines.GoodsId]);
 			break;
 		case NetSender.RECONNECT:
 			gs.StartCrypt();
 			break;
 		case NetSender.HEART_BEAT:
 			gs.ReceiveHeartBeat();
+			break;
+		case NetSender.PAY_ADD_ORDER:
+			Globals.Instance.MCYReceiver.ReceivePayAddOrder(pak.Decode<GS2C_Pay_Add_Order_Res>());
+			break;
+		case NetSender.PAY_IS_BUY:
+			// Stage 4 asks every frame until an answer moves it on; later answers find it moved.
+			if (((GS2C_Pay_Is_Buy_Res)pak.Decode<GS2C_Pay_Is_Buy_Res>().m_object).isBuy && ThirdPartyPlatform.iBuyGameNextPlayer == 4)
+			{
+				ThirdPartyPlatform.iBuyGameNextPlayer = 5;
+			}
 			break;
 		}
 	}

@@ -2,7 +2,8 @@
 public class NetSender : Singleton<NetSender>
 {
 	public const int CHECK_VERSION = 1, VERIFY_SESSION = 2, LOGIN_CHALLENGE = 3, LOGIN_PROOF = 4,
-		CONFIRM_SERVER = 5, ENTER_GAME_SERVER = 6, HEART_BEAT = 7, RECONNECT = 8;
+		CONFIRM_SERVER = 5, ENTER_GAME_SERVER = 6, HEART_BEAT = 7, RECONNECT = 8,
+		PAY_ADD_ORDER = 9, PAY_IS_BUY = 10;
 
 	private static void Send(int opcode, object message)
 	{
@@ -51,9 +52,11 @@ public class NetSender : Singleton<NetSender>
 
 	public void RequestPayAddOrder(string productId, string payChannelId, string channelId)
 	{
+		Send(PAY_ADD_ORDER, new { productId, payChannelId, channelId });
 	}
 
 	public void SendGetPayIsBuy()
 	{
+		Send(PAY_IS_BUY, new { });
 	}
 }

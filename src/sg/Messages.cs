@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-// The login server's answers, with the fields the client reads.
+// The login and game server's answers, with the fields the client reads.
 namespace sg
 {
 	public class LS2C_Channel_And_Version_Res
@@ -50,5 +50,23 @@ namespace sg
 	public class LS2C_Confirm_Server_Res
 	{
 		public int errorCode;
+	}
+
+	/// <summary>Entering the game server: the price of each good, by goods id.</summary>
+	public class GS2C_Enter_Game_Res
+	{
+		public Dictionary<string, string> goodsPrices = new Dictionary<string, string>();
+	}
+
+	/// <summary>An order: its id and the billing outcome.</summary>
+	public class GS2C_Pay_Add_Order_Res
+	{
+		public string orderId;
+		public bool paid;
+	}
+
+	public class GS2C_Pay_Is_Buy_Res
+	{
+		public bool isBuy;
 	}
 }

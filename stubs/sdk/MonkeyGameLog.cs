@@ -1,4 +1,5 @@
-// Stand-in for the publisher's log and pricing bridge.
+// Stand-in for the publisher's log and pricing bridge: the login client sets the price from the
+// server stand-in's catalog once sign-in finishes.
 namespace Assets.MonkeyScript
 {
 	public static class MonkeyGameLog

@@ -1,6 +1,7 @@
 // Stand-in for the login, game and billing server: listens on 127.0.0.1 at the given port and
 // answers the client's requests, does the server side of SRP-6 (Cryptography) and, once the
-// client has entered the game server, reads and writes encrypted headers. Billing is not answered.
+// client has entered the game server, reads and writes encrypted headers. Billing answers unpaid:
+// an order gets an id and its payment is refused.
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -17,6 +18,10 @@ public class GameServer
 	private const string SAND_HASH_KEY = "SAND_HASH_KEY_PLACEHOLDER";
 	private const string VERSION = "100";
 	private const string UPGRADE_URL = "http://127.0.0.1/download";
+	/// <summary>Prices by goods id.</summary>
+	private static readonly Dictionary<string, string> CATALOG = new Dictionary<string, string> { { "remove_ads", "6.00" } };
+	/// <summary>Billing takes payments; set by tests only.</summary>
+	public static bool paid_;
 
 	private readonly int port_;
 	private TcpListener listener_;
@@ -25,6 +30,7 @@ public class GameServer
 	public readonly List<int> received_ = new List<int>();
 	/// <summary>Session keys by player id; they outlive Stop, as a database would.</summary>
 	public readonly Dictionary<long, byte[]> sessions_ = new Dictionary<long, byte[]>();
+	private int orders_;
 
 	public GameServer(int port)
 	{
@@ -133,6 +139,13 @@ public class GameServer
 				case NetSender.ENTER_GAME_SERVER:
 				case NetSender.RECONNECT:
 					player = m.GetProperty("playerId").GetInt64();
+					answer = new GS2C_Enter_Game_Res { goodsPrices = CATALOG };
+					break;
+				case NetSender.PAY_ADD_ORDER:
+					answer = new GS2C_Pay_Add_Order_Res { orderId = "order" + Interlocked.Increment(ref orders_), paid = paid_ };
+					break;
+				case NetSender.PAY_IS_BUY:
+					answer = new GS2C_Pay_Is_Buy_Res { isBuy = paid_ };
 					break;
 				}
 				byte[] frame = Packet.Frame(pak.opcode_, answer);
