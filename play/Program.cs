@@ -3,6 +3,7 @@
 // drew ("x,y text", top to bottom).
 using System;
 using System.Linq;
+using System.Threading;
 using bririlin.unity.ui;
 using surface;
 
@@ -19,6 +20,8 @@ static class Program
 		{
 			main_.keys_ = keys;
 			main_.Update();
+			// Frames 5 ms apart, so that the server stand-in's answers arrive in a few.
+			Thread.Sleep(5);
 		}
 		main_.keys_ = 0;
 	}
@@ -62,6 +65,10 @@ static class Program
 			break;
 		case "answer":
 			Dialog.Answer(int.Parse(a[1]));
+			break;
+		case "removeads":
+			AdBanner.ClickRemoveAds();
+			Frames(0, 1);
 			break;
 		default:
 			// Pressed for one frame, then released.
@@ -107,7 +114,6 @@ static class Program
 	}
 
 	static string browser_;
-	static string dialog_;
 
 	static void Print()
 	{
@@ -121,10 +127,10 @@ static class Program
 			browser_ = Canvas.browserUrl_;
 			Console.WriteLine("browser " + browser_);
 		}
-		if (Dialog.shown_ != dialog_)
+		if (Dialog.shown_ != null)
 		{
-			dialog_ = Dialog.shown_;
-			Console.WriteLine("dialog " + dialog_);
+			Console.WriteLine("dialog " + Dialog.shown_);
+			Dialog.shown_ = null;
 		}
 	}
 }

@@ -7,7 +7,8 @@ public static class GameDefines
 	public static bool ADMOB_ENABLE = true;
 	public static string GoodsId = "remove_ads";
 	public static string URL_SITE = "https://www.example.com/";
-	public static bool B_NeedCallSDKQuit = false;
+	/// <summary>Quit through the SDK: GAME_SDK_QUIT=1.</summary>
+	public static bool B_NeedCallSDKQuit = Environment.GetEnvironmentVariable("GAME_SDK_QUIT") == "1";
 	public static bool NoLanguageFrom = false;
 	public static bool loginFinish = false;
 	public static bool sdkHasTellUseMScript = false;

@@ -189,6 +189,7 @@ namespace main
 			if (data != null)
 			{
 				sysSave_.Deserialize(new ByteArrayInputStream(data));
+				GameDefines.ADMOB_ENABLE = sysSave_.ints[SYSSAVEI_CLOSEAD] == 0;
 				return;
 			}
 			sysSave_.ints[3] = 3;

@@ -44,6 +44,7 @@ namespace main
 			view_.Dispatch(formMan_.GetTopForm());
 			canvas_.UpdateKey(keys_);
 			formMan_.Update();
+			TalkingDataGA.Update();
 			view_.ClearTouchComponent();
 			Graphics g = new Graphics();
 			formMan_.Draw(g);

@@ -312,7 +312,7 @@ namespace bririlin.unity.ui
 	public class Dialog
 	{
 		private static readonly Queue<int> answers_ = new Queue<int>();
-		/// <summary>The last dialog shown: title, text and buttons.</summary>
+		/// <summary>The last dialog shown (title, text and buttons) while it waits; null once answered.</summary>
 		public static string shown_;
 		private readonly int type_;
 		private readonly string title_;
@@ -329,6 +329,11 @@ namespace bririlin.unity.ui
 		public static void Answer(int n)
 		{
 			answers_.Enqueue(n);
+		}
+
+		public static bool HasAnswer()
+		{
+			return answers_.Count > 0;
 		}
 
 		public void SetText(string text)
@@ -348,6 +353,7 @@ namespace bririlin.unity.ui
 			{
 				return 0;
 			}
+			shown_ = null;
 			int n = answers_.Dequeue();
 			// Type 3 asks yes/no; the others have OK and cancel.
 			return type_ == 3 ? (n == 1 ? 4 : 8) : (n == 1 ? 1 : 2);
