@@ -1,5 +1,9 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using bririlin.unity.ui;
 using main;
 using Xunit;
@@ -41,6 +45,28 @@ static class Host
 		{
 			main.Update();
 		}
+	}
+
+	/// <summary>n frames a millisecond apart, so that answers arrive; ends early once done holds.</summary>
+	public static void Frames(Main main, int n, Func<bool> done = null)
+	{
+		for (int i = 0; i < n && (done == null || !done()); i++)
+		{
+			main.Update();
+			Thread.Sleep(1);
+		}
+	}
+
+	/// <summary>The server stand-in on a free port, the one the game then uses.</summary>
+	public static GameServer Server()
+	{
+		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		GameDefines.GAME_SERVER_PORT = ((IPEndPoint)free.LocalEndpoint).Port;
+		free.Stop();
+		GameServer server = new GameServer(GameDefines.GAME_SERVER_PORT);
+		server.Start();
+		return server;
 	}
 
 	public static void Tap(Main main, int x, int y)

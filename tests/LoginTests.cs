@@ -17,12 +17,7 @@ public class LoginTests : IDisposable
 	/// runs frames until the client has entered the game server.</summary>
 	GSNetManager Login()
 	{
-		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-		free.Start();
-		GameDefines.GAME_SERVER_PORT = ((IPEndPoint)free.LocalEndpoint).Port;
-		free.Stop();
-		server_ = new GameServer(GameDefines.GAME_SERVER_PORT);
-		server_.Start();
+		server_ = Host.Server();
 		main_ = Host.Start();
 		UnityEngine.Time.time = 0;
 		GameDefines.loginFinish = false;
@@ -33,14 +28,9 @@ public class LoginTests : IDisposable
 		return Globals.Instance.MGSNetManager;
 	}
 
-	/// <summary>n frames a millisecond apart, so that answers arrive; ends early once done holds.</summary>
 	void Frames(int n, Func<bool> done = null)
 	{
-		for (int i = 0; i < n && (done == null || !done()); i++)
-		{
-			main_.Update();
-			Thread.Sleep(1);
-		}
+		Host.Frames(main_, n, done);
 	}
 
 	int Count(int opcode)
