@@ -17,8 +17,7 @@ namespace battle
 		public const int CMD_APPEAR = 3;
 		public const int CMD_ATTACK = 4;
 		public const int CMD_REMOVE = 5;
-		/// <summary>States.</summary>
-		public const int STATE_NORMAL = 0;
+		/// <summary>States: 0 normal, 2 standby, 3 down.</summary>
 		public const int STATE_STANDBY = 2;
 		public const int STATE_DOWN = 3;
 		/// <summary>Draw kind of the body in paintInfo_.</summary>

@@ -61,7 +61,7 @@ namespace form
 			}
 			if (apdat_.IsPushSoftLabel(3))
 			{
-				dialog_ = new SubForm(2, 10, 40);
+				dialog_ = new SubForm(SubForm.TYPE_MENU, 10, 40);
 				dialog_.items_ = MENU_ITEMS;
 				return Push(dialog_);
 			}
