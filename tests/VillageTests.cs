@@ -64,6 +64,9 @@ public class VillageTests
 		Assert.Equal(17, SoundPlayer.GetInstance().playing_[1]);
 		Host.Wait(main, 2);
 		Assert.Contains("(7,6) 井戸 吹き出し0", Host.Text(main));
+		Host.Wait(main, 20);
+		Assert.Equal(-1, well.drawFukidashiNo_);
+		Assert.DoesNotContain(well, Apdat.map_.updateBuildings_.elementData);
 		Building sign = Village.At(6, 6);
 		int frame = sign.frame_;
 		Host.Wait(main, 4);

@@ -166,6 +166,12 @@ namespace form
 				{
 					building.Update();
 				}
+				// The drawn bubble lasts its time.
+				if (building.drawFukidashiNo_ != -1 && ++building.drawFukidashiTime_ >= building.drawFukidashiTimeMax_)
+				{
+					building.drawFukidashiNo_ = -1;
+					map.UpdateBuildingList(building);
+				}
 			}
 			while (map.invalidBuildings_.elementCount > 0)
 			{
