@@ -1336,7 +1336,7 @@ public partial class ActionForm : MyFormBase
 			}
 		}
 		bspList_ = System.Array.ConvertAll(columns, c => c.ToArray());
-		warGrid_ = new FastVector[stage_.lines_][];
+		warGrid_ = JTool.MakeArray<FastVector[][]>(stage_.lines_, stage_.distance_ + 1);
 		ResetFormation();
 		SetWarTime(0);
 		showDate_ = date_;
@@ -1505,9 +1505,9 @@ public partial class ActionForm : MyFormBase
 	/// <summary>Puts every fighter into the grid cell of its line and x.</summary>
 	private void UpdateGrid()
 	{
-		for (int y = 0; y < warGrid_.Length; y++)
+		foreach (FastVector[] row in warGrid_)
 		{
-			warGrid_[y] = new FastVector[stage_.distance_ + 1];
+			System.Array.Clear(row);
 		}
 		for (int i = 0; i < allFighters_.elementCount; i++)
 		{
