@@ -25,14 +25,6 @@ public class BattleTests
 		return (ActionForm)FormManager.GetInstance().GetTopForm();
 	}
 
-	static void WaitFor(Main main, System.Func<bool> done)
-	{
-		for (int i = 0; i < 5000 && !done(); i++)
-		{
-			main.Update();
-		}
-	}
-
 	[Fact]
 	public void StartPutsBothArmiesInFormation()
 	{
@@ -56,11 +48,11 @@ public class BattleTests
 	public void TurnsFightUntilAWinnerAndTheVillageResumes()
 	{
 		ActionForm battle = Open(out Main main);
-		int enemyPower = Apdat.allHumans_.elementCount == 0 ? 0 : battle.soldierPower_[1].Sum();
-		WaitFor(main, () => battle.warTurn_ == 1);
+		int enemyPower = battle.soldierPower_[1].Sum();
+		Host.Frames(main, 5000, () => battle.warTurn_ == 1);
 		Assert.True(battle.soldierPower_[1].Sum() < enemyPower);
 		Assert.Equal(930, battle.date_);
-		WaitFor(main, () => battle.state_ == 3);
+		Host.Frames(main, 5000, () => battle.state_ == 3);
 		Assert.True(battle.pop_.elementCount > 0);
 		Assert.Contains(battle.warWinner_ == 0 ? "勝利" : "敗北", Host.Text(main));
 		Host.Press(main, OK);
