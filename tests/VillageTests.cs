@@ -47,6 +47,7 @@ public class VillageTests
 		Assert.Contains("雪隠れの里 服部家", text);
 		Assert.Contains("1年1月1週", text);
 		Assert.Contains("5,000円", text);
+		Assert.DoesNotContain("戻る", text);
 	}
 
 	[Fact]
@@ -122,8 +123,10 @@ public class VillageRuleTests
 	{
 		Main main = Village.Start();
 		GameMap map = Apdat.map_;
-		map.Build(15, 4, 9, true);
 		map.Build(10, 3, 9, true);
+		main.Update();
+		// The well is built after the house, which gains its bonus.
+		map.Build(15, 4, 9, true);
 		map.Build(12, 9, 10, true);
 		main.Update();
 		Building house = Village.At(3, 9);
@@ -131,7 +134,9 @@ public class VillageRuleTests
 		Assert.Equal(9, house.drawFukidashiNo_);
 		int[] effect = (int[])house.GetEffectValueList().ElementAt(0);
 		Assert.Equal(new[] { 4, 9, 40 }, effect);
-		Assert.Equal(1, house.GetAroundChips()[15]);
+		// The ring of 12 chips: the well, 3 road and 8 grass, each counted once.
+		int[] chips = house.GetAroundChips();
+		Assert.Equal(new[] { 0, 8, 3, 1 }, new[] { chips[0], chips[1], chips[2], chips[15] });
 		// Only the starting buildings stand on the village's own land (territory state 2).
 		object[][] around = house.GetAroundBuildings();
 		Assert.Equal(5, around.Length);
@@ -212,8 +217,11 @@ public class SaveTests
 	public void SaveQuitAndContinue()
 	{
 		Main main = Village.Start();
+		Host.Wait(main, GameForm.FRAMES_PER_WEEK);
+		// A well beside the house gives it a bonus; another is saved under construction.
+		Apdat.map_.Build(15, 5, 4, true);
 		Apdat.map_.Build(15, 4, 9, false);
-		Host.Wait(main, 160);
+		Host.Wait(main, 10);
 		Apdat.save_.ints[AppData.SAVEI_MONEY] = 4321;
 		Apdat.delayEvents_.AddElement(new DelayEvent(7, 0, 3, -1, -1, "祭", new[] { 1, 2 }));
 		Save(main, 2);
@@ -234,7 +242,9 @@ public class SaveTests
 		DelayEvent e = (DelayEvent)Apdat.delayEvents_.elementData[0];
 		Assert.Equal(("祭", 3), (e.args_, e.wait_));
 		Assert.Equal(new[] { 1, 2 }, e.argi_);
+		Assert.Equal(40, Village.At(4, 4).additinalValue_);
 		Host.Wait(main, 3 * GameForm.FRAMES_PER_WEEK);
+		Assert.False(Village.At(4, 9).IsConstructing());
 		Assert.Equal(0, Apdat.delayEvents_.elementCount);
 		Assert.True(Apdat.CheckAlreadyEvent(7));
 	}

@@ -29,14 +29,14 @@ namespace form
 			apdat_.map_.update_ = true;
 			cursorX_ = apdat_.map_.mapchips_[0].Length / 2;
 			cursorY_ = apdat_.map_.mapchips_.Length / 2;
-			SetSoftLabel(3, 2);
+			SetSoftLabel(3, 0);
 			return true;
 		}
 
 		public override bool Resume()
 		{
 			app_.ResetOrientation();
-			SetSoftLabel(3, 2);
+			SetSoftLabel(3, 0);
 			return true;
 		}
 
@@ -251,9 +251,9 @@ namespace form
 				{
 					foreach (MapChip chip in row)
 					{
-						if (chip.GetModel() != null)
+						if (chip.groundModel_ != -1)
 						{
-							chip.GetModel().GetSeb().Draw(offscreen_, chip.drawX_, chip.drawY_, null);
+							apdat_.chipModels_[chip.groundModel_].GetSeb().Draw(offscreen_, chip.drawX_, chip.drawY_, null);
 						}
 					}
 				}
@@ -267,6 +267,11 @@ namespace form
 				{
 					apdat_.resCom_.DrawSeb(g, b.mapchip_.drawX_, MAP_Y + b.mapchip_.drawY_ - Building.FUKIDASHI_HEIGHT, 30, b.drawFukidashiNo_);
 				}
+			}
+			for (int i = 0; i < apdat_.effects_.elementCount; i++)
+			{
+				int[] e = (int[])apdat_.effects_.elementData[i];
+				apdat_.resCom_.DrawSeb(g, e[0], MAP_Y + e[1] - e[2], 50, e[3]);
 			}
 			for (int i = 0; i < apdat_.fireworks_.elementCount; i++)
 			{
@@ -282,7 +287,7 @@ namespace form
 			MapChip cursor = map.mapchips_[cursorY_][cursorX_];
 			apdat_.resCom_.DrawSeb(g, cursor.drawX_, MAP_Y + cursor.drawY_, 10, 0);
 			Building building = cursor.GetBuilding();
-			string state = building == null ? cursor.GetModel().name_
+			string state = building == null ? apdat_.chipModels_[cursor.groundModel_].name_
 				: building.GetName() + (building.IsConstructing() ? " 建設中 " + building.buildWait_
 				: building.drawFukidashiNo_ != -1 ? " 吹き出し" + building.drawFukidashiNo_ : string.Empty);
 			g.DrawString("(" + cursorX_ + "," + cursorY_ + ") " + state, 4, 300);

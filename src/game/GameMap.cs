@@ -134,9 +134,20 @@ namespace game
 			}
 		}
 
+		/// <summary>The map changed: caches go, and every building is queued once (through its
+		/// invalidAroundInfluence_ flag) to recompute the influence of its neighbours.</summary>
 		public void ChangeMapChip()
 		{
 			ClearCache();
+			for (int i = 0; i < buildings_.Size(); i++)
+			{
+				Building building = (Building)buildings_.ElementAt(i);
+				if (!building.invalidAroundInfluence_)
+				{
+					invalidBuildings_.AddElement(building);
+				}
+				building.invalidAroundInfluence_ = true;
+			}
 			apdat_.frmGame_.ResetOffscreen();
 		}
 

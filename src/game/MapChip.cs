@@ -28,7 +28,8 @@ namespace game
 			UpdateGround();
 		}
 
-		/// <summary>The chip's model: the finished building's, or the ground's.</summary>
+		/// <summary>The model of the finished building on the chip, or null; the ground is
+		/// groundModel_.</summary>
 		public ChipModel GetModel()
 		{
 			return model_;
@@ -79,7 +80,7 @@ namespace game
 			}
 			else
 			{
-				model_ = groundModel_ == -1 ? null : AppData.GetInstance().chipModels_[groundModel_];
+				model_ = null;
 			}
 		}
 	}

@@ -304,7 +304,8 @@ namespace main
 		}
 
 		/// <summary>Reads a slot back: buildings first, then villagers, then the buildings'
-		/// workers (DeserializeFinal) and the delayed events. Throws when there is no game.</summary>
+		/// workers (DeserializeFinal), their update list and influence, and the delayed events.
+		/// Throws when there is no game.</summary>
 		public void LoadGame(int slot, bool suspend)
 		{
 			ByteArrayInputStream input = new ByteArrayInputStream(RecordStore.ReadRecord(0, GetRecord(slot, suspend)));
@@ -334,6 +335,13 @@ namespace main
 			for (int i = 0; i < map_.buildings_.Size(); i++)
 			{
 				((Building)map_.buildings_.ElementAt(i)).DeserializeFinal(workers);
+			}
+			// Buildings under construction tick again; influence bonuses are not saved.
+			for (int i = 0; i < map_.buildings_.Size(); i++)
+			{
+				Building building = (Building)map_.buildings_.ElementAt(i);
+				map_.UpdateBuildingList(building);
+				building.UpdateAroundInfluence(false);
 			}
 			n = StreamUtil.ReadInt(input);
 			for (int i = 0; i < n; i++)
