@@ -1352,7 +1352,7 @@ public partial class ActionForm : MyFormBase
 	{
 		Fighter f = new Fighter(lord, chara);
 		f.form_ = this;
-		f.speed_ = f.maxSpeed_ = f.soldierType_ == 1 ? 6 : 4;
+		f.speed_ = f.maxSpeed_ = f.soldierType_ == 1 ? WARCAVALRY_SPEED : 4;
 		AddFighter(f);
 		if (lord == 1)
 		{
@@ -1432,6 +1432,11 @@ public partial class ActionForm : MyFormBase
 		{
 			ChangeState(1);
 		}
+		else if (state_ == 2)
+		{
+			// The sun moves on to the clock before the next turn starts.
+			showDate_ = Graph.Easing(showDate_, date_, TURN_END_FRAMES - 1 - frame_, 1, 0);
+		}
 		UpdateWorld();
 		return true;
 	}
@@ -1447,7 +1452,8 @@ public partial class ActionForm : MyFormBase
 		}
 		currentFighterFrame_++;
 		FastVector side = currentFighter_ == 0 ? players_ : enemies_;
-		for (int i = side.elementCount - 1; i >= 0; i--)
+		// No new action after the group's frames, so that its last shots can land.
+		for (int i = side.elementCount - 1; i >= 0 && currentFighterFrame_ < GROUP_FRAMES; i--)
 		{
 			Fighter f = (Fighter)side.elementData[i];
 			if (f.script_.elementCount == 0 && f.hp_ > 0)
@@ -1492,14 +1498,33 @@ public partial class ActionForm : MyFormBase
 			f.AddCommandMove(AppData.Clamp((int)f.x_ + ahead * 40, 0, stage_.distance_), (int)f.z_);
 			return;
 		}
-		if (JMath.Abs((int)(target.x_ - f.x_)) <= (f.soldierType_ == 2 ? BOW_REACH : REACH))
+		// Archers stop within their bow reach and shoot from there.
+		int reach = f.soldierType_ == 2 ? BOW_REACH : REACH;
+		if (JMath.Abs((int)(target.x_ - f.x_)) <= reach)
 		{
 			f.actTarget_ = target.id_;
 			f.actType_ = 0;
 			AddCommandAttack(f, false);
 			return;
 		}
-		f.AddCommandMove((int)target.x_ - ahead * REACH / 2, (int)f.z_);
+		f.AddCommandMove((int)target.x_ - ahead * reach / 2, (int)f.z_);
+	}
+
+	/// <summary>The standing fighter of the healer's side that lost the most hp, or null.</summary>
+	public Fighter GetWounded(Fighter healer)
+	{
+		FastVector side = players_.IndexOf(healer) != -1 ? players_ : enemies_;
+		Fighter wounded = null;
+		for (int i = 0; i < side.elementCount; i++)
+		{
+			Fighter f = (Fighter)side.elementData[i];
+			int lost = f.GetStatus(Fighter.STATUS_HP) - f.hp_;
+			if (f.hp_ > 0 && lost > 0 && (wounded == null || lost > wounded.GetStatus(Fighter.STATUS_HP) - wounded.hp_))
+			{
+				wounded = f;
+			}
+		}
+		return wounded;
 	}
 
 	/// <summary>Puts every fighter into the grid cell of its line and x.</summary>
@@ -1526,15 +1551,15 @@ public partial class ActionForm : MyFormBase
 	/// follows the power.</summary>
 	private void UpdateWorld()
 	{
-		FastVector[] lists = { allFighters_, pop_ };
-		foreach (FastVector list in lists)
+		// A copy of both lists, so that a fighter that falls this frame is updated once.
+		object[] fighters = new object[allFighters_.elementCount + pop_.elementCount];
+		System.Array.Copy(allFighters_.elementData, fighters, allFighters_.elementCount);
+		System.Array.Copy(pop_.elementData, 0, fighters, allFighters_.elementCount, pop_.elementCount);
+		for (int i = fighters.Length - 1; i >= 0; i--)
 		{
-			for (int i = list.elementCount - 1; i >= 0; i--)
-			{
-				Fighter f = (Fighter)list.elementData[i];
-				f.Update();
-				f.Move();
-			}
+			Fighter f = (Fighter)fighters[i];
+			f.Update();
+			f.Move();
 		}
 		for (int i = flights_.elementCount - 1; i >= 0; i--)
 		{
@@ -1607,7 +1632,12 @@ public partial class ActionForm : MyFormBase
 		apdat_.ClearZSortObjects(0);
 		MakeZObjects(camX_, camY_, VIEW_X, VIEW_Y, GetGameWidth(), GetGameHeight(), g);
 		apdat_.Zsort(0);
+		// The world is drawn at scale_/100 from the view's top-left corner.
+		g.SetOrigin(VIEW_X - VIEW_X * scale_ / 100, VIEW_Y - VIEW_Y * scale_ / 100);
+		g.SetScale(scale_ / 100f, scale_ / 100f);
 		apdat_.DrawZSortObjects(g, 0);
+		g.SetScale(1, 1);
+		g.SetOrigin(0, 0);
 		surface.GameView.AddTouch(g, 18, VIEW_X, VIEW_Y, view_.GetGameWidth() - VIEW_X, view_.GetGameHeight() - VIEW_Y - BOTTOM_INFO_BAR, 0);
 		// A tap on the power bar presses soft key 1 (the corps info).
 		surface.GameView.AddTouch(g, surface.GameView.TOUCH_KEY, 0, 0, VIEW_W, VIEW_Y, 21);
@@ -1618,6 +1648,15 @@ public partial class ActionForm : MyFormBase
 			for (int type = 0; type < 4; type++)
 			{
 				g.DrawString(LordData.SOLDIERTYPENAMES[type] + soldierPowerShow_[lord][type], tacticsIconPosition_[lord][type][0], tacticsIconPosition_[lord][type][1]);
+			}
+		}
+		// Icons of dropped tactics (effect kind 9) move off the power bar; a negative frame waits.
+		for (int i = 0; i < effects_.elementCount; i++)
+		{
+			int[] info = (int[])((object[])effects_.elementData[i])[0];
+			if (info[0] == 9 && info[4] >= 0)
+			{
+				apdat_.resCom_.DrawSeb(g, info[1] + info[5] * info[4], info[2] + info[6] * info[4], 20, info[3]);
 			}
 		}
 		g.DrawString(date_ / 60 + ":" + (date_ % 60).ToString("00"), VIEW_W - 4, 4, Graphics.RIGHT);

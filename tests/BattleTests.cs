@@ -52,6 +52,9 @@ public class BattleTests
 		Host.Frames(main, 5000, () => battle.warTurn_ == 1);
 		Assert.True(battle.soldierPower_[1].Sum() < enemyPower);
 		Assert.Equal(930, battle.date_);
+		// The sun reaches the clock before the next turn starts.
+		Host.Frames(main, 100, () => battle.state_ == 1);
+		Assert.Equal(930, battle.showDate_);
 		Host.Frames(main, 5000, () => battle.state_ == 3);
 		Assert.True(battle.pop_.elementCount > 0);
 		Assert.Contains(battle.warWinner_ == 0 ? "勝利" : "敗北", Host.Text(main));
@@ -84,13 +87,30 @@ public class BattleTests
 		Assert.Equal((245, 24, 1), (battle.soldierHp_[1][2], battle.soldierPower_[1][2], battle.soldierDamage_[1][2]));
 		battle.Damage(archer, 242);
 		Assert.Equal(1, battle.soldierPower_[1][2]);
-		battle.Heal(archer, 1000);
-		Assert.Equal((250, 25), (battle.soldierHp_[1][2], battle.soldierPower_[1][2]));
 		Assert.Equal(247, battle.warDamage_[1]);
+		// The healer (strength 20) gives the wounded leader 40 a heal, never more than he lost.
+		Fighter leader = (Fighter)battle.players_.elementData[0];
+		Fighter healer = (Fighter)battle.players_.elementData[1];
+		healer.Hit(leader, 100, false);
+		healer.ClearScript();
+		for (int i = 0; i < 100 && leader.hp_ < 400; i++)
+		{
+			healer.AddCommandAttack(21);
+			while (healer.Update())
+			{
+			}
+		}
+		Assert.Equal((400, 400, 40), (leader.hp_, battle.soldierHp_[0][0], battle.soldierPower_[0][0]));
+		Assert.Contains(battle.effects_.elementData, e => e is object[] o && ((int[])o[0])[0] == 8 && ((int[])o[0])[5] == 20);
 		battle.Death(archer);
 		Assert.Equal(3, archer.state_);
 		Assert.Contains(archer, battle.pop_.elementData);
 		Assert.DoesNotContain(archer, battle.enemies_.elementData);
+		// A side with nobody standing loses.
+		archer.Hit(leader, 10000, false);
+		archer.Hit(healer, 10000, false);
+		main.Update();
+		Assert.Equal((3, 1), (battle.state_, battle.warWinner_));
 		// The enemy's last power gone shows the damage explanation once (event 184).
 		foreach (Fighter f in battle.enemies_.elementData.Take(battle.enemies_.elementCount).Cast<Fighter>().ToArray().Append(archer))
 		{
@@ -99,6 +119,20 @@ public class BattleTests
 		Assert.Equal(15, battle.damageExplainFrame_);
 		Host.Wait(main, 16);
 		Assert.True(Apdat.CheckAlreadyEvent(184));
+	}
+
+	[Fact]
+	public void ArchersShootTheBowTargetFromRange()
+	{
+		ActionForm battle = Open(out Main main);
+		// Bow target 2 is the cavalry (soldier type 1).
+		Apdat.save_.ints[48] = 2;
+		Fighter archer = (Fighter)battle.players_.elementData[1];
+		Host.Frames(main, 1000, () => battle.flights_.elementCount > 0);
+		Flight arrow = (Flight)battle.flights_.elementData[0];
+		Assert.Equal(1, arrow.target_.soldierType_);
+		// It stopped half its bow reach short of the nearest enemy instead of walking into melee.
+		Assert.All(battle.enemies_.elementData.OfType<Fighter>(), e => Assert.True(e.x_ - archer.x_ >= ActionForm.BOW_REACH / 2));
 	}
 
 	[Fact]
@@ -126,8 +160,12 @@ public class BattleTests
 		Assert.Null(battle.UpdateTactics(1, 0));
 		Assert.Equal(new[] { 2 }, battle.tacticsList_[1][0]);
 		battle.RemoveFighter((Fighter)battle.enemies_.elementData[0]);
-		Assert.Equal(new[] { 2 }, battle.UpdateTactics(1, 0));
+		battle.UpdateTactics();
 		Assert.Empty(battle.tacticsList_[1][0]);
+		// The dropped tactic's icon (skill 2, icon 3) leaves the enemy's foot power at (80, 20)
+		// by (-3, -12) a frame.
+		main.Update();
+		Assert.Contains((77, 8, 3), main.lastFrame_.sprites_);
 	}
 
 	[Fact]
@@ -195,9 +233,12 @@ public class BattleTests
 		view.AddEvent(5, 150, 150, 0, 0, 0);
 		main.Update();
 		Assert.Equal(310, battle.camX_);
-		view.AddEvent(12, 240, 160, 0, 0, 100);
+		view.AddEvent(12, 240, 160, 0, 0, 140);
 		main.Update();
-		Assert.Equal(160, battle.scale_);
+		Assert.Equal(200, battle.scale_);
+		// The world is drawn twice as large from the view's corner (0, 40).
+		int[] scenery = Apdat.zsortObjects_[0].First(o => o[0] == 17);
+		Assert.Contains((scenery[5] * 2, 40 + (scenery[6] - 40) * 2), main.lastFrame_.sprites_.Select(s => (s.x, s.y)));
 		view.AddEvent(12, 240, 160, 0, 0, -500);
 		main.Update();
 		Assert.Equal(75, battle.scale_);

@@ -262,16 +262,20 @@ namespace battle
 			return false;
 		}
 
-		/// <summary>The attack lands on the target: archers shoot, healers may heal their side,
-		/// the others hit.</summary>
+		/// <summary>The attack lands on the target: archers shoot, healers may heal the most
+		/// wounded of their side, the others hit.</summary>
 		private void Strike()
 		{
 			Fighter target = form_.GetFighter(actTarget_);
-			if (GetSkillType() == 1 && UseActiveSkill())
+			Fighter wounded = form_.GetWounded(this);
+			if (GetSkillType() == 1 && wounded != null && UseActiveSkill())
 			{
-				form_.Heal(this, GetStatus(STATUS_STRENGTH) * 2);
-				form_.AddEffectHeal(id_);
-				form_.AddEffectHealPoint((int)x_, (int)(-z_ - h_), (int)(-z_ + 1) * 100, GetStatus(STATUS_STRENGTH) * 2);
+				// The most wounded of the side gets back at most what it lost.
+				int heal = System.Math.Min(GetStatus(STATUS_STRENGTH) * 2, wounded.GetStatus(STATUS_HP) - wounded.hp_);
+				wounded.hp_ += heal;
+				form_.Heal(wounded, heal);
+				form_.AddEffectHeal(wounded.id_);
+				form_.AddEffectHealPoint((int)wounded.x_, (int)(-wounded.z_ - wounded.h_), (int)(-wounded.z_ + 1) * 100, heal);
 			}
 			if (target == null || target.hp_ <= 0)
 			{

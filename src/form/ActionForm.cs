@@ -73,7 +73,7 @@ namespace form {
                     // give viewX - 500.
                     bx = bspIndex[1] + camX - (camX / sd.scroll_);
                     by = (-bspIndex[3] - bspIndex[2]) - camY + (camY / sd.scroll_) + sd.coord_[0];
-                    if (bx + sd.brect_[0] + sd.brect_[2] < camX || camX + viewWidth < by + sd.brect_[0]) {
+                    if (bx + sd.brect_[0] + sd.brect_[2] < camX || camX + viewWidth < bx + sd.brect_[0]) {
                         continue;
                     }
                     // Depth key: each extra scroll step lowers the key by 3000. Type 0 sits at a

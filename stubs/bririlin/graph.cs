@@ -1,5 +1,6 @@
 // Replacement for the company framework's bririlin.unity.graph: easing, and the blank sprite
-// sheet that stands in for missing art (one frame, empty bounding box, draws nothing).
+// sheet that stands in for missing art (one frame, empty bounding box; a draw only records the
+// frame and its position).
 namespace bririlin.unity.graph
 {
 	public static class Graph
@@ -41,10 +42,12 @@ namespace bririlin.unity.graph
 
 		public void Draw(ui.Graphics g, float x, float y, object img)
 		{
+			g.DrawSprite(x, y, 0);
 		}
 
 		public void Draw(ui.Graphics g, float x, float y, object img, int frame)
 		{
+			g.DrawSprite(x, y, frame);
 		}
 	}
 }

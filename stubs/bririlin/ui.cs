@@ -1,6 +1,7 @@
 // Replacement for the company framework's bririlin.unity.ui. Graphics is the renderer stand-in:
-// it draws nothing and records each text with its position. Canvas keeps the key state and the
-// soft labels; its browser stand-in records the address. Dialog stands in for the native dialog.
+// it draws nothing and records each text and sprite frame with its position. Canvas keeps the
+// key state and the soft labels; its browser stand-in records the address. Dialog stands in for
+// the native dialog.
 using System.Collections.Generic;
 using bririlin.unity.util;
 
@@ -37,8 +38,12 @@ namespace bririlin.unity.ui
 
 		/// <summary>Texts drawn this frame: x, y and the text.</summary>
 		public List<(int x, int y, string text)> texts_ = new List<(int, int, string)>();
+		/// <summary>Sprites drawn this frame: x, y and the frame (the art itself is blank).</summary>
+		public List<(int x, int y, int frame)> sprites_ = new List<(int, int, int)>();
 		private int originX_;
 		private int originY_;
+		private float scaleX_ = 1;
+		private float scaleY_ = 1;
 		private int color_;
 		private Font font_ = new Font(12);
 
@@ -61,6 +66,18 @@ namespace bririlin.unity.ui
 		{
 			originX_ = x;
 			originY_ = y;
+		}
+
+		/// <summary>Scales what is drawn after it; the origin is added after scaling.</summary>
+		public void SetScale(float x, float y)
+		{
+			scaleX_ = x;
+			scaleY_ = y;
+		}
+
+		public void DrawSprite(float x, float y, int frame)
+		{
+			sprites_.Add(((int)(x * scaleX_) + originX_, (int)(y * scaleY_) + originY_, frame));
 		}
 
 		public int GetTranslateX()
@@ -90,7 +107,7 @@ namespace bririlin.unity.ui
 
 		public void DrawString(string s, float x, float y, int anchor)
 		{
-			texts_.Add(((int)x + originX_, (int)y + originY_, s));
+			texts_.Add(((int)(x * scaleX_) + originX_, (int)(y * scaleY_) + originY_, s));
 		}
 
 		public void DrawString(Font f, string s, float x, float y)
