@@ -267,13 +267,18 @@ public class SaveTests
 		Host.Press(main, UP);
 		Host.Press(main, OK);
 		Assert.IsType<GameForm>(FormManager.GetInstance().GetTopForm());
-		main = Host.Start(true);
-		Apdat.sysSave_.ints[6] = 0;
-		Apdat.sysSave_.strs[5] = "0";
+		// A damaged suspend record: the failure, then the slot window with its 戻る, then the menu.
+		Save(main, 3);
+		RecordStore.WriteRecord(0, 3, new byte[] { 7, 1, 9 });
 		Host.Press(main, OK);
-		Host.Press(main, OK);
+		Host.Press(main, UP);
 		Host.Press(main, OK);
 		Assert.Contains("ロードに失敗しました", Host.Text(main));
+		Host.Press(main, OK);
+		Assert.Contains("戻る", Host.Text(main));
+		Host.Press(main, Canvas.KEY_SOFT2);
+		Assert.Contains("スタート", Host.Text(main));
+		Assert.DoesNotContain("セーブスロット", Host.Text(main));
 	}
 
 	[Fact]

@@ -24,7 +24,7 @@ namespace form
 
 		/// <summary>Per type: x, y, and the y offset over the game form.</summary>
 		public static readonly int[][] configData_ = MakeConfigData();
-		public static int bkSize;
+		public static int bkSize = DEFAULT_FONT_SIZE;
 
 		public int type_;
 		public int x_;

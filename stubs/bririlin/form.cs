@@ -12,6 +12,8 @@ namespace bririlin.unity.form
 		protected FormManager formMan_;
 		protected Canvas canvas_;
 		protected IApplication app_;
+		/// <summary>The soft labels this form set, shown again when it resumes.</summary>
+		private string[] labels_;
 
 		public FormBase(int id)
 		{
@@ -33,6 +35,10 @@ namespace bririlin.unity.form
 
 		public virtual bool Resume()
 		{
+			if (labels_ != null)
+			{
+				canvas_.SetSoftLabel(labels_[0], labels_[1], null, null);
+			}
 			return true;
 		}
 
@@ -78,6 +84,7 @@ namespace bririlin.unity.form
 
 		public void SetSoftLabel(string left, string right, object x, object y)
 		{
+			labels_ = new string[] { left, right };
 			canvas_.SetSoftLabel(left, right, x, y);
 		}
 	}
