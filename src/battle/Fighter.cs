@@ -267,8 +267,8 @@ namespace battle
 		private void Strike()
 		{
 			Fighter target = form_.GetFighter(actTarget_);
-			Fighter wounded = form_.GetWounded(this);
-			if (GetSkillType() == 1 && wounded != null && UseActiveSkill())
+			Fighter wounded = GetSkillType() == 1 ? form_.GetWounded(this) : null;
+			if (wounded != null && UseActiveSkill())
 			{
 				// The most wounded of the side gets back at most what it lost.
 				int heal = System.Math.Min(GetStatus(STATUS_STRENGTH) * 2, wounded.GetStatus(STATUS_HP) - wounded.hp_);
