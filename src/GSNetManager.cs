@@ -510,6 +510,7 @@ public class GSNetManager : NetManager
         if (response.errorCode == 10000)
         {
             m_hasLogined = true;
+            hbWaitTime = Time.time;
             Debug.Log("[LSNetManager]: before request enter ReceiveLoginConfirmGameServer");
 			Debug.LogWarning("[ReceiveLoginConfirmGameServer]================================[Start03]");
             RequestEnterGameServer(ThirdPartyPlatform.LoginAdress);

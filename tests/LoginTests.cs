@@ -19,7 +19,8 @@ public class LoginTests : IDisposable
 	{
 		server_ = Host.Server();
 		main_ = Host.Start();
-		UnityEngine.Time.time = 0;
+		// Well over a minute after the start: no heartbeat answer yet is no lost connection.
+		UnityEngine.Time.time = 100;
 		GameDefines.loginFinish = false;
 		Globals.Instance.Is_NextFlagRestart = false;
 		ThirdPartyPlatform.AtlanticLogin();
@@ -57,6 +58,7 @@ public class LoginTests : IDisposable
 		Assert.Equal(server_.sessions_[actor.PlayerID], gs.sessionKey);
 		Assert.Equal("1", GameDefines.Setting_GameServerID);
 		Assert.True(gs.HasEnterGS);
+		Assert.False(Globals.Instance.Is_NextFlagRestart);
 		// The stand-in reads the next header only if the client encrypted it with the same key.
 		Frames(310);
 		Assert.Equal(NetSender.HEART_BEAT, server_.received_.Last());

@@ -196,6 +196,29 @@ public class VillageRuleTests
 		Assert.Equal(7, Village.At(4, 4).GetHeal());
 		Assert.Equal(5, field.GetHeal());
 	}
+
+	[Fact]
+	public void ReplacingOrClearingAModel()
+	{
+		Main main = Village.Start();
+		// The shop's one-slot param_ gives way to the shrine's own.
+		Building shop = Village.At(8, 4);
+		shop.SetModelId(13);
+		shop.BuildEnd();
+		Assert.Equal(new[] { 0, 0, 0 }, shop.param_);
+		// The fireworks' param_ gives way too, so its mode 1 cannot stall the shrine's construction.
+		Building stand = Village.At(9, 6);
+		stand.param_[1] = 1;
+		stand.SetModelId(13);
+		Assert.Equal(new[] { 0, 0, 0 }, stand.param_);
+		// A building under construction loses its model: nothing is left to build or tick.
+		Apdat.map_.Build(15, 5, 4, false);
+		Building well = Village.At(5, 4);
+		well.SetModelId(-1);
+		Assert.Null(well.model_);
+		Assert.False(well.IsConstructing());
+		Assert.DoesNotContain(well, Apdat.map_.updateBuildings_.elementData);
+	}
 }
 
 public class SaveTests

@@ -286,10 +286,11 @@ namespace game
 				return;
 			}
 			
-			// Changing the model discards stock, the product choice and progress. param_ is
-			// reallocated for types 8 and 9 only when it is null or the frame differs. Other kinds
-			// keep an existing param_.
-			if (model_ != model) {// モデルを入れ替えたので最初から
+			// Changing to another model discards stock, the product choice and progress; clearing
+			// it (id -1) keeps them. Types 8 and 9 keep param_ only from a model of their own type
+			// at the same frame, and model 128 only one long enough. Other kinds keep an existing
+			// param_.
+			if (model_ != model && model != null) {// モデルを入れ替えたので最初から
 				if (CheckStockEnable(model)) {
 					stock_ = new int[apdat_.itemData_.Length];
 				} else {
@@ -300,7 +301,7 @@ namespace game
 				
 				// 神棚
 				if (model.type_ == 8) {
-					if (param_ == null || frame != frame_) {
+					if (param_ == null || model_ == null || model_.type_ != 8 || frame != frame_) {
 						param_ = new int [3];
 						param_[TAIKOPARAM_FRAME] = 0;
 						param_[TAIKOPARAM_END] = 0;
@@ -309,7 +310,7 @@ namespace game
 				
 				// 木こり小屋
 				if (model.type_ == 9) {
-					if (param_ == null || frame != frame_) {
+					if (param_ == null || model_ == null || model_.type_ != 9 || frame != frame_) {
 						param_ = new int [WOODPARAM_END];
 						param_[WOODPARAM_LOGGING] = 0;
 						param_[WOODPARAM_STOCK] = 0;
@@ -322,7 +323,7 @@ namespace game
 				}
 				
 				// 花火
-				if (model.id_ == 128 && param_ == null) {
+				if (model.id_ == 128 && (param_ == null || param_.Length < 4)) {
 					param_ = new int [4];
 				}
 				
@@ -347,8 +348,14 @@ namespace game
 			frame_ = frame;
 			fukidashiNo_ = -1;
 			drawFukidashiNo_ = -1;
-			// Counts on every call that passes the early return, including loading, so the number
-			// in the name depends on call order.
+			// With no model there is nothing to build, name or tick.
+			if (model_ == null) {
+				buildWait_ = 0;
+				apdat_.map_.UpdateBuildingList(this);
+				return;
+			}
+			// Counts on every call with a model that passes the early return, including loading,
+			// so the number in the name depends on call order.
 			model_.buildCount_++;
 			
 			// ネームを与えて番号を振る
