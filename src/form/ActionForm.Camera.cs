@@ -9,7 +9,6 @@ namespace form
     {
         public void OnTouchCamera(int type,int v,TouchEvent e)
         {
-            TouchComponent component=e.component;
             int[] tmpi=null;
             // Screen to world: at scale 200, e.x 50 maps to camX_ + 25.
             int x=camX_+(int)e.x*100/scale_;
@@ -61,7 +60,7 @@ namespace form
                     // touch-down.
                     if(touchCameraPoint_.Size()==0)
                     {
-                        canvas_.KeyClick(1048576);
+                        canvas_.KeyClick(bririlin.unity.ui.Canvas.KEY_SELECT);
                     }
                     break;
                 }
@@ -118,9 +117,6 @@ namespace form
             {
                 return;
             }
-            int oldGameWidth=GetGameWidth();
-            int oldGameHeight=GetGameHeight();
-
             scale_=scale;
         }
 
@@ -143,10 +139,6 @@ namespace form
         public bool CheckFrameSkip()
         {
             return frameSkip_;
-        }
-        public override int GetHashCode()
-        {
-            return base.GetHashCode();
         }
     }
 }

@@ -81,7 +81,7 @@ namespace form {
                     // term, 100 per unit. Example: scroll_ 2, type 0 gives -4500.
                     int ti = (sd.scroll_ - 1) * -3000;
                     if (sd.type_ == 0) {
-                        ti += -1500;
+                        ti -= 1500;
                     } else {
                         ti += (-bspIndex[2] + sd.coord_[0]) * 100;
                     }
@@ -90,8 +90,8 @@ namespace form {
                         // none is visible, sgObjZ stays 0.
                         sgObjZ = ti;
                         sgObjY = sy + by;
-                        int[] picInfo2 = apdat_.resStgObj_.seb[0].GetSprite(sd.image_[0], 1);
-                        sgObjY += picInfo2[7];
+                        int[] picInfo = apdat_.resStgObj_.seb[0].GetSprite(sd.image_[0], 1);
+                        sgObjY += picInfo[7];
                     }
                     // && binds tighter than ||. This reads as "full morning, or no night at all
                     // and no overlay image". In that case only the day image is queued.
@@ -126,13 +126,13 @@ namespace form {
             }
             {
                 int dt;
-                // Minutes since night start, wrapped into 0..1439, then shifted by
-                // WARATTACK_TIME_MAX around the 24-hour clock.
+                // Minutes since night start, wrapped into 0..1439, then shifted by 12 hours around
+                // the 24-hour clock.
                 dt = showDate_ - TIMEZONE_NIGHT;
                 if (dt < 0) {
                     dt += 24 * 60;
                 }
-                dt = (dt + WARATTACK_TIME_MAX) % (24 * 60);
+                dt = (dt + 12 * 60) % (24 * 60);
                 float sunAngle;
                 // 1440 minutes map to 360 degrees, 4 minutes per degree. Example: dt = 360 gives
                 // 90, the top of the arc, so sunRY = sunY - 190.
@@ -150,7 +150,7 @@ namespace form {
                 sunRX = sunX + (stage_.distance_ / 2 - 250) / sunDepth + FastMath.Cos(sunAngle) * 120;
                 float sunRY;
                 sunRY = sunY - FastMath.Sin(sunAngle) * 90 - 100;
-                apdat_.InsertGameObject(0, EFFID_SKILLNAME, -1, sgObjZ + 2 + 5000, 3, 0, (int)sunRX, (int)sunRY);
+                apdat_.InsertGameObject(0, 13, -1, sgObjZ + 2 + 5000, 3, 0, (int)sunRX, (int)sunRY);
                 // Advance the stamp only after all columns are walked. Moving this into the column
                 // loop would give each column a new stamp, and objects spanning several columns
                 // would be queued more than once.
@@ -165,7 +165,7 @@ namespace form {
             }
             // Added to every actor, projectile and effect depth key. It keeps them 5000 apart from
             // the scenery and sun keys.
-            int i500 = 5000;
+            int depthOffset = 5000;
             battle.Fighter cFi;
             int fi;
             for (fi = 0; fi < allFighters_.elementCount; fi++) {
@@ -183,14 +183,14 @@ namespace form {
                         // write goes into the fighter's own paintInfo_ row, not a copy.
                         bInfo[1] = fi;
                     }
-                    apdat_.InsertGameObject(0, bInfo[0], bInfo[1], bInfo[2] + i500, bInfo[3], bInfo[4], bInfo[5], bInfo[6], 0, bInfo[8], aph);
+                    apdat_.InsertGameObject(0, bInfo[0], bInfo[1], bInfo[2] + depthOffset, bInfo[3], bInfo[4], bInfo[5], bInfo[6], 0, bInfo[8], aph);
                 }
                 if (cFi.fukidashiNo_ != -1 && cFi.fukidashiDelay_ <= 0) {
                     int fuX;
                     fuX = cFi.paintX_ + sx;
                     int fuY;
-                    fuY = cFi.paintY_ + sy + (-25);
-                    apdat_.InsertGameObject(0, 0, -1, cFi.paintInfo_[0][2] + 1 + i500, 14, cFi.fukidashiNo_, fuX, fuY, 0, cFi.fukidashiTime_);
+                    fuY = cFi.paintY_ + sy - 25;
+                    apdat_.InsertGameObject(0, 0, -1, cFi.paintInfo_[0][2] + 1 + depthOffset, 14, cFi.fukidashiNo_, fuX, fuY, 0, cFi.fukidashiTime_);
                 }
             }
             battle.Flight pf;
@@ -201,55 +201,55 @@ namespace form {
                 pfx = (int)pf.x_ + sx;
                 int pfy;
                 pfy = (int)(-pf.z_ - pf.h_) + sy;
-                data.FlightData flight2;
-                flight2 = apdat_.flightData_[pf.modelId_];
-                int fno2;
-                fno2 = 0;
-                if (flight2.type_ == 1 || flight2.type_ == 5) {
+                data.FlightData flightData;
+                flightData = apdat_.flightData_[pf.modelId_];
+                int fno;
+                fno = 0;
+                if (flightData.type_ == 1 || flightData.type_ == 5) {
                     // Types 1 and 5 loop over the frames of the left-facing sheet. That frame
                     // count is used even when the right-facing sheet is drawn.
-                    fno2 = pf.frame_ % apdat_.resFlight_.seb[flight2.sebL_].GetMaxFrame();
+                    fno = pf.frame_ % apdat_.resFlight_.seb[flightData.sebL_].GetMaxFrame();
                 }
-                if (flight2.type_ == 4) {
+                if (flightData.type_ == 4) {
                     if (pf.mode_ == 0) {
-                        fno2 = 1;
+                        fno = 1;
                     } else {
-                        fno2 = 0;
+                        fno = 0;
                     }
                 }
-                if (flight2.type_ == 0) {
+                if (flightData.type_ == 0) {
                     // Type 0: mode 1 spins through an 8-frame cycle, mirrored for the other
                     // direction. Mode 2 uses frame 3. Otherwise vertical speed of 2 or more picks
                     // frame 1, -2 or less frame 2, and anything between stays on 0.
                     if (pf.mode_ == 1) {
                         if (pf.toDir_ == 1) {
-                            fno2 = 4 + pf.frame_ % 8;
+                            fno = 4 + pf.frame_ % 8;
                         } else {
-                            fno2 = EFFID_POWERUP - (pf.frame_ + 3) % 8;
+                            fno = 11 - (pf.frame_ + 3) % 8;
                         }
                     } else if (pf.mode_ == 2) {
-                        fno2 = 3;
+                        fno = 3;
                     } else if (pf.vh_ >= 2) {
-                        fno2 = 1;
+                        fno = 1;
                     } else if (pf.vh_ <= -2) {
-                        fno2 = 2;
+                        fno = 2;
                     }
                 }
                 int fSeb;
-                fSeb = (pf.toDir_ != 1 ? flight2.sebL_ : flight2.sebR_);
+                fSeb = (pf.toDir_ != 1 ? flightData.sebL_ : flightData.sebR_);
                 short[] boundingRect;
-                boundingRect = apdat_.resFlight_.seb[fSeb].GetBoundingRect(fno2);
+                boundingRect = apdat_.resFlight_.seb[fSeb].GetBoundingRect(fno);
                 // Culled by the bounding rect of the frame actually chosen, so frame and sheet
                 // must be settled first.
                 if (!BririlinMath.CheckHitRect(viewX, viewY, viewWidth, viewHeight, pfx + boundingRect[0], pfy + boundingRect[1], boundingRect[2], boundingRect[3])) {
                     continue;
                 }
-                apdat_.InsertGameObject(0, 15, -1, (int)(-pf.z_ + 1) * 100 + 60 + i500, fSeb, fno2, pfx, pfy, 0, flight2.image_, aph);
+                apdat_.InsertGameObject(0, 15, -1, (int)(-pf.z_ + 1) * 100 + 60 + depthOffset, fSeb, fno, pfx, pfy, 0, flightData.image_, aph);
                 int clx;
                 clx = pfx;
                 int fnox;
                 fnox = 0;
-                if (flight2.type_ == 0) {
+                if (flightData.type_ == 0) {
                     fnox = 15;
                     if (pf.toDir_ == 1) {
                         clx -= fnox;
@@ -266,7 +266,7 @@ namespace form {
                 // steps below the projectile. Its alpha fades from 255 to 0 over the first 100
                 // units of height. x, width and y are packed as shorts, so screen values outside
                 // -32768..32767 wrap.
-                apdat_.InsertGameObject(0, 18, -1, (int)(-pf.z_ + 1 - 60) * 100 + i500, bririlin.unity.ui.Graphics.GetColorOfRGB(72, 52, 52), 0, BitUtil.Join((short)clx, (short)fnox), BitUtil.Join((short)(shadowY - 1), (short)1), 0, -1, 1000 + Graph.Easing(255, 0, 100, (int)pf.h_ - shy, 0));
+                apdat_.InsertGameObject(0, 18, -1, (int)(-pf.z_ + 1 - 60) * 100 + depthOffset, bririlin.unity.ui.Graphics.GetColorOfRGB(72, 52, 52), 0, BitUtil.Join((short)clx, (short)fnox), BitUtil.Join((short)(shadowY - 1), (short)1), 0, -1, 1000 + Graph.Easing(255, 0, 100, (int)pf.h_ - shy, 0));
                 if (CheckWarMode()) {
                     continue;
                 }
@@ -304,7 +304,7 @@ namespace form {
                         flashY += vz * flashS;
                         int flashA;
                         flashA = Graph.Easing(aph / 2, 10, (int)vl, flashP, 0);
-                        apdat_.InsertGameObject(0, 15, -1, (int)((-flashY + 1) * 100) + 60 - flashP + i500, fSeb, fno2, (int)flashX + sx, (int)(-flashY - flashH) + sy, 0, flight2.image_, flashA);
+                        apdat_.InsertGameObject(0, 15, -1, (int)((-flashY + 1) * 100) + 60 - flashP + depthOffset, fSeb, fno, (int)flashX + sx, (int)(-flashY - flashH) + sy, 0, flightData.image_, flashA);
                     }
                 }
             }
@@ -346,7 +346,7 @@ namespace form {
                     if (apdat_.save_.ints[2] == 0) {
                         aph1 = 255;
                     }
-                    apdat_.InsertGameObject(0, 14, -1, effInfo[3] + i500, col, effInfo[5], eFx, eFy, 0, -1, aph1);
+                    apdat_.InsertGameObject(0, 14, -1, effInfo[3] + depthOffset, col, effInfo[5], eFx, eFy, 0, -1, aph1);
                     continue;
                 }
                 if (effInfo[0] == 1) {
@@ -360,7 +360,7 @@ namespace form {
                     if (!BririlinMath.CheckHitRect(viewX, viewY, viewWidth, viewHeight, eFx + boundingRect[0], eFy + boundingRect[1], boundingRect[2], boundingRect[3])) {
                         continue;
                     }
-                    apdat_.InsertGameObject(0, EFFID_SKILLICON, -1, effInfo[3] + i500, effInfo[5], frInfo[effInfo[4] / effInfo[6]], eFx, eFy, 0);
+                    apdat_.InsertGameObject(0, 12, -1, effInfo[3] + depthOffset, effInfo[5], frInfo[effInfo[4] / effInfo[6]], eFx, eFy, 0);
                     continue;
                 }
                 if (effInfo[0] == 2) {
@@ -369,7 +369,7 @@ namespace form {
                     if (!BririlinMath.CheckHitRect(viewX, viewY, viewWidth, viewHeight, eFx + boundingRect[0], eFy + boundingRect[1], boundingRect[2], boundingRect[3])) {
                         continue;
                     }
-                    apdat_.InsertGameObject(0, EFFID_SKILLNAME, -1, effInfo[3] + i500, effInfo[5], effInfo[4], eFx, eFy, 0);
+                    apdat_.InsertGameObject(0, 13, -1, effInfo[3] + depthOffset, effInfo[5], effInfo[4], eFx, eFy, 0);
                     continue;
                 }
                 if (effInfo[0] == 3) {
@@ -378,7 +378,7 @@ namespace form {
                     if (!BririlinMath.CheckHitRect(viewX, viewY, viewWidth, viewHeight, eFx + boundingRect[0], eFy + boundingRect[1], boundingRect[2], boundingRect[3])) {
                         continue;
                     }
-                    apdat_.InsertGameObject(0, EFFID_SKILLNAME, -1, effInfo[3] + i500, effInfo[5], effInfo[4], eFx, eFy, 0);
+                    apdat_.InsertGameObject(0, 13, -1, effInfo[3] + depthOffset, effInfo[5], effInfo[4], eFx, eFy, 0);
                     continue;
                 }
                 if (effInfo[0] == 4) {
@@ -387,7 +387,7 @@ namespace form {
                     if (!BririlinMath.CheckHitRect(viewX, viewY, viewWidth, viewHeight, eFx + boundingRect[0], eFy + boundingRect[1], boundingRect[2], boundingRect[3])) {
                         continue;
                     }
-                    apdat_.InsertGameObject(0, EFFID_SKILLNAME, -1, effInfo[3] + i500, effInfo[5], effInfo[4], eFx, eFy, 0, -1, aph);
+                    apdat_.InsertGameObject(0, 13, -1, effInfo[3] + depthOffset, effInfo[5], effInfo[4], eFx, eFy, 0, -1, aph);
                     continue;
                 }
                 if (effInfo[0] == 5) {
@@ -397,16 +397,16 @@ namespace form {
                     if (!BririlinMath.CheckHitRect(viewX, viewY, viewWidth, viewHeight, eFx - 100, eFy - 100, 200, 200)) {
                         continue;
                     }
-                    int fno1;
+                    int fno;
                     // Torch body cycles frames 1 to 4. The flame overlay toggles every 5 ticks of
                     // save value 24.
-                    fno1 = 1 + effInfo[4] % 4;
-                    apdat_.InsertGameObject(0, EFFID_SKILLNAME, -1, effInfo[3] + i500, effInfo[5], fno1, eFx, eFy, 0, -1, aph);
+                    fno = 1 + effInfo[4] % 4;
+                    apdat_.InsertGameObject(0, 13, -1, effInfo[3] + depthOffset, effInfo[5], fno, eFx, eFy, 0, -1, aph);
                     int[] pInfo;
-                    pInfo = apdat_.resBattle_.seb[effInfo[5]].GetSprite(fno1, 0);
-                    fno1 = apdat_.save_.ints[24] / 5 % 2;
-                    apdat_.InsertGameObject(0, EFFID_SKILLNAME, -1, effInfo[3] + 1 + i500, 9, fno1, eFx + pInfo[6], eFy + pInfo[7], 0, -1);
-                    apdat_.InsertGameObject(0, 19, -1, effInfo[3] + 5000 + i500, -1, apdat_.save_.ints[24], eFx + pInfo[6], eFy + pInfo[7], 0, 0);
+                    pInfo = apdat_.resBattle_.seb[effInfo[5]].GetSprite(fno, 0);
+                    fno = apdat_.save_.ints[24] / 5 % 2;
+                    apdat_.InsertGameObject(0, 13, -1, effInfo[3] + 1 + depthOffset, 9, fno, eFx + pInfo[6], eFy + pInfo[7], 0, -1);
+                    apdat_.InsertGameObject(0, 19, -1, effInfo[3] + 5000 + depthOffset, -1, apdat_.save_.ints[24], eFx + pInfo[6], eFy + pInfo[7], 0, 0);
                     continue;
                 }
                 if (effInfo[0] == 8) {
@@ -424,7 +424,7 @@ namespace form {
                     if (apdat_.save_.ints[2] == 0) {
                         aph2 = 255;
                     }
-                    apdat_.InsertGameObject(0, 14, -1, effInfo[3] + i500, col, effInfo[5], eFx, eFy, 0, -1, aph2);
+                    apdat_.InsertGameObject(0, 14, -1, effInfo[3] + depthOffset, col, effInfo[5], eFx, eFy, 0, -1, aph2);
                     continue;
                 }
                 if (effInfo[0] == 7) {
@@ -439,7 +439,7 @@ namespace form {
                         efz = (int)ef.z_;
                         int efh;
                         efh = (int)ef.h_ + ef.GetAltitudeHeight() + ef.GetRideAltitude();
-                        apdat_.InsertGameObject(0, EFFID_SKILLNAME, -1, (-efz + 1) * 100 + 40 + i500, 24, effInfo[4], efx + sx, -efz - efh + sy);
+                        apdat_.InsertGameObject(0, 13, -1, (-efz + 1) * 100 + 40 + depthOffset, 24, effInfo[4], efx + sx, -efz - efh + sy);
                         continue;
                     }
                     continue;
@@ -454,7 +454,7 @@ namespace form {
                         efz = (int)ef.z_;
                         int efh;
                         efh = (int)ef.h_ + ef.GetAltitudeHeight() + ef.GetRideAltitude();
-                        apdat_.InsertGameObject(0, EFFID_SKILLNAME, -1, (-efz + 2) * 100 + 50 + i500, 30, effInfo[4], efx + sx, -efz - efh + sy);
+                        apdat_.InsertGameObject(0, 13, -1, (-efz + 2) * 100 + 50 + depthOffset, 30, effInfo[4], efx + sx, -efz - efh + sy);
                         continue;
                     }
                     continue;
@@ -473,7 +473,7 @@ namespace form {
                         int efh;
                         // Unlike the other fighter-bound kinds, ride altitude is not added here.
                         efh = (int)ef.h_ + ef.GetAltitudeHeight();
-                        apdat_.InsertGameObject(0, EFFID_SKILLNAME, -1, (-efz + 1) * 100 + 50 + i500, effInfo[3], effInfo[4], efx + sx, -efz - efh + sy);
+                        apdat_.InsertGameObject(0, 13, -1, (-efz + 1) * 100 + 50 + depthOffset, effInfo[3], effInfo[4], efx + sx, -efz - efh + sy);
                         continue;
                     }
                     continue;
@@ -493,7 +493,7 @@ namespace form {
                         efh = (int)ef.h_ + ef.GetAltitudeHeight() + ef.GetRideAltitude();
                         // The icon starts 7 left and 30 above the fighter and rises 20 more over 6
                         // frames. Its depth drops one step per frame.
-                        apdat_.InsertGameObject(0, 4, -1, (-efz + 1) * 100 + CAMERA_SPACE - effInfo[4] + i500, 20, effInfo[3], efx + sx - 7, -efz - efh + sy - 30 - Graph.Easing(0, 20, 6, effInfo[4], 80));
+                        apdat_.InsertGameObject(0, 4, -1, (-efz + 1) * 100 + 60 - effInfo[4] + depthOffset, 20, effInfo[3], efx + sx - 7, -efz - efh + sy - 30 - Graph.Easing(0, 20, 6, effInfo[4], 80));
                         continue;
                     }
                     continue;
@@ -521,7 +521,7 @@ namespace form {
                         if (apdat_.save_.ints[2] == 0) {
                             aph3 = 255;
                         }
-                        apdat_.InsertGameObject(0, EFFID_SKILLNAME, -1, (-efz + 3) * 100 + 50 - effInfo[4] + i500, 32, effInfo[3], efx + sx, -efz - efh + sy - 30 - effInfo[4] / 2, 0, -1, aph3);
+                        apdat_.InsertGameObject(0, 13, -1, (-efz + 3) * 100 + 50 - effInfo[4] + depthOffset, 32, effInfo[3], efx + sx, -efz - efh + sy - 30 - effInfo[4] / 2, 0, -1, aph3);
                         continue;
                     }
                     continue;
@@ -541,7 +541,7 @@ namespace form {
                         // allFighters_ indices while that list holds fewer than 1000 fighters.
                         bInfo[1] = 1000 + jFi;
                     }
-                    apdat_.InsertGameObject(0, bInfo[0], bInfo[1], bInfo[2] + i500, bInfo[3], bInfo[4], bInfo[5], bInfo[6], 0, bInfo[8], aph);
+                    apdat_.InsertGameObject(0, bInfo[0], bInfo[1], bInfo[2] + depthOffset, bInfo[3], bInfo[4], bInfo[5], bInfo[6], 0, bInfo[8], aph);
                 }
             }
         }
@@ -605,7 +605,7 @@ namespace form {
             tacticsCurrent_ = null;
             tacticsFrame_ = null;
             tacticsIconPosition_ = null;
-            tacticePowerUpEffect_ = null;
+            tacticsPowerUpEffect_ = null;
             corpsInfoSkills_ = null;
             corpsInfoFighters_ = null;
             stage_ = null;
@@ -678,23 +678,23 @@ namespace form {
         /// touched here. Ids come from a rising counter and are what GetFighter and fighter-bound
         /// effects match on.
         /// </summary>
-        public void AddFighter(battle.Fighter human) {
-            allFighters_.AddElement(human);
-            fighters_[human.type_].AddElement(human);
-            if (human.type_ == 0 || human.type_ == 2) {
-                players_.AddElement(human);
+        public void AddFighter(battle.Fighter fighter) {
+            allFighters_.AddElement(fighter);
+            fighters_[fighter.type_].AddElement(fighter);
+            if (fighter.type_ == 0 || fighter.type_ == 2) {
+                players_.AddElement(fighter);
             }
-            human.id_ = fighterId_++;
+            fighter.id_ = fighterId_++;
         }
 
-        public void RemoveFighter(battle.Fighter human) {
-            allFighters_.RemoveElement(human);
-            fighters_[human.type_].RemoveElement(human);
-            if (human.type_ == 0 || human.type_ == 2) {
-                players_.RemoveElement(human);
+        public void RemoveFighter(battle.Fighter fighter) {
+            allFighters_.RemoveElement(fighter);
+            fighters_[fighter.type_].RemoveElement(fighter);
+            if (fighter.type_ == 0 || fighter.type_ == 2) {
+                players_.RemoveElement(fighter);
             }
             else {
-                enemies_.RemoveElement(human);
+                enemies_.RemoveElement(fighter);
             }
         }
 
@@ -907,7 +907,7 @@ namespace form {
             });
         }
 
-        public void AddEffecTorcht(int x, int y, int depth, int seb, int h) {
+        public void AddEffectTorch(int x, int y, int depth, int seb, int h) {
             effects_.AddElement(new object[] {
                 new int[] {
                     5, 
@@ -1027,10 +1027,10 @@ namespace form {
         }
 
         public battle.Flight ShotFlight(battle.Fighter shooter, int model, float x, float y, float h, int toDir, battle.Fighter target, int offense, bool critical) {
-            data.FlightData flight2;
-            flight2 = apdat_.flightData_[model];
+            data.FlightData flightData;
+            flightData = apdat_.flightData_[model];
             float effectSpeed;
-            effectSpeed = flight2.speed_;
+            effectSpeed = flightData.speed_;
             // Projectiles move at half speed during war states 0 to 3.
             if (CheckWarMode()) {
                 effectSpeed /= 2;

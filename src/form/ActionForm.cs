@@ -19,18 +19,17 @@ public partial class ActionForm : MyFormBase
 
 	public void Damage(Fighter fighter, int value)
 	{
-		if (CheckWarMode() == false)
+		if (!CheckWarMode())
 		{
 			return;
 		}
 		
-		int at;
+		int lord;
 		if (fighter.type_ == 0) {
-			at = 0;
+			lord = 0;
 		} else {
-			at = 1;
+			lord = 1;
 		}
-		int lord = at;
 		int soldierType = fighter.soldierType_;
 		LordData lordData = this.warLords_ [lord];
 		this.soldierHp_ [lord] [soldierType] = AppData.ClampMin (this.soldierHp_ [lord] [soldierType] - value, 0);
@@ -64,17 +63,16 @@ public partial class ActionForm : MyFormBase
 
 	public void Heal(Fighter fighter, int value)
 	{
-		if (CheckWarMode() == false)
+		if (!CheckWarMode())
 		{
 			return;
 		}
-		int at;
+		int lord;
 		if (fighter.type_ == 0) {
-			at = 0;
+			lord = 0;
 		} else {
-			at = 1;
+			lord = 1;
 		}
-		int lord = at;
 		int soldierType = fighter.soldierType_;
 		// Healing never pushes hp above the starting hp. It changes only power, not the damage
 		// tallies or the flash frames.
@@ -88,7 +86,7 @@ public partial class ActionForm : MyFormBase
 
 	public Fighter Death(Fighter fighter)
 	{
-		apdat_.PlaySe(EFFID_POWERUP);
+		apdat_.PlaySe(11);
 
 		if (fighter.partner_ != null)
 		{
@@ -136,7 +134,7 @@ public partial class ActionForm : MyFormBase
 		// The script is cleared before the state change so no queued command runs on the dying
 		// fighter. The knockback is mirrored when it faces direction 1.
 		fighter.ClearScript();
-		fighter.ChangeState(3);
+		fighter.ChangeState(Fighter.STATE_DOWN);
 		fighter.vx_ = 5;
 		fighter.vh_ = 15;
 		if (fighter.dir_ == 1)
@@ -234,18 +232,18 @@ public partial class ActionForm : MyFormBase
 			side = 1;
 		}
 		for (int index = 0; index < this.fighters_[side].elementCount; index ++) {
-			Fighter v = (Fighter)this.fighters_ [side].elementData [index];
-			if (v.soldierType_ != soldierType) {
+			Fighter fighter = (Fighter)this.fighters_ [side].elementData [index];
+			if (fighter.soldierType_ != soldierType) {
 				continue;
 			}
-			SkillData value = v.GetSkill ();
-			if (value == null || !value.Check (2)) {
+			SkillData skill = fighter.GetSkill ();
+			if (skill == null || !skill.Check (2)) {
 				continue;
 			}
 			// For each skill type, keeps the highest skill id among this side's fighters of the
 			// given soldier type.
-			if (table [value.type_] < value.id_) {
-				table [value.type_] = value.id_;
+			if (table [skill.type_] < skill.id_) {
+				table [skill.type_] = skill.id_;
 			}
 		}
 		// updateTactics_list and updateTactics_result are reused on every call, so their contents
@@ -280,9 +278,9 @@ public partial class ActionForm : MyFormBase
 		}
 
 		// 現在実行中のスキルを取得
-		int idIfPast = - 1;
+		int currentId = - 1;
 		if (0 <= this.tacticsCurrent_ [lord] [soldierType] && this.tacticsCurrent_ [lord] [soldierType] < this.tacticsList_ [lord] [soldierType].Length) {
-			idIfPast = this.tacticsList_ [lord] [soldierType] [this.tacticsCurrent_ [lord] [soldierType]];
+			currentId = this.tacticsList_ [lord] [soldierType] [this.tacticsCurrent_ [lord] [soldierType]];
 		}
 
 		// If the skill that was running is still in the rebuilt list, the cursor follows it to its
@@ -295,26 +293,25 @@ public partial class ActionForm : MyFormBase
             this.tacticsList_[lord][soldierType][i] = list[i];
         }
 
-		int idPast = - 1;
+		int currentIndex = - 1;
 		for (int i = 0; i < listCount; i ++) {
-			if(list[i] == idIfPast){
-				idPast = i;
+			if(list[i] == currentId){
+				currentIndex = i;
 				break;
 			}
 		}
 
-		if (idPast == -1) {
+		if (currentIndex == -1) {
 			this.tacticsCurrent_ [lord] [soldierType] = 0;
 			this.tacticsFrame_ [lord] [soldierType] = 0;
 		} else {
-			this.tacticsCurrent_ [lord] [soldierType] = idPast;
+			this.tacticsCurrent_ [lord] [soldierType] = currentIndex;
 		}
 
 		if (result.elementCount == 0) {
 			return null;
 		}
-		int[] ints = this.apdat_.IntegerVectorToIntAry (result);
-		return ints;
+		return this.apdat_.IntegerVectorToIntAry (result);
 	}
 
 	private void ErasePet()
@@ -394,7 +391,7 @@ public partial class ActionForm : MyFormBase
 					Character chara = f.GetCharacter();
 					// Sorted in descending order, so fighters without character flag 128 always
 					// come first. The +10000 outweighs any difference in status.
-					int tmp = f.GetStatus(4) * 5 - f.GetDurability();
+					int tmp = f.GetStatus(Fighter.STATUS_STRENGTH) * 5 - f.GetDurability();
 					if (!chara.Check(128))
 					{
 						tmp += 10000;
@@ -464,7 +461,7 @@ public partial class ActionForm : MyFormBase
 					// offset.
 					f.battleX_ = f.x_;
 					f.battleZ_ = f.z_;
-					f.actType_ = -1;;
+					f.actType_ = -1;
 					f.ClearScript();
 					f.ChangeState(0);
 				}
@@ -488,7 +485,7 @@ public partial class ActionForm : MyFormBase
 		     index ++)
 		{
 			Fighter f = (Fighter)fighters.elementData[index];
-			int strength = f.GetStatus(4);
+			int strength = f.GetStatus(Fighter.STATUS_STRENGTH);
 			int durability = f.GetDurability();
 			int point = strength * 10 - durability;
 			rwok[index] = point;
@@ -579,7 +576,7 @@ public partial class ActionForm : MyFormBase
 
 	private Fighter GetFrontFighter(Fighter fighter, int range, int beginGridY, int lastGridY, int type)
 	{
-		Fighter skipFighter = null;
+		Fighter nearest = null;
 		int beginGridXi = fighter.gridXi_;
 		int lastGridXi = fighter.gridXi_;
 		if (fighter.dir_ == 1)
@@ -600,33 +597,33 @@ public partial class ActionForm : MyFormBase
 					continue;
 				} 
 				for (int index = 0; index < cell.elementCount; index ++) {
-					Fighter i = (Fighter)cell.elementData [index];
-					if (fighter == i) {
+					Fighter other = (Fighter)cell.elementData [index];
+					if (fighter == other) {
 						continue;
 					}
-					if (type != - 1 && i.type_ != type) {
+					if (type != - 1 && other.type_ != type) {
 						continue;
 					}
-					int xDist = JMath.Abs ((int)(i.x_ - fighter.x_));
+					int xDist = JMath.Abs ((int)(other.x_ - fighter.x_));
 					// Only fighters strictly ahead in the facing direction count. Fighters level
 					// with or behind this one are ignored.
-					if ((fighter.dir_ == 1 && fighter.x_ < i.x_) || (fighter.dir_ == 3 && i.x_ < fighter.x_)) {
+					if ((fighter.dir_ == 1 && fighter.x_ < other.x_) || (fighter.dir_ == 3 && other.x_ < fighter.x_)) {
 						if (xDist < ans) {
 							ans = xDist;
-							skipFighter = i;
+							nearest = other;
 						}
 					}
 				}
 			}
 		}
-		return skipFighter;
+		return nearest;
 	}
 
 	public void Retire()
 	{
 		// The winner is set before the state change, so state 3 already sees it.
 		this.warWinner_ = 1;
-		apdat_.PlayJingle(WARCAVALRY_SPEED);
+		apdat_.PlayJingle(6);
 		ErasePet ();
 		ChangeState (3);
 	}
@@ -652,7 +649,7 @@ public partial class ActionForm : MyFormBase
 		}
 		
 		// The active skill doubles the number of swings, but never for a long-reach strike.
-		if (fighter.GetSkillType() == 3 && fighter.UseActiveSkill() == true && !longReachStrike)
+		if (fighter.GetSkillType() == 3 && fighter.UseActiveSkill() && !longReachStrike)
 		{
 			attackCount *= 2;
 		}
@@ -666,7 +663,7 @@ public partial class ActionForm : MyFormBase
 		}
 		else
 		{
-			int type = 21;
+			int motion = 21;
 			bool motionDecided = false;
 			if (skillType == 2)
 			{
@@ -675,7 +672,7 @@ public partial class ActionForm : MyFormBase
 					if (fighter.UseActiveSkill())
 					{
 						fighter.skillCount_ ++;
-						type = fighter.GetSkill().motion_;
+						motion = fighter.GetSkill().motion_;
 						motionDecided = true;
 					}
 				}
@@ -686,22 +683,22 @@ public partial class ActionForm : MyFormBase
 				{
 					if (counterAttack)
 					{
-						type = 24;
+						motion = 24;
 					}
 					else
 					{
-						type = 34;
+						motion = 34;
 					}
 				}
 				else if (armsType == 4 && !longReachStrike)
 				{
 					if (counterAttack)
 					{
-						type = 24;
+						motion = 24;
 					}
 					else
 					{
-						type = 30;
+						motion = 30;
 					}
 	            }
 	            else if (equip == null)
@@ -709,15 +706,15 @@ public partial class ActionForm : MyFormBase
 	                int r = AppData.Random(3);
 	                if (r == 0)
 	                {
-	                    type = 21;
+	                    motion = 21;
 	                }
 	                else if (r == 1)
 	                {
-	                    type = 23;
+	                    motion = 23;
 	                }
 	                else
 	                {
-	                    type = 22;
+	                    motion = 22;
 	                }
 	            }
 	            else
@@ -727,34 +724,34 @@ public partial class ActionForm : MyFormBase
 	                int r = AppData.RandomChoice(equip.strikeMotionRatio_);
 	                if (r == 0)
 	                {
-	                    type = 21;
+	                    motion = 21;
 	                }
 	                else if (r == 1)
 	                {
-	                    type = 22;
+	                    motion = 22;
 	                }
 	                else
 	                {
-	                    type = 23;
+	                    motion = 23;
 	                }
 				}
 			}
 			
-			int startFrame = fighter.ConvertPosture(type, fighter.posture_);
+			int startFrame = fighter.ConvertPosture(motion, fighter.posture_);
 
-			MotionData m = this.apdat_.GetMotion(chara, type, true);
+			MotionData m = this.apdat_.GetMotion(chara, motion, true);
 				
 			for (int j = 0; j < attackCount; j ++)
 			{
 				if (j == 0)
 				{
-					fighter.AddCommandAttack(type);
+					fighter.AddCommandAttack(motion);
 				}
 				else
 				{
 					// Each follow-up swing gets the motion's attack frame at the current posture,
 					// minus 2, as a negative argument. Example: attack frame 8 gives -6.
-					fighter.AddCommandAttack(type, -(m.attackFrame_[startFrame] - 2));
+					fighter.AddCommandAttack(motion, -(m.attackFrame_[startFrame] - 2));
 				}
 			}
 		}
@@ -818,7 +815,7 @@ public partial class ActionForm : MyFormBase
 
 			for (int type = 0; type < corpsInfoSkills_.Length; type ++)
 			{
-				apdat_.resBattle_.DrawSeb (g, bx1 + 10 + 5, stepY + EFFID_SKILLICON, 15, type * 2);
+				apdat_.resBattle_.DrawSeb (g, bx1 + 10 + 5, stepY + 12, 15, type * 2);
 				g.SetColor(60, 100, 200);
 				g.DrawString(LF("10,,+1"), LordData.SOLDIERTYPENAMES[type], bx1 + 30, stepY);
 				
@@ -865,7 +862,7 @@ public partial class ActionForm : MyFormBase
                     apdat_.resCom_.DrawSebAnchor(g, x, stepY - 1, 71, 0, Graphics.LEFT | Graphics.BOTTOM);
 					if (corpsInfoSkills_[type][index] != - 1)
 					{// 魔法
-                        apdat_.resCom_.DrawSebAnchor(g, x, stepY - 1, 20, apdat_.skillData_[(int)corpsInfoSkills_[type][index]].icon_, Graphics.LEFT | Graphics.BOTTOM);
+                        apdat_.resCom_.DrawSebAnchor(g, x, stepY - 1, 20, apdat_.skillData_[corpsInfoSkills_[type][index]].icon_, Graphics.LEFT | Graphics.BOTTOM);
 					}
 				}
 				
@@ -882,7 +879,7 @@ public partial class ActionForm : MyFormBase
 			Character skillUser = null;
 			if (cursorX != int.MaxValue && corpsInfoSkills_[corpsInfoY_][corpsInfoX_] != - 1)
 			{
-				skillUser = (Character)this.apdat_.characters_[corpsInfoFighters_[corpsInfoY_][corpsInfoX_]];
+				skillUser = this.apdat_.characters_[corpsInfoFighters_[corpsInfoY_][corpsInfoX_]];
 				skill = apdat_.skillData_[corpsInfoSkills_[corpsInfoY_][corpsInfoX_]];
 			}
 
@@ -902,9 +899,9 @@ public partial class ActionForm : MyFormBase
 
 			if (cursorX != int.MaxValue && corpsInfoSkills_[corpsInfoY_][corpsInfoX_] != - 1)
 			{
-				int bg = this.apdat_.GetEquipSeb(skillUser, 26);
-				int bi = this.apdat_.GetBodyFrame(skillUser, 18, 0, true, 0);
-				apdat_.DrawHuman(g, stepX + 45, stepY + EFFID_SKILLICON, bg, bi, skillUser.id_);
+				int seb = this.apdat_.GetEquipSeb(skillUser, 26);
+				int bodyFrame = this.apdat_.GetBodyFrame(skillUser, 18, 0, true, 0);
+				apdat_.DrawHuman(g, stepX + 45, stepY + 12, seb, bodyFrame, skillUser.id_);
 				g.SetColor(30, 30, 30);
 				g.DrawString(LF("10,,+1", g, skillUser.name_, 72), skillUser.name_, stepX + 64, stepY);
 			}
@@ -965,19 +962,19 @@ public partial class ActionForm : MyFormBase
 			}
 			else
 			{
-				int side = this.apdat_.save_.ints[48] - 1;
-				g.DrawString(LF("10,+3,+1"), LordData.SOLDIERTYPENAMES[side], stepX, stepY);
-				apdat_.resBattle_.DrawSeb (g, stepX + ew - 14 + (!Jp() ? 3 : 0), stepY + 14, 15, 10 + side * 2);
+				int targetType = this.apdat_.save_.ints[48] - 1;
+				g.DrawString(LF("10,+3,+1"), LordData.SOLDIERTYPENAMES[targetType], stepX, stepY);
+				apdat_.resBattle_.DrawSeb (g, stepX + ew - 14 + (!Jp() ? 3 : 0), stepY + 14, 15, 10 + targetType * 2);
 			}
 			
 			wf = 2 + loopCounter_ / 5 % 4;
-			const int select_array = 5;
+			const int targetChoices = 5;
 			// The arrows cycle the setting through 0..4, where 0 means "おまかせ". Example from 0: the
 			// left arrow gives (0-1+5)%5 = 4 and the right gives 1. Both also move the cursor to
 			// the target row.
-			surface.GameView.AddTouch(g, 28, ex - ew / 2 - 6 - wf, stepY + 6, this.apdat_.resCom_.seb[1], Graphics.VCENTER | Graphics.RIGHT, (15 << 16) | ((apdat_.save_.ints[48] - 1 + select_array) % select_array), TouchOption.Create().Margin(50, 5, 20, 20)
+			surface.GameView.AddTouch(g, 28, ex - ew / 2 - 6 - wf, stepY + 6, this.apdat_.resCom_.seb[1], Graphics.VCENTER | Graphics.RIGHT, (15 << 16) | ((apdat_.save_.ints[48] - 1 + targetChoices) % targetChoices), TouchOption.Create().Margin(50, 5, 20, 20)
 			                .ExtendValues((14 << 16) | BitUtil.Join((sbyte)0, (sbyte)corpsInfoSkills_.Length)));
-			surface.GameView.AddTouch(g, 29, ex + ew / 2 + 2 + wf, stepY + 6, this.apdat_.resCom_.seb[1], Graphics.VCENTER | Graphics.LEFT, (15 << 16) | ((apdat_.save_.ints[48] + 1 + select_array) % select_array), TouchOption.Create().Margin(5, 50, 20, 20)
+			surface.GameView.AddTouch(g, 29, ex + ew / 2 + 2 + wf, stepY + 6, this.apdat_.resCom_.seb[1], Graphics.VCENTER | Graphics.LEFT, (15 << 16) | ((apdat_.save_.ints[48] + 1 + targetChoices) % targetChoices), TouchOption.Create().Margin(5, 50, 20, 20)
 			                .ExtendValues((14 << 16) | BitUtil.Join((sbyte)0, (sbyte)corpsInfoSkills_.Length)));
 		}
 	}
@@ -1045,7 +1042,7 @@ public partial class ActionForm : MyFormBase
 			}
 			else if (type == 0)// event
 			{
-				this.apdat_.ExecEvent(prop[1], this.apdat_.save_.strs[0], null);
+				this.apdat_.ExecEvent(prop[1], this.apdat_.save_.strs[AppData.SAVES_PLACE], null);
 				this.script_.RemoveElementAt(0);
 				continue;
 			}
@@ -1171,8 +1168,6 @@ public partial class ActionForm : MyFormBase
 	public const int VIEW_Y = 40;
 	public const int BOTTOM_INFO_BAR = 40;
 	public const int BASELINE = 40;
-	public const int CAMERA_SPACE = 60;
-	public const int WARATTACK_TIME_MAX = 720;
 	public const int WARCAVALRY_SPEED = 6;
 	public const int EFFID_POWERUP = 11;
 	public const int EFFID_SKILLICON = 12;
@@ -1214,7 +1209,7 @@ public partial class ActionForm : MyFormBase
 	public object stageChips_;
 	public object shotAsigarus_;
 	public object shotAsigaruCamera_;
-	public object tacticePowerUpEffect_;
+	public object tacticsPowerUpEffect_;
 	public StageData stage_;
 	public LordData[] warLords_;
 	public FastVector[][] warGrid_;
