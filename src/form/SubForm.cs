@@ -11,13 +11,11 @@ namespace form
 		public const int TYPE_DIALOG = 0;
 		public const int TYPE_MENU = 2;
 		public const int TYPE_CHOICE = 16;
-		public const int TYPE_TRAVELER = 20;
 		public const int TYPE_FACILITY_LIST = 24;
 		public const int TYPE_TAKECHARA = 30;
 		public const int TYPE_SORT_MENU = 33;
 		public const int TYPE_NEWGAME = 35;
 		public const int TYPE_NUM = 36;
-		public const int TYPE_UPKEEP = 70;
 		/// <summary>Touch tag of a dialog button or a menu row.</summary>
 		public const int TOUCH_CURSOR = 5 << 16;
 		public static readonly string[] CHOICE_ITEMS = { "続きから", "最初から", "削除する" };
@@ -129,14 +127,14 @@ namespace form
 				}
 				return !canvas_.CheckKeyPulse(Canvas.KEY_SELECT) || Close(1);
 			}
-			int num = items_.Length;
+			int count = items_.Length;
 			if (canvas_.CheckKeyRepeat(Canvas.KEY_UP | Canvas.KEY_LEFT))
 			{
-				cursor_ = (cursor_ - 1 + num) % num;
+				cursor_ = (cursor_ - 1 + count) % count;
 			}
 			if (canvas_.CheckKeyRepeat(Canvas.KEY_DOWN | Canvas.KEY_RIGHT))
 			{
-				cursor_ = (cursor_ + 1) % num;
+				cursor_ = (cursor_ + 1) % count;
 			}
 			return !canvas_.CheckKeyPulse(Canvas.KEY_SELECT) || Close(cursor_);
 		}
@@ -195,26 +193,26 @@ namespace form
 		//------------------------------------
 		public override void Draw(Graphics g)
 		{
-			// Layout is refreshed on every draw for type 2 and for submenus with a parent, so
+			// Layout is refreshed on every draw for menus and for submenus with a parent, so
 			// their position follows the parent menu.
 			base.Draw(g);
-			if (type_ == 2 || submenuParent_ != null)
+			if (type_ == TYPE_MENU || submenuParent_ != null)
 			{
 				UpdateMenuLayout();
 			}
-			int num = x_;
-			int num2 = y_;
+			int x = x_;
+			int y = y_;
 			if (formMan_.GetForm(0) == apdat_.frmGame_)
 			{
-				num2 += configData_[type_][2];
+				y += configData_[type_][2];
 			}
-			int num3 = 0;
+			int sortShiftX = 0;
 			if (type_ == 22 || type_ == TYPE_TAKECHARA || type_ == 31)
 			{
 				FormBase topForm = formMan_.GetTopForm();
 				if (topForm.GetId() == 5 && ((SubForm)topForm).type_ == TYPE_SORT_MENU)
 				{
-					num3 = 20;
+					sortShiftX = 20;
 				}
 			}
 			// Offsets assume a 240x240 base layout; on larger screens the panel is centred, e.g.
@@ -226,30 +224,30 @@ namespace form
 				bool keepMenuPosition = (id == 2 || id == 3) && IsMenu() && type_ != TYPE_SORT_MENU;
 				if (!keepMenuPosition)
 				{
-					if (id == 1 && type_ == 16)
+					if (id == 1 && type_ == TYPE_CHOICE)
 					{
-						num += (view_.GetGameWidth() - 240) / 2;
+						x += (view_.GetGameWidth() - 240) / 2;
 						if (view_.GetGameHeight() > 240)
 						{
-							num2 += TYPE_UPKEEP - AppData.Clamp(310 - view_.GetGameHeight(), 0, TYPE_UPKEEP);
+							y += 70 - AppData.Clamp(310 - view_.GetGameHeight(), 0, 70);
 						}
 					}
 					else if (type_ == 8)
 					{
-						num += (view_.GetGameWidth() - 240) / 2;
-						num2 += (view_.GetGameHeight() - 240) / 2;
+						x += (view_.GetGameWidth() - 240) / 2;
+						y += (view_.GetGameHeight() - 240) / 2;
 
 						// If the centred panel would reach the bottom edge, the per-menu y offset
 						// is dropped and only the centring is kept.
-						if (num2 + 237 >= view_.GetGameHeight())
+						if (y + 237 >= view_.GetGameHeight())
 						{
-							num2 = (view_.GetGameHeight() - 240) / 2;
+							y = (view_.GetGameHeight() - 240) / 2;
 						}
 					}
 					else
 					{
-						num += (view_.GetGameWidth() - 240) / 2;
-						num2 += (view_.GetGameHeight() - 240) / 2;
+						x += (view_.GetGameWidth() - 240) / 2;
+						y += (view_.GetGameHeight() - 240) / 2;
 					}
 				}
 			}
@@ -257,11 +255,11 @@ namespace form
 
 			if (type_ == TYPE_FACILITY_LIST && topForm2.GetId() == 5 && ((SubForm)topForm2).type_ == TYPE_SORT_MENU)
 			{
-				num += 25;
+				x += 25;
 			}
 
-			g.SetSharpnessEnable(true, 1, TYPE_TRAVELER, TYPE_TRAVELER);
-			g.SetOrigin(num + num3, num2);
+			g.SetSharpnessEnable(true, 1, 20, 20);
+			g.SetOrigin(x + sortShiftX, y);
 			try
 			{
 				_draw(g);

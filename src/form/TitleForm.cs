@@ -102,7 +102,7 @@ namespace form
 			this.canvas_.SetBackground(Graphics.GetColorOfRGB(255, 255, 255));
 			this.apdat_.resTitle_ = new ResourceManager(null, null, null, null, null, null, null).SetRecordNameBits(0);
 			this.apdat_.resTitle_.Load(RecordStore.ReadRecord(1, 2), 3);
-			this.ChangeState(0);
+			this.ChangeState(STATE_MENU);
 			this.selMenu_ = 0;
 			this.selectSave_ = this.apdat_.sysSave_.ints[10];
 			this.logoFrame_ = 0;
@@ -110,13 +110,13 @@ namespace form
 			this.selectSaveType_ = 1;
 			this.camX_ = 0;
 			this.frame_ = 0;
-			SoundPlayer instance = SoundPlayer.GetInstance();
+			SoundPlayer soundPlayer = SoundPlayer.GetInstance();
 			// Stored volume levels are scaled by 51, so a stored 5 becomes 255. A stored 0 also
 			// mutes that channel.
-			instance.SetVolume(0, this.apdat_.sysSave_.ints[3] * 51);
-			instance.SetMute(0, this.apdat_.sysSave_.ints[3] == 0);
-			instance.SetVolume(1, this.apdat_.sysSave_.ints[4] * 51);
-			instance.SetMute(1, this.apdat_.sysSave_.ints[4] == 0);
+			soundPlayer.SetVolume(0, this.apdat_.sysSave_.ints[3] * 51);
+			soundPlayer.SetMute(0, this.apdat_.sysSave_.ints[3] == 0);
+			soundPlayer.SetVolume(1, this.apdat_.sysSave_.ints[4] * 51);
+			soundPlayer.SetMute(1, this.apdat_.sysSave_.ints[4] == 0);
 			this.apdat_.PlayBgm(0);
 			this.POUND_PRESS_CNT = 0;
 			this.STAR = false;
@@ -152,7 +152,7 @@ namespace form
 				leader = this.apdat_.characters_[l];
 				break;
 			}
-			this.newGameDialog_ = new SubForm(35);
+			this.newGameDialog_ = new SubForm(SubForm.TYPE_NEWGAME);
 			this.newGameDialog_.textAry_ = new string[]
 			{
 				MyFormBase.LT("\u96EA\u96A0\u308C\u306E\u91CC") + "\b",
@@ -198,7 +198,7 @@ namespace form
 					candidates.AddElement(new JInteger(n));
 				}
 			}
-			System.Int32[] candidateIds = this.apdat_.IntegerVectorToIntAry(candidates);
+			int[] candidateIds = this.apdat_.IntegerVectorToIntAry(candidates);
 			// Each position is swapped with a random one, and then at most the first three are
 			// kept. With 2 candidates both are shown; with none, no fighter is created.
 			for (int index = 0; index < candidateIds.Length; index++)
@@ -206,7 +206,7 @@ namespace form
 				int swapIndex = AppData.Random(candidateIds.Length);
 				AppData.ArrayChange(candidateIds, index, swapIndex);
 			}
-			System.Int32[] shownIds = new System.Int32[AppData.ClampMax(3, candidateIds.Length)];
+			int[] shownIds = new int[AppData.ClampMax(3, candidateIds.Length)];
 			JSystem.Arraycopy(candidateIds, 0, shownIds, 0, shownIds.Length);
 			// Bubble sort by type ascending, so type 0 walkers come before type 3 ones. Equal
 			// types keep their shuffled order.
@@ -442,7 +442,7 @@ namespace form
 		{
 			Dialog dialog = new Dialog(3, "\u786E\u8BA4\u9000\u51FA");
 			dialog.SetText("\u771F\u7684\u8981\u9000\u51FA\u5417");
-			dialog.SetButtons(new System.String[]
+			dialog.SetButtons(new string[]
 			{
 				"\u662F",
 				"\u5426"
@@ -509,12 +509,12 @@ namespace form
 							this.apdat_.characters_[i].Load(this.apdat_.characterSource_[i]);
 						}
 					}
-					System.Int32 takeLocId_ = -1;
+					int takeId = -1;
 					if (this.newGameDialog_.list1_.Length > 0)
 					{
-						takeLocId_ = this.newGameDialog_.list1_[this.newGameDialog_.value1_];
+						takeId = this.newGameDialog_.list1_[this.newGameDialog_.value1_];
 					}
-					this.apdat_.NewGame(this.selectSave_, this.newGameDialog_.textAry_[0], this.newGameDialog_.textAry_[1], takeLocId_, this.newGameDialog_.textAry_[2]);
+					this.apdat_.NewGame(this.selectSave_, this.newGameDialog_.textAry_[0], this.newGameDialog_.textAry_[1], takeId, this.newGameDialog_.textAry_[2]);
 				}
 				catch (System.Exception ex)
 				{
@@ -523,7 +523,6 @@ namespace form
 					{
 						Log.Info(ex);
 					}
-					this.apdat_.save_ = null;
 					return this.Push(SubForm.MakeDialog("\u30B2\u30FC\u30E0\u958B\u59CB\u306B\u5931\u6557\u3057\u307E\u3057\u305F"));
 				}
 				this.apdat_.frmGame_ = new GameForm();
@@ -534,10 +533,10 @@ namespace form
 			this.frame_ = (this.frame_ + 1) % 2147483647;
 			this.logoFrame_ = AppData.ClampMax(this.logoFrame_ + 1, 2147483646);
 			// The count from before this frame is kept so a release can be told apart from a hold.
-			// Holding key 2048 for more than 40 frames turns STAR on, and nothing here turns it
+			// Holding the # key for more than 40 frames turns STAR on, and nothing here turns it
 			// off.
 			int prevPoundPressCount = this.POUND_PRESS_CNT;
-			if (this.canvas_.CheckKeyState(2048))
+			if (this.canvas_.CheckKeyState(Canvas.KEY_POUND))
 			{
 				this.POUND_PRESS_CNT++;
 				if (this.POUND_PRESS_CNT > 40)
@@ -579,9 +578,9 @@ namespace form
 			{
 				this.camX_ = maxX - 120;
 			}
-			if (this.state_ == 0)
+			if (this.state_ == STATE_MENU)
 			{
-				// Debug builds only. A tap on key 2048 lasting 1 to 19 frames, released this
+				// Debug builds only. A tap on the # key lasting 1 to 19 frames, released this
 				// frame, clears a bit in ints[1] and zeroes ints[2]. It then empties record store
 				// 1, saves the system data and returns to the boot form. Errors while closing the
 				// store are ignored.
@@ -620,13 +619,13 @@ namespace form
 					return this.formMan_.ChangeCurrentForm(this.apdat_.frmBoot_, false);
 				}
 				this.apdat_.resCom_.seb[10].Frame();
-				if (this.canvas_.CheckKeyRepeat(131072))
+				if (this.canvas_.CheckKeyRepeat(Canvas.KEY_UP))
 				{
 					// Adding MENU_END before the modulo keeps the index non-negative, so 0 - 1 + 2
 					// gives 1.
 					this.selMenu_ = (this.selMenu_ - 1 + this.MENU_END) % this.MENU_END;
 				}
-				if (this.canvas_.CheckKeyRepeat(524288))
+				if (this.canvas_.CheckKeyRepeat(Canvas.KEY_DOWN))
 				{
 					this.selMenu_ = (this.selMenu_ + 1 + this.MENU_END) % this.MENU_END;
 				}
@@ -665,18 +664,18 @@ namespace form
 						Canvas.OpenBrowser(GameDefines.URL_SITE);
 						return true;
 					}
-					if (this.canvas_.CheckKeyPulse(1048576))
+					if (this.canvas_.CheckKeyPulse(Canvas.KEY_SELECT))
 					{
 						// Confirming also skips the logo animation to at least frame 32.
 						if (this.logoFrame_ < 32)
 						{
 							this.logoFrame_ = 32;
 						}
-						if (this.selMenu_ == 0)
+						if (this.selMenu_ == MENU_START)
 						{
-							this.ChangeState(1);
+							this.ChangeState(STATE_SAVESLOT);
 						}
-						else if (this.selMenu_ == 1)
+						else if (this.selMenu_ == MENU_RANKING)
 						{
 							if (Config.TRIAL_VERSION)
 							{
@@ -698,24 +697,24 @@ namespace form
 			}
 			else
 			{
-				if (this.state_ == 1)
+				if (this.state_ == STATE_SAVESLOT)
 				{
 					this.apdat_.resCom_.seb[10].Frame();
-					if (this.canvas_.CheckKeyRepeat(65536))
+					if (this.canvas_.CheckKeyRepeat(Canvas.KEY_LEFT))
 					{
-						// Keys 65536 and 262144 cycle the slot between 0 and 1. Keys 131072 and
-						// 524288 cycle the save type.
+						// Left and right cycle the slot between 0 and 1. Up and down
+						// cycle the save type.
 						this.selectSave_ = (this.selectSave_ - 1 + 2) % 2;
 					}
-					if (this.canvas_.CheckKeyRepeat(262144))
+					if (this.canvas_.CheckKeyRepeat(Canvas.KEY_RIGHT))
 					{
 						this.selectSave_ = (this.selectSave_ + 1 + 2) % 2;
 					}
-					if (this.canvas_.CheckKeyRepeat(131072))
+					if (this.canvas_.CheckKeyRepeat(Canvas.KEY_UP))
 					{
 						this.selectSaveType_ = (this.selectSaveType_ - 1 + 2) % 2;
 					}
-					if (this.canvas_.CheckKeyRepeat(524288))
+					if (this.canvas_.CheckKeyRepeat(Canvas.KEY_DOWN))
 					{
 						this.selectSaveType_ = (this.selectSaveType_ + 1 + 2) % 2;
 					}
@@ -749,7 +748,7 @@ namespace form
 						this.dialog_ = null;
 						return false;
 					}
-					if (this.canvas_.CheckKeyPulse(1048576))
+					if (this.canvas_.CheckKeyPulse(Canvas.KEY_SELECT))
 					{
 						// An occupied type 0 slot continues at once. An occupied type 1 slot opens
 						// a choice SubForm. An empty slot of either type goes straight to a new
@@ -761,7 +760,7 @@ namespace form
 								this.ContinueGame();
 								return true;
 							}
-							this.dialog_ = new SubForm(16, 136, 105 + this.selectSaveType_ * 47);
+							this.dialog_ = new SubForm(SubForm.TYPE_CHOICE, 136, 105 + this.selectSaveType_ * 47);
 							this.dialog_.value1_ = this.selectSave_;
 							return this.Push(this.dialog_);
 						}
@@ -775,7 +774,7 @@ namespace form
 					{
 						if (this.apdat_.IsPushSoftLabel(2))
 						{
-							this.ChangeState(0);
+							this.ChangeState(STATE_MENU);
 						}
 						return true;
 					}
@@ -794,7 +793,7 @@ namespace form
 			{
 				try
 				{
-					this.canvas_.SetSoftLabel(System.String.Empty, System.String.Empty, null, null);
+					this.canvas_.SetSoftLabel(string.Empty, string.Empty, null, null);
 					this.canvas_.UpdateSoftLabel();
 					this.apdat_.LoadGame(this.selectSave_, this.selectSaveType_ == 0);
 					this.apdat_.frmGame_ = new GameForm();
@@ -828,8 +827,8 @@ namespace form
 			{
 				for (int j = this.objects_.Size() - 1; j > i; j--)
 				{
-					System.Int32[] upper = (System.Int32[])this.objects_.ElementAt(j - 1);
-					System.Int32[] lower = (System.Int32[])this.objects_.ElementAt(j);
+					int[] upper = (int[])this.objects_.ElementAt(j - 1);
+					int[] lower = (int[])this.objects_.ElementAt(j);
 					int upperY = upper[TitleForm.OBJP_Y];
 					int lowerY = lower[TitleForm.OBJP_Y];
 					if (upperY > lowerY)
@@ -880,7 +879,7 @@ namespace form
 				fighter.UpdatePaintInfo(-this.camX_, 200 + offsetY);
 				for (int part = 0; part < fighter.paintNum_; part++)
 				{
-					System.Int32[] paintInfo = fighter.paintInfo_[part];
+					int[] paintInfo = fighter.paintInfo_[part];
 					// Entries with -1 in the second field get 3000 plus the walker index, so each
 					// walker has its own value.
 					if (paintInfo[1] == -1)
@@ -903,28 +902,25 @@ namespace form
 			{
 				this.apdat_.resStgObj_.DrawSeb(g, (float)x, (float)(240 + offsetY), 0, 51);
 			}
-			if (this.state_ == 0)
+			if (this.state_ == STATE_MENU)
 			{
-				if (this.state_ == 0)
+				int titleCount = this.title.Length;
+				for (int index = 0; index < titleCount; index++)
 				{
-					int titleCount = this.title.Length;
-					for (int index = 0; index < titleCount; index++)
+					int menuX = (index != 0) ? 180 : 60;
+					int menuY = 227 + offsetY;
+					this.apdat_.resTitle_.DrawSeb(g, (float)menuX, (float)menuY, 0, (index != this.selMenu_) ? 0 : 1);
+					if (index == this.selMenu_)
 					{
-						int menuX = (index != 0) ? 180 : 60;
-						int menuY = 227 + offsetY;
-						this.apdat_.resTitle_.DrawSeb(g, (float)menuX, (float)menuY, 0, (index != this.selMenu_) ? 0 : 1);
-						if (index == this.selMenu_)
-						{
-							g.SetColor(this.apdat_.COLOR_SELECT_TEXT);
-							g.DrawString(MyFormBase.LF(",-1"), this.title[index], (float)menuX, (float)(menuY + 1), 34);
-						}
-						else
-						{
-							g.SetColor(0, 0, 0);
-							g.DrawString(MyFormBase.LF(",-1"), this.title[index], (float)menuX, (float)(menuY + 1), 34);
-						}
-						GameView.AddTouch(g, 0, menuX - 40, menuY - 13, 80, 26, 196608 + index);
+						g.SetColor(this.apdat_.COLOR_SELECT_TEXT);
+						g.DrawString(MyFormBase.LF(",-1"), this.title[index], (float)menuX, (float)(menuY + 1), Graphics.CENTER | Graphics.VCENTER);
 					}
+					else
+					{
+						g.SetColor(0, 0, 0);
+						g.DrawString(MyFormBase.LF(",-1"), this.title[index], (float)menuX, (float)(menuY + 1), Graphics.CENTER | Graphics.VCENTER);
+					}
+					GameView.AddTouch(g, 0, menuX - 40, menuY - 13, 80, 26, 196608 + index);
 				}
 				if (Config.DEBUG && Config.SHOW_DEBUG && !Config.PTW && !this.formMan_.IsPause())
 				{
@@ -936,7 +932,7 @@ namespace form
 					}
 					g.SetColor(Graphics.GetColorOfRGB(255, 0, 0));
 					g.DrawString(this.ver_, 2f, 2f);
-					g.DrawString("DEBUG MODE", (float)(this.view_.GetGameWidth() - 2), 2f, 4);
+					g.DrawString("DEBUG MODE", (float)(this.view_.GetGameWidth() - 2), 2f, Graphics.RIGHT);
 				}
 			}
 			if (this.STAR)
@@ -946,15 +942,15 @@ namespace form
 			}
 			// The slot window is drawn only when this form is on top, or when the top form has id
 			// 5 and is a menu SubForm.
-			if (this.state_ == 1 && (this.apdat_.IsTopForm(this) || (this.formMan_.GetTopForm().GetId() == 5 && ((SubForm)((System.Object)this.formMan_.GetTopForm())).IsMenu())))
+			if (this.state_ == STATE_SAVESLOT && (this.apdat_.IsTopForm(this) || (this.formMan_.GetTopForm().GetId() == 5 && ((SubForm)this.formMan_.GetTopForm()).IsMenu())))
 			{
 				int windowY = offsetY / 2;
 				this.apdat_.DrawWindow(g, 198, 146, windowY, "\u30BB\u30FC\u30D6\u30B9\u30ED\u30C3\u30C8 " + (this.selectSave_ + 1) + "/2");
 				if (this.Active())
 				{
 					// The arrows wobble by frame_ % 20 / 5, which is 0 to 3 pixels.
-					GameView.AddTouch(g, 1, 34 - this.frame_ % 20 / 5, 54 + windowY, this.apdat_.resCom_.seb[1], 3, 16);
-					GameView.AddTouch(g, 1, 203 + this.frame_ % 20 / 5, 54 + windowY, this.apdat_.resCom_.seb[1], 1, 18);
+					GameView.AddTouch(g, GameView.TOUCH_KEY, 34 - this.frame_ % 20 / 5, 54 + windowY, this.apdat_.resCom_.seb[1], 3, 16);
+					GameView.AddTouch(g, GameView.TOUCH_KEY, 203 + this.frame_ % 20 / 5, 54 + windowY, this.apdat_.resCom_.seb[1], 1, 18);
 				}
 				int y = windowY + 74 + 6;
 				g.SetColor(60, 100, 200);
@@ -962,11 +958,11 @@ namespace form
 				this.apdat_.DrawResident(g, 192, y + 14, 0, 0, this.apdat_.characters_[0].talk_);
 				if (this.selectSaveType_ == 0)
 				{
-					g.DrawString("\u4E2D\u65AD\u30C7\u30FC\u30BF\u304B\u3089\u518D\u958B", 120f, (float)(y - 11), 2);
+					g.DrawString("\u4E2D\u65AD\u30C7\u30FC\u30BF\u304B\u3089\u518D\u958B", 120f, (float)(y - 11), Graphics.CENTER);
 				}
 				else
 				{
-					g.DrawString("\u30BB\u30FC\u30D6\u30C7\u30FC\u30BF\u3092\u8AAD\u8FBC", 120f, (float)(y - 11), 2);
+					g.DrawString("\u30BB\u30FC\u30D6\u30C7\u30FC\u30BF\u3092\u8AAD\u8FBC", 120f, (float)(y - 11), Graphics.CENTER);
 				}
 				int boxX = 29;
 				int boxWidth = 181;
@@ -980,7 +976,7 @@ namespace form
 					{
 						this.apdat_.resCom_.DrawSeb(g, (float)(boxX + 10), (float)(y + 15), 78, 1);
 						g.SetColor(Graphics.GetColorOfRGB(30, 30, 30));
-						g.DrawString("\u4E2D\u65AD\u30C7\u30FC\u30BF\u306A\u3057", (float)(7 + boxX + boxWidth / 2), (float)(y + 15), 2);
+						g.DrawString("\u4E2D\u65AD\u30C7\u30FC\u30BF\u306A\u3057", (float)(7 + boxX + boxWidth / 2), (float)(y + 15), Graphics.CENTER);
 						g.SetRenderMode(1, 128);
 						g.SetColor(0, 0, 0);
 						g.FillRect(boxX, y, boxWidth, boxHeight);
@@ -1000,7 +996,7 @@ namespace form
 						GameView.AddTouch(g, 3, 0, y - 5, 240, boxHeight + 10, 131072 + slotType);
 						this.apdat_.resCom_.DrawSeb(g, (float)(boxX + 10), (float)(y + 15), 78, 0);
 						g.SetColor(Graphics.GetColorOfRGB(30, 30, 30));
-						g.DrawString("\u7A7A\u304D\u30B9\u30ED\u30C3\u30C8", (float)(7 + boxX + boxWidth / 2), (float)(y + 15), 2);
+						g.DrawString("\u7A7A\u304D\u30B9\u30ED\u30C3\u30C8", (float)(7 + boxX + boxWidth / 2), (float)(y + 15), Graphics.CENTER);
 						if (this.selectSaveType_ == slotType && this.apdat_.IsTopForm(this))
 						{
 							this.apdat_.resCom_.seb[10].Draw(g, (float)(7 + boxX + boxWidth - 40), (float)(y + 21), this.apdat_.resCom_.img, -1);
@@ -1016,7 +1012,7 @@ namespace form
 						GameView.AddTouch(g, 3, 0, y - 5, 240, boxHeight + 10, 131072 + slotType);
 						this.apdat_.resCom_.DrawSeb(g, boxX + 10, y + 6, 78, (slotType != 0) ? 0 : 1);
 						g.SetColor(Graphics.GetColorOfRGB(30, 30, 30));
-						TextLayout.Draw(g, this.apdat_.sysSave_.strs[((slotType != 0) ? 3 : 7) + this.selectSave_], (float)(7 + boxX + 90 - 42), (float)(y + 7), 84f, 12f, Graphics.GetColorOfRGB(30, 30, 30), 0, 34);
+						TextLayout.Draw(g, this.apdat_.sysSave_.strs[((slotType != 0) ? 3 : 7) + this.selectSave_], (float)(7 + boxX + 90 - 42), (float)(y + 7), 84f, 12f, Graphics.GetColorOfRGB(30, 30, 30), 0, Graphics.CENTER | Graphics.VCENTER);
 						// slotInfo packs year * 1000000 + month * 10000 + week, and each part is
 						// shown plus one. For example, 2030005 is shown as year 3, month 4, week
 						// 6.
@@ -1027,7 +1023,7 @@ namespace form
 						g.DrawString(MyFormBase.LF("10,,+2"), MyFormBase.LT("<0>年<1>月<2>週", StringUtil.FormatString(JString.ValueOf(year + 1), 2, ' ') + "\t" + StringUtil.FormatString(JString.ValueOf(month + 1), 2, ' ', false) + "\t" + JString.ValueOf(week + 1)), (float)(7 + boxX + 70 - 72), (float)(y + 24));
 						// Money is stored as a string in strs[9 + slot] for type 0 and strs[5 +
 						// slot] for type 1, and parsed as a long here.
-						g.DrawString(MyFormBase.YEN(JLong.ParseLong(this.apdat_.sysSave_.strs[((slotType != 0) ? 5 : 9) + this.selectSave_])), (float)(boxX + 172), (float)(y + 24), 4);
+						g.DrawString(MyFormBase.YEN(JLong.ParseLong(this.apdat_.sysSave_.strs[((slotType != 0) ? 5 : 9) + this.selectSave_])), (float)(boxX + 172), (float)(y + 24), Graphics.RIGHT);
 						if (this.selectSaveType_ == slotType && this.apdat_.IsTopForm(this))
 						{
 							this.apdat_.resCom_.seb[10].Draw(g, (float)(7 + boxX + 145), (float)(y + 12), this.apdat_.resCom_.img, -1);
@@ -1037,12 +1033,12 @@ namespace form
 				}
 				y -= 2;
 				g.SetColor(Graphics.GetColorOfRGB(125, 158, 116));
-				g.DrawString("\u30C7\u30FC\u30BF\u3092\u9078\u629E\u3057\u3066\u304F\u3060\u3055\u3044", 120f, (float)y, 2);
+				g.DrawString("\u30C7\u30FC\u30BF\u3092\u9078\u629E\u3057\u3066\u304F\u3060\u3055\u3044", 120f, (float)y, Graphics.CENTER);
 			}
 			if (Config.TRIAL_VERSION)
 			{
 				g.SetColor(Graphics.GetColorOfRGB(255, 255, 255));
-				g.DrawStringBold("Lite\u7248", 235f, 5f, Graphics.GetColorOfRGB(0, 0, 0), 4);
+				g.DrawStringBold("Lite\u7248", 235f, 5f, Graphics.GetColorOfRGB(0, 0, 0), Graphics.RIGHT);
 			}
 			if (!GameDefines.NoLanguageFrom)
 			{
@@ -1091,19 +1087,19 @@ namespace form
 		
 		private void ChangeState(int state)
 		{
-			System.Int32[] array = TitleForm.softLabels_[state];
+			int[] labelRow = TitleForm.softLabels_[state];
 			// A null row leaves the soft keys as they were. The labels are set before state_
 			// changes.
-			if (array != null)
+			if (labelRow != null)
 			{
-				this.SetSoftLabel(AppData.softLabels_[array[0]], AppData.softLabels_[array[1]], null, null);
+				this.SetSoftLabel(AppData.softLabels_[labelRow[0]], AppData.softLabels_[labelRow[1]], null, null);
 			}
 			this.state_ = state;
 		}
 		
-		private System.Int32[] AddTitleObj(System.Int32 type, System.Int32 x, System.Int32 y, System.Int32 seb, System.Int32 frame, System.Int32 index, System.Int32 wait, System.Int32 count)
+		private int[] AddTitleObj(int type, int x, int y, int seb, int frame, int index, int wait, int count)
 		{
-			return new System.Int32[]
+			return new int[]
 			{
 				type,
 				x,
@@ -1116,11 +1112,11 @@ namespace form
 			};
 		}
 		
-		public override int GetTouchValue(int type, System.Int32 index)
+		public override int GetTouchValue(int type, int index)
 		{
 			// Only the upper 16 bits choose the handler, so the value 131073 that Draw registers
 			// for slot type 1 maps to 131072.
-			type = (int)(type & 4294901760L);
+			type &= unchecked((int)0xffff0000);
 			switch (type)
 			{
 			case 131072:
@@ -1131,9 +1127,9 @@ namespace form
 			return base.GetTouchValue(type, index);
 		}
 		
-		public override void SetTouchValue(int type, System.Int32 value)
+		public override void SetTouchValue(int type, int value)
 		{
-			type = (int)(type & 4294901760L);
+			type &= unchecked((int)0xffff0000);
 			switch (type)
 			{
 			case 131072:
@@ -1143,17 +1139,12 @@ namespace form
 				this.selMenu_ = value;
 				return;
 			// This type is swallowed here and never reaches the base handler.
-			case 1769472:
+			case LanguageForm.TOUCH_BUTTON:
 				return;
 			default:
 				base.SetTouchValue(type, value);
 				return;
 			}
-		}
-		
-		public override System.Int32 GetHashCode()
-		{
-			return base.GetHashCode();
 		}
 		
 		public override bool OnTouchEvent(TouchEvent e)
