@@ -167,7 +167,7 @@ namespace game
 							for (int xi = 0; xi < mapchips_[yi].Length; xi++) {
 								MapChip mapchip = mapchips_[yi][xi];
 								apdat_.AddEffectConstructSmoke(
-									mapchip.drawX_+FUKIDASHI_HEIGHT, mapchip.drawY_+15,
+									mapchip.drawX_+30, mapchip.drawY_+15,
 									mapchip.GetAltitudeHeight());
 							}
 						}
@@ -243,7 +243,7 @@ namespace game
 							table[3] = int.MaxValue;
 							table[4] = mapchip_.drawX_ + 30+1;
 							table[5] = mapchip_.drawY_ + 15;
-							table[6] = (height+FUKIDASHI_HEIGHT);
+							table[6] = (height+30);
 							
 							table[7] = table[4];
 							table[8] = table[5];
@@ -438,9 +438,9 @@ namespace game
 			
 			// 神棚
 			if (model.type_ == 8) {
-				SetFrame(TAIKOPARAM_FRAME);
-				param_[0] = 0;
-				param_[1] = 0;
+				SetFrame(0);
+				param_[TAIKOPARAM_FRAME] = 0;
+				param_[TAIKOPARAM_END] = 0;
 				param_[2] = 0;
 			}
 			
@@ -482,9 +482,6 @@ namespace game
 		*/
 		public void DestructEnd()
 		{
-			MapChip [][] mapchips = apdat_.map_.mapchips_;
-			ChipModel model = model_;
-			
 			if (human_ != null) {
 				if (human_.house_ == this) {
 					human_.house_ = null;
@@ -609,20 +606,20 @@ namespace game
 			// A human missing from allHumans_ whose character is in state 3 is saved as -2 plus
 			// its character index, so loading can recreate it.
 			if ((human_ != null) && (apdat_.allHumans_.IndexOf(human_) == -1) && (human_.GetCharacter().state_ == 3)) {
-				StreamUtil.WriteShort(os, (short)((-2)));
+				StreamUtil.WriteShort(os, (short)(-2));
 				StreamUtil.WriteShort(os, (short)human_.characterIndex_);
 			} else {
 				StreamUtil.WriteShort(os, (short)apdat_.allHumans_.IndexOf(human_));
 			}
 			if (model_.type_ == 8) {
-				StreamUtil.WriteInt(os, param_[0]);
-				StreamUtil.WriteByte(os, (sbyte)param_[1]);
+				StreamUtil.WriteInt(os, param_[TAIKOPARAM_FRAME]);
+				StreamUtil.WriteByte(os, (sbyte)param_[TAIKOPARAM_END]);
 				StreamUtil.WriteByte(os, (sbyte)param_[2]);
 			}
 			if (model_.type_ == 9) {
-				StreamUtil.WriteInt(os, param_[0]);
-				StreamUtil.WriteByte(os, (sbyte)param_[1]);
-				StreamUtil.WriteByte(os, (sbyte)param_[2]);
+				StreamUtil.WriteInt(os, param_[WOODPARAM_LOGGING]);
+				StreamUtil.WriteByte(os, (sbyte)param_[WOODPARAM_STOCK]);
+				StreamUtil.WriteByte(os, (sbyte)param_[WOODPARAM_FRAME]);
 			}
 			if (model_.id_ == 127) {
 				StreamUtil.WriteInt(os, param_[0]);
@@ -644,7 +641,7 @@ namespace game
 				for (int i = 0; i < stock_.Length; i++) {
 					if (stock_[i] > 0) {
 						v.AddElement(new int[] {
-							(int)i, stock_[(int)i]
+							i, stock_[i]
 						});
 					}
 				}
@@ -664,7 +661,7 @@ namespace game
 		/// </summary>
 		public void Deserialize(InputStream ins, Vector buf)
 		{
-			int id = (int)StreamUtil.ReadShort(ins);
+			int id = StreamUtil.ReadShort(ins);
 			frame_ = StreamUtil.ReadByte(ins);
 			
 			SetModelId(id, frame_);
@@ -765,8 +762,7 @@ namespace game
 				int nz = StreamUtil.ReadByte(ins);
 				for (int nt = 0; nt < nz; nt++) {
 					int i = StreamUtil.ReadShort(ins);
-					int stockValue = StreamUtil.ReadByte(ins);
-					stock_[i] = stockValue;
+					stock_[i] = StreamUtil.ReadByte(ins);
 				}
 			}
 			
@@ -799,9 +795,7 @@ namespace game
 		
 		public ResourceManager GetResource()
 		{
-			ChipModel model = model_;
-			ResourceManager res = apdat_.resChip_[0];
-			return res;
+			return apdat_.resChip_[0];
 		}
 		
 		public bool CheckEnable()
@@ -813,7 +807,7 @@ namespace game
 		private static int[] getAroundRect_tmp = new int [4];
 		private int[] GetAroundRect(int range)
 		{
-			return GetAroundRect(model_, (int)mapchip_.xi_, (int)mapchip_.yi_, frame_, range);
+			return GetAroundRect(model_, mapchip_.xi_, mapchip_.yi_, frame_, range);
 		}
 		
 		/// <summary>
@@ -827,7 +821,6 @@ namespace game
 				apdat_ = AppData.GetInstance();
 				chipModels_ = apdat_.chipModels_;
 			}
-			MapChip [][] mapchips = apdat_.map_.mapchips_;
 			int w = model.GetWidthNum(frame);
 			int h = model.GetHeightNum(frame);
 			int x1 = x - (w-1), y1 = y - (h-1);
@@ -1191,8 +1184,7 @@ namespace game
 			if (model_ == null || saleItem_ == -1) {
 				return 0;
 			}
-			int value = apdat_.itemData_[saleItem_].price_;
-			return value;
+			return apdat_.itemData_[saleItem_].price_;
 		}
 		
 		/// <summary>
@@ -1209,11 +1201,11 @@ namespace game
 			RouteNode [][] routeMap = apdat_.map_.GetRouteMapDFS(mapchip.xi_, mapchip.yi_, 10, null);
 			Vector buildings = new Vector();
 			for (int i = 0; i < apdat_.map_.buildings_.Size(); i++) {
-				Building chip = (Building)apdat_.map_.buildings_.ElementAt(i);
-				if (chip.IsConstructing() || !chip.Check(32768)) {
+				Building building = (Building)apdat_.map_.buildings_.ElementAt(i);
+				if (building.IsConstructing() || !building.Check(32768)) {
 					continue;
 				}
-				MapChip target = apdat_.GetLowestMapChip(routeMap, chip.mapchip_.xi_, chip.mapchip_.yi_);
+				MapChip target = apdat_.GetLowestMapChip(routeMap, building.mapchip_.xi_, building.mapchip_.yi_);
 				if (target == null) {
 					continue;
 				}
@@ -1222,7 +1214,7 @@ namespace game
 					continue;
 				}
 				int dist = node.cost_ / 10;
-				buildings.AddElement(new object [] {chip, new java.lang.JInteger(dist)});
+				buildings.AddElement(new object [] {building, new java.lang.JInteger(dist)});
 			}
 			aroundWorkshop_ = new object [buildings.Size()][];
 			for (int i = 0; i < aroundWorkshop_.Length; i++) {
@@ -1242,16 +1234,16 @@ namespace game
 			RouteNode [][] routeMap = apdat_.map_.GetRouteMapDFS(mapchip.xi_, mapchip.yi_, 21, null);
 			Vector buildings = new Vector();
 			for (int i = 0; i < apdat_.map_.buildings_.Size(); i++) {
-				Building chip = (Building)apdat_.map_.buildings_.ElementAt(i);
+				Building building = (Building)apdat_.map_.buildings_.ElementAt(i);
 				// Type 8 buildings are listed even while still under construction.
-				if (chip.model_.type_ != 8 && chip.IsConstructing()) {
+				if (building.model_.type_ != 8 && building.IsConstructing()) {
 					continue;
 				}
 				// Only buildings on territory in state 2 are listed.
-				if (!(chip.mapchip_.territory_ != -1 && (apdat_.territoryData_[chip.mapchip_.territory_].state_ == 2))) {
+				if (!(building.mapchip_.territory_ != -1 && (apdat_.territoryData_[building.mapchip_.territory_].state_ == 2))) {
 					continue;
 				}
-				MapChip target = apdat_.GetLowestMapChip(routeMap, chip.mapchip_.xi_, chip.mapchip_.yi_);
+				MapChip target = apdat_.GetLowestMapChip(routeMap, building.mapchip_.xi_, building.mapchip_.yi_);
 				if (target == null) {
 					continue;
 				}
@@ -1260,7 +1252,7 @@ namespace game
 					continue;
 				}
 				int dist = node.cost_ / 10;
-				buildings.AddElement(new object [] {chip, new java.lang.JInteger(dist)});
+				buildings.AddElement(new object [] {building, new java.lang.JInteger(dist)});
 			}
 			aroundBuildings_ = new object [buildings.Size()][];
 			for (int i = 0; i < aroundBuildings_.Length; i++) {
@@ -1313,37 +1305,36 @@ namespace game
 		public int GetProductSpeedRatio(int work)
 		{
 			// 効果率
-			int value = GetSpec(0);
+			int effect = GetSpec(0);
 			// スペック
-			int temp = GetSpec(1);
-			if (value != 1) {
+			int spec = GetSpec(1);
+			if (effect != 1) {
 				return 100;
 			}
 			if (work > 0) {
 				// 10～14  10分でボーナス無し、30分で５、50分で10、90分で20。
 				work = AppData.ClampMin((work - 10) / 2, 0);
-				if (work > FUKIDASHI_HEIGHT) {
-					work = FUKIDASHI_HEIGHT + (work - FUKIDASHI_HEIGHT) / 2;
+				if (work > 30) {
+					work = 30 + (work - 30) / 2;
 				}
-				temp += work;
+				spec += work;
 			}
 			
-			int ratio = AppData.ClampMin(temp * 100 / 10, 50);
+			int ratio = AppData.ClampMin(spec * 100 / 10, 50);
 			return ratio;
 		}
 		
 		public int GetHeal()
 		{
 			// 効果率
-			int value = GetSpec(0);
+			int effect = GetSpec(0);
 			// スペック
-			int temp = GetSpec(1);
-			if (value != 0) {
+			int spec = GetSpec(1);
+			if (effect != 0) {
 				return 5;
 			}
 			// Example: spec 10 gives 5 + 5 = 10.
-			int work = 5 + temp / 2;			// 5～20
-			return work;
+			return 5 + spec / 2;			// 5～20
 		}
 		
 		public int GetPurchaseNum(Character chara)
@@ -1355,15 +1346,15 @@ namespace game
 			
 			// 取り扱い量
 			// 効果率
-			int value = GetSpec(0);
+			int effect = GetSpec(0);
 			// スペック
-			int temp = GetSpec(1);
-			if (value != 2) {
+			int spec = GetSpec(1);
+			if (effect != 2) {
 				return 100;
 			}
 			// Example: spec 50 gives 200 + 100 = 300. The result is capped at 400, which is
 			// reached at spec 100.
-			int ratio = AppData.ClampMax(200 + temp*100/50, 200*2);
+			int ratio = AppData.ClampMax(200 + spec*100/50, 200*2);
 			return ratio;
 		}
 		
@@ -1536,5 +1527,5 @@ namespace game
 		{
 			return AppData.Sum(visitors_);
 		}
-	};
+	}
 }

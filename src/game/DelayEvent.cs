@@ -30,7 +30,7 @@ namespace game {
             // argi stays null.
             if (argi != null) {
                 argi_ = new int[argi.Length];
-                java.lang.JSystem.Arraycopy((object)argi, 0, (object)argi_, 0, argi_.Length);
+                java.lang.JSystem.Arraycopy(argi, 0, argi_, 0, argi_.Length);
             }
         }
         /// <summary>
