@@ -68,9 +68,9 @@ public class GSNetManager : NetManager
 	
     public void RequestHeartBeat()
     {
-        hbSendCount += (int)(hbIntervalTimer / (float)HB_SEND_INTERVAL);
+        hbSendCount += (int)(hbIntervalTimer / HB_SEND_INTERVAL);
 		
-        if (hbSendCount >= 3)
+        if (hbSendCount >= HB_SEND_FAIL_LIMIT)
         {
             ReconnectServer();//尝试重连
             Debug.Log("[HeartBeat:]The net connect is lost. will try reconnect the net.");
@@ -121,7 +121,7 @@ public class GSNetManager : NetManager
 		{
 
 			reconnectCount += 1;
-            if (reconnectCount % RECONNECT_FAIL_LIMIT == (int)0)
+            if (reconnectCount % RECONNECT_FAIL_LIMIT == 0)
             {
                 Debug.Log("[Reconnect:]The connect time is too long. please quit game.");
             }
@@ -133,12 +133,12 @@ public class GSNetManager : NetManager
 
     public void printKey(byte[] ar)
     {
-        string tmpRe = string.Empty;
-        for (int i = (int)0; i < ar.Length; i++)
+        string hex = string.Empty;
+        for (int i = 0; i < ar.Length; i++)
         {
-            tmpRe += ar[i].ToString("x2");
+            hex += ar[i].ToString("x2");
         }
-        Debug.LogWarning("byte[] ar:"+tmpRe);
+        Debug.LogWarning("byte[] ar:"+hex);
     }
     #region//解密
     public void StartCrypt()
@@ -373,7 +373,7 @@ public class GSNetManager : NetManager
 	public void RequestLoginChallenge(string account, string password)
 	{
         string userAccount = account;
-		string tmpPd = password;
+		string plainPassword = password;
         string udid = m_udid;
 		
         string cooperateId = GameDefines.PlatBririlin;
@@ -388,18 +388,18 @@ public class GSNetManager : NetManager
 		if(ThirdPartyPlatform.useSDKLogin)
 		{
 		    Debug.LogWarning("ThirdPartyPlatform.useSDKLogin!!!!!!!!!!!!");
-			string hash = udid.Substring(1, 3);
-            tmpPd = udid + sandHashKey + hash;
+			string udidPart = udid.Substring(1, 3);
+            plainPassword = udid + sandHashKey + udidPart;
             cooperateId = ThirdPartyPlatform.PlatformName;
 		}
 		else
 		{
 			Debug.LogWarning("No!!!!ThirdPartyPlatform.useSDKLogin!!!!!!!!!!!!");
             userAccount = ParseNumberString(udid);
-			string hash = udid.Substring(1, 3);
-            tmpPd = udid +sandHashKey + hash;
+			string udidPart = udid.Substring(1, 3);
+            plainPassword = udid +sandHashKey + udidPart;
 		}
-        string passWord = HashUtilities.CalculateMD5Hash(tmpPd);
+        string passWord = HashUtilities.CalculateMD5Hash(plainPassword);
         srpProtocol = new SecureRemotePassword(userAccount.ToUpper(), passWord);
         Debug.LogWarning("userAccount==========="+userAccount);
         Debug.LogWarning("deviceUniqueId==========="+udid);
@@ -433,7 +433,7 @@ public class GSNetManager : NetManager
         if (response.errorCode == 10000)
         {
 			Debug.LogWarning(" receiveLoginChallenge ");
-            srpProtocol.PublicEphemeralValueB = new BigInteger(HashUtilities.AddZeroFirst(response.b)); ;
+            srpProtocol.PublicEphemeralValueB = new BigInteger(HashUtilities.AddZeroFirst(response.b));
             srpProtocol.Salt = new BigInteger(HashUtilities.AddZeroFirst(response.salt));
 
             byte[] tmpPublicEphemeralValueA = srpProtocol.PublicEphemeralValueA.getBytes();
@@ -467,12 +467,12 @@ public class GSNetManager : NetManager
             Globals.Instance.MGameDataManager.MActorData.PresentPlayerLv = response.playerDegree;
             Globals.Instance.MGameDataManager.MActorData.PresentPlayerName = response.playerName;
 
-            StringBuilder _sb = new StringBuilder();
+            StringBuilder keyHex = new StringBuilder();
             for (int i = 0; i < Globals.Instance.MGSNetManager.sessionKey.Length; i++)
             {
-                _sb.Append(Globals.Instance.MGSNetManager.sessionKey[i].ToString("x2"));
+                keyHex.Append(Globals.Instance.MGSNetManager.sessionKey[i].ToString("x2"));
             }
-            Globals.Instance.MGameDataManager.MActorData.SessionKey = _sb.ToString();
+            Globals.Instance.MGameDataManager.MActorData.SessionKey = keyHex.ToString();
         }
 		else
 		{
@@ -559,15 +559,15 @@ public class GSNetManager : NetManager
 		Debug.LogWarning("[C2GS_LOGIN_GAME_SERVER_REQ]RequestEnterGameServer====================================[Start]");
         if (GameDefines.UpgradCanBeUse)
         {
-            string[] instArray = new string[]{"1.0.0.10", "1.0.0.1", "0"};
+            string[] versions = new string[]{"1.0.0.10", "1.0.0.1", "0"};
             NetSender.Instance.RequestEnterGameServer(Globals.Instance.MGameDataManager.MActorData.PlayerID,
-                Globals.Instance.MGameDataManager.MActorData.SessionKey, instArray);
+                Globals.Instance.MGameDataManager.MActorData.SessionKey, versions);
         }
         else
         {
-            string[] instArray = new string[]{"1.0.0.10", "1.0.0.1", "0"};
+            string[] versions = new string[]{"1.0.0.10", "1.0.0.1", "0"};
             NetSender.Instance.RequestEnterGameServer(Globals.Instance.MGameDataManager.MActorData.PlayerID,
-                Globals.Instance.MGameDataManager.MActorData.SessionKey, instArray);
+                Globals.Instance.MGameDataManager.MActorData.SessionKey, versions);
         }
 		
 		Debug.LogWarning("[C2GS_LOGIN_GAME_SERVER_REQ]RequestEnterGameServer====================================[End]");
