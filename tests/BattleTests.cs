@@ -103,7 +103,7 @@ public class BattleTests
 		Assert.Equal((400, 400, 40), (leader.hp_, battle.soldierHp_[0][0], battle.soldierPower_[0][0]));
 		Assert.Contains(battle.effects_.elementData, e => e is object[] o && ((int[])o[0])[0] == 8 && ((int[])o[0])[5] == 20);
 		battle.Death(archer);
-		Assert.Equal(3, archer.state_);
+		Assert.Equal(Fighter.STATE_DOWN, archer.state_);
 		Assert.Contains(archer, battle.pop_.elementData);
 		Assert.DoesNotContain(archer, battle.enemies_.elementData);
 		// A side with nobody standing loses.

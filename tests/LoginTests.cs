@@ -50,7 +50,7 @@ public class LoginTests : IDisposable
 	}
 
 	[Fact]
-	public void N1_SignsInStepByStepThenHeadersAreEncrypted()
+	public void SignsInStepByStepThenHeadersAreEncrypted()
 	{
 		GSNetManager gs = Login();
 		ActorData actor = Globals.Instance.MGameDataManager.MActorData;
@@ -65,7 +65,7 @@ public class LoginTests : IDisposable
 	}
 
 	[Fact]
-	public void N2_HeartbeatsEveryTenSecondsAndThreeMissesReconnect()
+	public void HeartbeatsEveryTenSecondsAndThreeMissesReconnect()
 	{
 		GSNetManager gs = Login();
 		Frames(300);
@@ -93,7 +93,7 @@ public class LoginTests : IDisposable
 	}
 
 	[Fact]
-	public void N3_DeviceIdSignsInAndSessionKeyAnswers()
+	public void DeviceIdSignsInAndSessionKeyAnswers()
 	{
 		GSNetManager gs = Login();
 		ActorData actor = Globals.Instance.MGameDataManager.MActorData;

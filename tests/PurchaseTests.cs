@@ -68,7 +68,7 @@ public class PurchaseTests : IDisposable
 	}
 
 	[Fact]
-	public void P1_RemoveAdsSignsInOffersThePriceAndTheRefusedPaymentRetriesOrCancels()
+	public void RemoveAdsSignsInOffersThePriceAndTheRefusedPaymentRetriesOrCancels()
 	{
 		Start();
 		AdBanner.ClickRemoveAds();
@@ -89,7 +89,7 @@ public class PurchaseTests : IDisposable
 	}
 
 	[Fact]
-	public void P2_PaidPurchaseRemovesTheAdsForGood()
+	public void PaidPurchaseRemovesTheAdsForGood()
 	{
 		GameServer.paid_ = true;
 		Start();
@@ -111,7 +111,7 @@ public class PurchaseTests : IDisposable
 	}
 
 	[Fact]
-	public void T7_SdkQuitAsksAndYesEnds()
+	public void SdkQuitAsksAndYesEnds()
 	{
 		GameDefines.B_NeedCallSDKQuit = true;
 		main_ = Host.Start();

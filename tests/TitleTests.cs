@@ -88,7 +88,7 @@ public class TitleTests
 		Assert.IsType<GameForm>(Top());
 		SaveData save = AppData.GetInstance().save_;
 		Assert.Equal(new[] { "雪隠れの里", "服部", "太郎" }, save.strs.Take(3));
-		Assert.Equal(1, save.ints[1]);
+		Assert.Equal(1, save.ints[AppData.SAVEI_TAKE]);
 	}
 
 	[Fact]
@@ -170,7 +170,7 @@ public class TitleTests
 		Assert.Equal(9, g.GetFont(null).GetSize());
 		SubForm.BackFontSize(g);
 		Assert.Equal(12, g.GetFont(null).GetSize());
-		SubForm choice = new SubForm(16, 136, 105);
+		SubForm choice = new SubForm(SubForm.TYPE_CHOICE, 136, 105);
 		FormManager.GetInstance().Push(choice);
 		Host.Press(main, UP);
 		Host.Press(main, OK);

@@ -24,7 +24,7 @@ namespace battle
 		public const int PAINT_BODY = 1;
 		public const int PAINT_MAX = 4;
 		public const int WALK_FRAMES = 4;
-		public const int ATTACK_FRAMES = 8;
+		public const int MIRROR_FRAME_OFFSET = 8;
 		public const int ATTACK_RECOVER = 4;
 		public const float GRAVITY = 1.5f;
 		/// <summary>Character status: 1 hp, 3 defence, 4 strength.</summary>
@@ -372,7 +372,7 @@ namespace battle
 				: cmd == null ? 0
 				: cmd[0] == CMD_ATTACK ? WALK_FRAMES
 				: cmd[0] == CMD_MOVE ? frame_ / 4 % WALK_FRAMES : 0;
-			return dir_ == 1 ? frame : ATTACK_FRAMES + frame;
+			return dir_ == 1 ? frame : MIRROR_FRAME_OFFSET + frame;
 		}
 
 		public void Dispose()

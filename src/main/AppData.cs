@@ -609,9 +609,9 @@ namespace main
 
 		/// <summary>Queues a draw object: kind, owner, depth, sheet/colour, frame/image, x, y,
 		/// flag, image and alpha (0-255, 1000+a a second blend with alpha a).</summary>
-		public void InsertGameObject(int list, int kind, int owner, int depth, int a, int b, int x, int y, int c = 0, int d = -1, int alpha = 255)
+		public void InsertGameObject(int list, int kind, int owner, int depth, int seb, int frame, int x, int y, int flag = 0, int image = -1, int alpha = 255)
 		{
-			zsortObjects_[list].Add(new int[] { kind, owner, depth, a, b, x, y, c, d, alpha });
+			zsortObjects_[list].Add(new int[] { kind, owner, depth, seb, frame, x, y, flag, image, alpha });
 		}
 
 		/// <summary>Orders the list by depth; equal depths keep their order.</summary>
